@@ -1,0 +1,7 @@
+internal sealed class Banner
+{
+	private string magic = "Expelliarmus";
+	public Banner()
+	{
+	}
+}

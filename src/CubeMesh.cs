@@ -1,0 +1,106 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+/// <summary>
+/// A box of textured planes around a position, without a front plane
+/// </summary>
+internal sealed class CubeMesh
+{
+    private readonly float size;
+    private readonly Billboard backFace, topFace, bottomFace, leftFace, rightFace;
+
+    // Instance constructor
+    public CubeMesh(Texture2D texture, Vector3 position, float edge)
+    {
+        this.size = edge;
+        // A tiny Z tilt keeps the top and bottom normals from being exactly parallel to ±Y.
+        Vector3 tilt = Vector3.UnitZ * 0.000001f;
+        this.backFace = new Billboard(position, this.size, this.size, -Vector3.UnitZ, false, true);
+        this.bottomFace = new Billboard(position, this.size, this.size, -Vector3.UnitY + tilt, false, true);
+        this.topFace = new Billboard(position, this.size, this.size, Vector3.UnitY + tilt, false, true);
+        this.leftFace = new Billboard(position, this.size, this.size, -Vector3.UnitX, false, true);
+        this.rightFace = new Billboard(position, this.size, this.size, Vector3.UnitX, false, true);
+        this.SetCenter(position);
+        this.SetTexture(texture);
+        this.SetSize(0.975f);
+    }
+
+    // Instance property getter
+    public Texture2D GetTexture()
+    {
+        return this.backFace.akw();
+    }
+
+    public float GetAlpha()
+    {
+        return this.backFace.akx();
+    }
+
+    // Instance property setter
+    public void SetAlpha(float value)
+    {
+        // SetAlpha calls SetSize with the value instead of changing transparency.
+        this.SetSize(value);
+    }
+
+    public void SetCenter(Vector3 center)
+    {
+        // Moves the centre by half an edge in X and Y, so the position given is the box's
+        // lower-left corner. Z is not shifted.
+        center += 0.5f * new Vector3(this.size, this.size, 0.0f);
+        this.backFace.eu(center + Vector3.UnitZ * -this.size / 2.0f);
+        this.bottomFace.eu(center + Vector3.UnitY * -this.size / 2.0f);
+        this.topFace.eu(center + Vector3.UnitY * this.size / 2.0f);
+        this.leftFace.eu(center + Vector3.UnitX * -this.size / 2.0f);
+        this.rightFace.eu(center + Vector3.UnitX * this.size / 2.0f);
+    }
+
+    public void SetTexture(Texture2D texture)
+    {
+        this.backFace.es(texture);
+        this.bottomFace.es(texture);
+        this.topFace.es(texture);
+        this.leftFace.es(texture);
+        this.rightFace.es(texture);
+    }
+
+    public void SetSize(float value)
+    {
+        this.rightFace.es(value);
+        this.leftFace.es(value);
+        this.topFace.es(value);
+        this.bottomFace.es(value);
+        this.backFace.es(value);
+    }
+
+    // Instance methods
+    public void DrawFaces(ref Matrix view, ref Matrix projection, bool drawSides, bool drawBack, byte hiddenSides)
+    {
+        if (this.GetTexture() == null)
+            return;
+
+        // hiddenSides holds four bits: 1 left, 2 right, 4 bottom, 8 top. Any value of 16 or more
+        // throws.
+        if (hiddenSides >= 16)
+            throw new ArgumentException();
+
+        if (drawSides)
+        {
+            // A face flagged as hidden is still drawn when the value es() returns is on its
+            // outward side of zero.
+            if((hiddenSides & 1) == 0 || this.leftFace.es().X >= 0.0f)
+                this.leftFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if ((hiddenSides & 2) == 0 || this.rightFace.es().X <= 0.0f)
+                this.rightFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+
+            if ((hiddenSides & 4) == 0 || this.bottomFace.es().Y >= 0.0f)
+                this.bottomFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if ((hiddenSides & 8) == 0 || this.topFace.es().Y <= 0.0f)
+                this.topFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+        }
+
+        if (drawBack)
+            this.backFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+    }
+}

@@ -1,0 +1,80 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+
+/// <summary>
+/// Pause menu with three items: continue, restart and back to main menu.
+/// </summary>
+internal sealed class MainMenuScreen2 : TransitionScreen
+{
+    private bool exiting;
+
+    public MainMenuScreen2(SpriteFont font)
+    {
+        // Prepare menu
+        this.hz(true);
+        this.io().Add(new MenuItem(Resources.MenuItem_Continue));
+        this.io().Add(new MenuItem(Resources.MenuItem_Restart));
+        this.io().Add(new MenuItem(Resources.MenuItem_MainMenu));
+        foreach (MenuItem item in this.io())
+        {
+            item.ip = font;
+            item.jg(Color.Black * 0.8f);
+        }
+    }
+
+    // Instance property getter
+    public bool IsExiting()
+    {
+        return this.exiting;
+    }
+
+    // Instance property setter
+    private void SetExiting(bool value)
+    {
+        this.exiting = value;
+    }
+
+    // Instance methods
+    protected override void OnItemConfirm(int index, PlayerIndex player)
+    {
+        GameHost.GetCoinSound().Play();
+        // The last item exits, index 1 restarts through the main menu screen, and every other item
+        // only closes this menu.
+        if (index == this.io().Count - 1)
+        {
+            this.SetExiting(true);
+            this.alr();
+        }
+        else if (index == 1)
+        {
+            MainMenuScreen.Instance.SetOptionalEntryVisible(false);
+            // Adds the main menu screen only when its state is not sg, so it is not pushed twice.
+            if (MainMenuScreen.Instance.all() != LoadState.sg)
+                this.alm().ade(MainMenuScreen.Instance, player);
+        }
+        else
+        {
+            this.alr();
+        }
+        base.OnItemConfirm(index, player);
+    }
+
+    protected override void OnConfirm(PlayerIndex player)
+    {
+        // Resets the menu selection to the first item before the base confirm runs.
+        this.io(0);
+        base.OnConfirm(player);
+    }
+
+    public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
+    {
+        if (!otherScreenHasFocus && !this.alq())
+        {
+            GameHost.presenceMode = GamerPresenceMode.Winning;
+            Camera.Current.fs(new Vector3(-1.0f, 1.0f, -20.0f), Vector3.UnitZ * -6.0f);
+        }
+        base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+    }
+}
