@@ -60,7 +60,7 @@ public sealed class CarouselMenu : DrawableGameComponent
 	private bool firstUpdate = true; //initial update
 	private Vector2 scrollPosition = Vector2.Zero;
 	private Vector2 scrollTarget = Vector2.Zero;
-	private InputState2 input = new InputState2();
+	private InputState input = new InputState();
 	private int screenshotIndex = -1; //screenshot index
 	private static readonly TimeSpan ScreenshotInterval = TimeSpan.FromMilliseconds(2500);
 	private TimeSpan screenshotTimer = ScreenshotInterval; //screenshot cycle timer

@@ -513,7 +513,7 @@ sealed class GameHost : Game
         base.LoadContent();
 
         GetStage().Start(null);
-        scoreMenu.AddScreen(new MainMenuScreen4(this, scoreMenu.GetRoot(), fonts[1], buttonFont, fonts[0]), null);
+        scoreMenu.AddScreen(new MainMenuScreen4(this, scoreMenu.GetFont(), fonts[1], buttonFont, fonts[0]), null);
     }
 
     bool newMusicItem = false;
@@ -574,7 +574,7 @@ sealed class GameHost : Game
             else
             {
                 float seconds = 3.5f;
-                if (MediaPlayer.Queue.Count > 0 && MediaPlayer.Queue.ActiveSong != null && MainMenuScreen.Instance.GetVolume() > 0)
+                if (MediaPlayer.Queue.ActiveSong != null && MainMenuScreen.Instance.GetVolume() > 0)
                 {
                     // When a song is already playing, the timer waits for three quarters of its
                     // remaining time. With 40 seconds left that is 30 seconds plus the one second

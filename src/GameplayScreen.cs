@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Media;
 
-internal sealed class GameplayScreen : IScreen
+internal sealed class GameplayScreen : GameScreen
 {
     private readonly ScoreEntry entry;
 
@@ -93,7 +93,7 @@ internal sealed class GameplayScreen : IScreen
         // state is not sg.
         if (!input.abf[(int)player].IsConnected || input.abm((PlayerIndex?)player, out player) || input.abl(Buttons.Start, (PlayerIndex?)player, out player))
         {
-            if (pauseMenu.all() != LoadState.sg)
+            if (pauseMenu.GetScreenState() != ScreenState.Active)
             {
                 GameHost.GetCoinSound().Play();
                 alm().ade(pauseMenu, player);

@@ -23,10 +23,10 @@ public sealed class Md5State
 	{
 		// Each word is byte-reversed so its bytes print lowest first, matching MD5's little-endian
 		// output order.
-		return BitOps.ReverseBytes(StateA).ToString(StringTable.akd(286204430))
-			+ BitOps.ReverseBytes(StateB).ToString(StringTable.akd(286204430))
-			+ BitOps.ReverseBytes(StateC).ToString(StringTable.akd(286204430))
-			+ BitOps.ReverseBytes(StateD).ToString(StringTable.akd(286204430));
+		return BitOps.ReverseBytes(StateA).ToString(StringTable.Get(286204430))
+			+ BitOps.ReverseBytes(StateB).ToString(StringTable.Get(286204430))
+			+ BitOps.ReverseBytes(StateC).ToString(StringTable.Get(286204430))
+			+ BitOps.ReverseBytes(StateD).ToString(StringTable.Get(286204430));
 	}
 }
 

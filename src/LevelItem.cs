@@ -63,7 +63,7 @@ internal sealed class LevelItem : MenuItem
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override int __n91ab26d63adcd8ee16f47153()
+    public override int GridX()
     {
         return this.size.X;
     }
@@ -84,12 +84,12 @@ internal sealed class LevelItem : MenuItem
         this.cleared = false;
     }
 
-    public void DrawAt(IScreen screen, bool selected)
+    public void DrawAt(GameScreen screen, bool selected)
     {
-        base.__n91ab26d63adcd8ee16f47153(screen, selected, false);
+        base.Redraw(screen, selected, false);
     }
 
-    protected override void __n91ab26d63adcd8ee16f47153(SpriteBatch spriteBatch, bool selected)
+    protected override void DrawFace(SpriteBatch spriteBatch, bool selected)
     {
         Color color = selected ? ja : iz;
 

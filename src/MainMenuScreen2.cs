@@ -51,7 +51,7 @@ internal sealed class MainMenuScreen2 : TransitionScreen
         {
             MainMenuScreen.Instance.SetOptionalEntryVisible(false);
             // Adds the main menu screen only when its state is not sg, so it is not pushed twice.
-            if (MainMenuScreen.Instance.all() != LoadState.sg)
+            if (MainMenuScreen.Instance.GetScreenState() != ScreenState.Active)
                 this.alm().ade(MainMenuScreen.Instance, player);
         }
         else

@@ -422,7 +422,7 @@ internal sealed partial class PinballTable
         }
         else
         {
-            panel.Cells[position.X, position.Y] = Cell.None;
+            panel.Cells[position.X, position.Y] = Cell.Empty;
 
             if (panelPiece == Cell.BallDark)
             {

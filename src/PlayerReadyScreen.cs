@@ -16,7 +16,7 @@ internal sealed class PlayerReadyScreen : TransitionScreen
     public PlayerReadyScreen(GameContext screenManager, ScoreEntry entry)
     {
         this.entry = entry;
-        GetItems().Add(new IMenuEntry(StringTable.Get(286208920)));
+        GetItems().Add(new MenuItem(StringTable.Get(286208920)));
 
         // The billboards are static and built once for the first instance; later screens reuse
         // them.

@@ -47,7 +47,7 @@ internal sealed class ScriptMemberAttribute : Attribute
 		primary = true;
 		secondary = true;
 		// The default label comes from a string table lookup.
-		label = StringTable.akd(286204441);
+		label = StringTable.Get(286204441);
 		visible = true;
 	}
 

@@ -107,7 +107,7 @@ internal partial class Billboard
 }
 #endregion
 #region File BoundingPlane.cs
-internal sealed class Grid : IComparable
+internal sealed partial class Grid : IComparable
 {
 	internal readonly int Depth;
 	
@@ -234,7 +234,7 @@ internal sealed class Explosion : Entity
 	/// </summary>
 	internal void Spawn(Vector3 center, Vector3 axis, float size, float power, Texture2D[] textures, int textureCount, int durationMs)
 	{
-		Begin(center, center, System.TimeSpan.FromMilliseconds(durationMs));
+		SetLife(center, center, System.TimeSpan.FromMilliseconds(durationMs));
 		
 		if (texturePool == null)
 		{
@@ -812,7 +812,7 @@ internal sealed partial class PlayScene : DrawableGameComponent
 	
 	private void DrawCell(Grid grid, int x, int y, bool front, bool back)
 	{
-		if (grid.Cells[x, y] == Cell.Blank)
+		if (grid.Cells[x, y] == Cell.Empty)
 		{
 			return;
 		}

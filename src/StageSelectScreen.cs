@@ -120,7 +120,7 @@ internal sealed class StageSelectScreen : TransitionScreen
     /// Starts at -1 so the first Update sees a change and runs the entry setup when the state is
     /// already Possible.
     /// </summary>
-    private LoadState lastLoadState = (LoadState)(-1);
+    private ScreenState lastLoadState = (ScreenState)(-1);
 
     /// <summary>
     /// Starts at -1 so the first ShowSelectedKind call always differs from selectedKind and fills
@@ -245,7 +245,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         this.shownKind = this.selectedKind;
 
         io().Clear();
-        foreach (IMenuEntry entry in (int)this.selectedKind == 0 ? this.firstItems : this.selectedKind == (ButtonCode)1 ? this.secondItems : this.thirdItems)
+        foreach (MenuItem entry in (int)this.selectedKind == 0 ? this.firstItems : this.selectedKind == (ButtonCode)1 ? this.secondItems : this.thirdItems)
         {
             io().Add(entry);
         }
@@ -442,7 +442,7 @@ internal sealed class StageSelectScreen : TransitionScreen
 
         // Runs once each time the load state becomes Possible: starts the entry transition, resets
         // the camera and registers a newly signed-in gamer for saving.
-        if (this.lastLoadState != all() && all() == LoadState.Possible)
+        if (this.lastLoadState != GetScreenState() && GetScreenState() == ScreenState.TransitionOn)
         {
             this.transitionTime = TimeSpan.FromSeconds(transitionDuration.TotalSeconds);
 
@@ -454,7 +454,7 @@ internal sealed class StageSelectScreen : TransitionScreen
             }
         }
 
-        this.lastLoadState = all();
+        this.lastLoadState = GetScreenState();
 
         if (!otherScreenHasFocus && !alq())
         {

@@ -138,7 +138,7 @@ public sealed class TextureSet
             return;
 
         // The main texture's asset name is AssetPath followed by a suffix from the string table.
-        texture = Content.Load<Texture2D>(AssetPath + StringTable.akd(286200290));
+        texture = Content.Load<Texture2D>(AssetPath + StringTable.Get(286200290));
     }
 
     /// <summary>
@@ -179,63 +179,63 @@ public sealed class TextureSet
     {
         new string[]
         {
-            StringTable.akd(286204899),
-            StringTable.akd(286204916),
-            StringTable.akd(286204865),
-            StringTable.akd(286204769),
-            StringTable.akd(286205408)
+            StringTable.Get(286204899),
+            StringTable.Get(286204916),
+            StringTable.Get(286204865),
+            StringTable.Get(286204769),
+            StringTable.Get(286205408)
         },
 
         new string[]
         {
-            StringTable.akd(286205381),
-            StringTable.akd(286205407),
-            StringTable.akd(286205353),
-            StringTable.akd(286205262),
-            StringTable.akd(286205920)
+            StringTable.Get(286205381),
+            StringTable.Get(286205407),
+            StringTable.Get(286205353),
+            StringTable.Get(286205262),
+            StringTable.Get(286205920)
         },
 
         new string[]
         {
-            StringTable.akd(286205951),
-            StringTable.akd(286205911),
-            StringTable.akd(286205860),
-            StringTable.akd(286205768),
-            StringTable.akd(286202330)
+            StringTable.Get(286205951),
+            StringTable.Get(286205911),
+            StringTable.Get(286205860),
+            StringTable.Get(286205768),
+            StringTable.Get(286202330)
         },
 
         new string[]
         {
-            StringTable.akd(286202241),
-            StringTable.akd(286202257),
-            StringTable.akd(286202209),
-            StringTable.akd(286202115),
-            StringTable.akd(286205920)
+            StringTable.Get(286202241),
+            StringTable.Get(286202257),
+            StringTable.Get(286202209),
+            StringTable.Get(286202115),
+            StringTable.Get(286205920)
         },
 
         new string[]
         {
-            StringTable.akd(286202804),
-            StringTable.akd(286202757),
-            StringTable.akd(286202768),
-            StringTable.akd(286202683)
+            StringTable.Get(286202804),
+            StringTable.Get(286202757),
+            StringTable.Get(286202768),
+            StringTable.Get(286202683)
         },
 
         new string[]
         {
-            StringTable.akd(286202942),
-            StringTable.akd(286202903),
-            StringTable.akd(286203365),
-            StringTable.akd(286203274),
-            StringTable.akd(286203396)
+            StringTable.Get(286202942),
+            StringTable.Get(286202903),
+            StringTable.Get(286203365),
+            StringTable.Get(286203274),
+            StringTable.Get(286203396)
         },
 
         new string[]
         {
-            StringTable.akd(286203873),
-            StringTable.akd(286203901),
-            StringTable.akd(286203847),
-            StringTable.akd(286203753)
+            StringTable.Get(286203873),
+            StringTable.Get(286203901),
+            StringTable.Get(286203847),
+            StringTable.Get(286203753)
         }
     };
 }

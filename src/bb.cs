@@ -90,7 +90,7 @@ internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameCompone
         for ( var i = 0; i < textures.Length; i++ ) {
             // The asset name gets the index appended, so the array length sets how many numbered
             // textures must exist.
-            textures[i] = Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.akd( 286209377 ) + i );
+            textures[i] = Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.Get( 286209377 ) + i );
         }
 
         // assign texture to cubes
@@ -129,14 +129,14 @@ internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameCompone
 internal sealed class MainMenuScreen4 : TransitionScreen {
     public static bool invertStick = false;
 
-    private static readonly MenuItem playLevelsItem = new MenuItem( StringTable.akd( 286209735 ) );
-    private static readonly MenuItem featuredItem = new MenuItem( StringTable.akd( 286209749 ) );
+    private static readonly MenuItem playLevelsItem = new MenuItem( StringTable.Get( 286209735 ) );
+    private static readonly MenuItem featuredItem = new MenuItem( StringTable.Get( 286209749 ) );
 
     public static double introDuration = 4.89;
 
-    private static readonly string titleLabel = StringTable.akd( 286209700 );
+    private static readonly string titleLabel = StringTable.Get( 286209700 );
     private static readonly Microsoft.Xna.Framework.Vector3 titlePosition = new Microsoft.Xna.Framework.Vector3( -13.75f, -7.8f, -2.5f );
-    private static readonly string creditLabel = StringTable.akd( 286209725 );
+    private static readonly string creditLabel = StringTable.Get( 286209725 );
     private static readonly Microsoft.Xna.Framework.Vector3 creditPosition = new Microsoft.Xna.Framework.Vector3( -4.3f, -.5f, -20f );
     private TextBillboard titleText;
     private TextBillboard creditText;
@@ -172,33 +172,33 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     private bool carouselOpen = false;
     private static CarouselMenu carousel;
     private static readonly string[] tutorialTexts = new string[] {
-        StringTable.akd( 286209678 ),
-        StringTable.akd( 286209589 ),
-        StringTable.akd( 286209554 ),
-        StringTable.akd( 286209843 ),
-        StringTable.akd( 286206057 ),
-        StringTable.akd( 286206348 ),
-        StringTable.akd( 286206573 ),
-        StringTable.akd( 286206585 ),
-        StringTable.akd( 286206495 ),
-        StringTable.akd( 286206966 ),
-        StringTable.akd( 286206768 ),
-        StringTable.akd( 286207027 ),
-        StringTable.akd( 286207320 ),
-        StringTable.akd( 286207585 )
+        StringTable.Get( 286209678 ),
+        StringTable.Get( 286209589 ),
+        StringTable.Get( 286209554 ),
+        StringTable.Get( 286209843 ),
+        StringTable.Get( 286206057 ),
+        StringTable.Get( 286206348 ),
+        StringTable.Get( 286206573 ),
+        StringTable.Get( 286206585 ),
+        StringTable.Get( 286206495 ),
+        StringTable.Get( 286206966 ),
+        StringTable.Get( 286206768 ),
+        StringTable.Get( 286207027 ),
+        StringTable.Get( 286207320 ),
+        StringTable.Get( 286207585 )
     };
 
     private readonly MenuItem[] introItems = new MenuItem[] {
-        new MenuItem( StringTable.akd( 286208920 ) ),
-        new MenuItem( StringTable.akd( 286209165 ) ),
+        new MenuItem( StringTable.Get( 286208920 ) ),
+        new MenuItem( StringTable.Get( 286209165 ) ),
         playLevelsItem
     };
     private readonly MenuItem[] levelItems = new MenuItem[] {
-        new MenuItem( StringTable.akd( 286209403 ) ),
-        new MenuItem( StringTable.akd( 286209348 ) ),
-        new MenuItem( StringTable.akd( 286209367 ) ),
+        new MenuItem( StringTable.Get( 286209403 ) ),
+        new MenuItem( StringTable.Get( 286209348 ) ),
+        new MenuItem( StringTable.Get( 286209367 ) ),
         featuredItem,
-        new MenuItem( StringTable.akd( 286209320 ) )
+        new MenuItem( StringTable.Get( 286209320 ) )
     };
     /// <summary>
     /// This stays 0 while more than 8.1 s remain, then rises linearly to 1. For example, 4.05 s
@@ -249,8 +249,8 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
 
         for (int i = 0; i < tutorialLines.Length; i++ ) {
             // The first line always uses g2. Other lines pick their font from their leading text.
-            var font = i < 1 || tutorialTexts[i].StartsWith(StringTable.akd(286209333)) ? g2
-                : tutorialTexts[i].StartsWith(StringTable.akd(286209287)) || tutorialTexts[i].StartsWith(StringTable.akd(286209301)) ? g3 : g4;
+            var font = i < 1 || tutorialTexts[i].StartsWith(StringTable.Get(286209333)) ? g2
+                : tutorialTexts[i].StartsWith(StringTable.Get(286209287)) || tutorialTexts[i].StartsWith(StringTable.Get(286209301)) ? g3 : g4;
             var size = font.MeasureString( tutorialTexts[i] );
 
             tutorialLines[i] = new TextBillboard( game.GraphicsDevice,
@@ -268,10 +268,10 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             if ( i == 0 )
                 continue;
 
-            pes[i - 1] = new TextureSet( game.Content, TextureSet.Labels[i][0], StringTable.akd( 286209761 ) + TextureSet.Labels[i][1], TextureSet.Labels[i][2], TextureSet.Labels[i][3] );
+            pes[i - 1] = new TextureSet( game.Content, TextureSet.Labels[i][0], StringTable.Get( 286209761 ) + TextureSet.Labels[i][1], TextureSet.Labels[i][2], TextureSet.Labels[i][3] );
         }
 
-        carousel = new CarouselMenu( game, null, pes, g1, game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.akd( 286209770 ) ) );
+        carousel = new CarouselMenu( game, null, pes, g1, game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.Get( 286209770 ) ) );
         carousel.ScreenSize = new Microsoft.Xna.Framework.Point( 1920, 1080 );
         carousel.ScreenshotLabelY = 950;
         carousel.CounterScale = .5f;
@@ -338,8 +338,8 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     }
 
     public override void LoadContent() {
-        logoBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.akd(286207496)));
-        upsellBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.akd(286207518)));
+        logoBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207496)));
+        upsellBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207518)));
 
         titleText.Redraw( false );
         creditText.Redraw( false );
@@ -364,35 +364,35 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         }
 
         var item = io()[clickIndex].ih();
-        if (item == StringTable.akd(286208920)) {
+        if (item == StringTable.Get(286208920)) {
             // A load already in progress is not started a second time.
-            if ( GameHost.GetOverlay().all() == LoadState.Loaded) // already part way through
+            if ( GameHost.GetOverlay().GetScreenState() == ScreenState.Active) // already part way through
                 return;
 
             alm().ade(GameHost.GetOverlay(), clickPlayer);
-        } else if (item == StringTable.akd(286209749)) {
+        } else if (item == StringTable.Get(286209749)) {
             carouselOpen = carousel.Visible = carousel.Enabled = true;
             alm().Game.Components.Add( carousel );
-        } else if (item == StringTable.akd(286209165)) {
-            if (MainMenuScreen.Instance.all() == LoadState.Loaded) // already part way through
+        } else if (item == StringTable.Get(286209165)) {
+            if (MainMenuScreen.Instance.GetScreenState() == ScreenState.Active) // already part way through
                 return;
 
             MainMenuScreen.Instance.SetOptionalEntryVisible(true);
             alm().ade(MainMenuScreen.Instance, clickPlayer);
-        } else if (item == StringTable.akd(286209320)) {
+        } else if (item == StringTable.Get(286209320)) {
             alr();
-        } else if (item == StringTable.akd(286207980)) {
+        } else if (item == StringTable.Get(286207980)) {
             alm().ade(new TrialPurchaseScreen(alm()), clickPlayer);
-        } else if (item == StringTable.akd(286209735)) { // play all levels
+        } else if (item == StringTable.Get(286209735)) { // play all levels
             GameHost.GetCoinSound().Play();
             showIntro = false;
             io( 0 );
             GameHost.ExtendCooldown();
-        } else if (item == StringTable.akd(286209403)) {
+        } else if (item == StringTable.Get(286209403)) {
             OnConfirm( clickPlayer );
-        } else if (item == StringTable.akd(286209367)) {
+        } else if (item == StringTable.Get(286209367)) {
             alm().ade(new MenuScreen(alm(), clickPlayer, -1, null), clickPlayer);
-        } else if (item == StringTable.akd(286209348)) {
+        } else if (item == StringTable.Get(286209348)) {
             alm().ade(new SubScreen(this), clickPlayer);
         }
 
@@ -669,7 +669,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         titleText.eu( pos );
     }
 
-    private sealed class SubScreen : IScreen {
+    private sealed class SubScreen : GameScreen {
         private readonly MainMenuScreen4 owner;
         private bool isOpen = true;
 

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 /// <summary>
 /// Represents all of the user input of a single frame.
 /// </summary>
-public sealed class InputState2
+public sealed class InputState
 {
     /// <summary>
     /// Input stream of the keyboard of each player.
@@ -49,7 +49,7 @@ public sealed class InputState2
     /// <summary>
     /// Creates a new input object.
     /// </summary>
-    public InputState2()
+    public InputState()
     {
         // Slot i holds PlayerIndex i, so every per-player array is sized for exactly four players,
         // One through Four.

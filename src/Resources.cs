@@ -1,0 +1,6 @@
+/// <summary>
+/// SKELETON (contract): file names, prefixes, separators and messages.
+/// </summary>
+internal static class Resources
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// SKELETON (contract): base of SaveData.
+/// </summary>
+public abstract class SlotTable
+{
+}
