@@ -2,23 +2,119 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 /// <summary>
-/// SKELETON (contract): a textured quad in the scene.
+/// A textured quad in the scene. Its textured side faces along the normal.
 /// </summary>
 internal partial class Billboard
 {
-	internal void SetPosition(Vector3 value) { throw null; }
-	internal Vector3 GetPosition() { throw null; }
-	internal void SetSize(float width, float height) { throw null; }
-	internal Vector2 GetSize() { throw null; }
-	internal void SetNormal(Vector3 value) { throw null; }
-	internal Vector3 GetNormal() { throw null; }
-	internal void SetTexture(Texture2D value) { throw null; }
-	internal Texture2D GetTexture() { throw null; }
-	internal void SetAlpha(float value) { throw null; }
-	internal float GetAlpha() { throw null; }
-	internal void SetRotated(bool value) { throw null; }
-	internal bool NeedsRebuild() { throw null; }
-	internal void Rebuild() { throw null; }
-	internal void Draw(ref Matrix view, ref Matrix projection) { throw null; }
-	public virtual void Draw(ref Matrix view, ref Matrix projection, GraphicsDevice device) { throw null; }
+	internal void SetPosition(Vector3 value)
+	{
+		position = value;
+		isDirty = true;
+	}
+
+	internal Vector3 GetPosition()
+	{
+		return position;
+	}
+
+	internal void SetSize(float width, float height)
+	{
+		size = new Vector2(width, height);
+		isDirty = true;
+	}
+
+	internal Vector2 GetSize()
+	{
+		return size;
+	}
+
+	internal void SetNormal(Vector3 value)
+	{
+		normal = value;
+		isDirty = true;
+	}
+
+	internal Vector3 GetNormal()
+	{
+		return normal;
+	}
+
+	internal void SetTexture(Texture2D value)
+	{
+		texture = value;
+	}
+
+	internal Texture2D GetTexture()
+	{
+		return texture;
+	}
+
+	internal void SetAlpha(float value)
+	{
+		alpha = value;
+	}
+
+	internal float GetAlpha()
+	{
+		return alpha;
+	}
+
+	internal void SetRotated(bool value)
+	{
+		isRotated = value;
+		isDirty = true;
+	}
+
+	internal bool NeedsRebuild()
+	{
+		return isDirty;
+	}
+
+	/// <summary>
+	/// Scales the unit quad to the size (a rotated quad first turns a quarter in its plane), turns
+	/// it so its textured side faces along the normal, image upright, and moves it to the position.
+	/// A flat quad stays at the origin: drawing moves it there facing Anchor.
+	/// </summary>
+	internal void Rebuild()
+	{
+		Transform = (isRotated ? Matrix.CreateRotationZ(MathHelper.PiOver2) : Matrix.Identity) *
+			Matrix.CreateScale(size.X, size.Y, 1f) *
+			Matrix.CreateWorld(IsFlat ? Vector3.Zero : position, normal, Vector3.Down);
+		isDirty = false;
+	}
+
+	internal void Draw(ref Matrix view, ref Matrix projection)
+	{
+		if (texture != null)
+		{
+			Draw(ref view, ref projection, texture.GraphicsDevice);
+		}
+	}
+
+	/// <summary>
+	/// Draws the quad with the shared BasicEffect. Only a visible billboard applies its alpha.
+	/// </summary>
+	public virtual void Draw(ref Matrix view, ref Matrix projection, GraphicsDevice device)
+	{
+		if (NeedsRebuild())
+		{
+			Rebuild();
+		}
+		if (texture == null)
+		{
+			return;
+		}
+		if (effect == null)
+		{
+			effect = new BasicEffect(device);
+			effect.TextureEnabled = true;
+		}
+		effect.World = IsFlat ? Transform * Matrix.CreateBillboard(position, Anchor, Vector3.UnitY, null) : Transform;
+		effect.View = view;
+		effect.Projection = projection;
+		effect.Texture = texture;
+		effect.Alpha = IsVisible ? alpha : 1f;
+		effect.CurrentTechnique.Passes[0].Apply();
+		device.DrawUserPrimitives(PrimitiveType.TriangleStrip, vertices, 0, 2);
+	}
 }

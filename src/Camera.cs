@@ -1,16 +1,80 @@
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// SKELETON (contract). GetView's flag is GameHost.IsDebugEnabled(): which of the two render
-/// passes (eyes) runs.
+/// position and target hold where the current move ends, startPosition and startTarget where it
+/// began; transition runs from 0 to 1 over transitionDuration. GetView's flag is
+/// GameHost.IsDebugEnabled(): which of the two render passes (eyes) runs.
 /// </summary>
 internal sealed partial class Camera
 {
-	internal void Update(GameTime gameTime) { throw null; }
-	internal void GetView(bool firstEye, out Matrix view) { throw null; }
-	internal Matrix GetView(bool firstEye) { throw null; }
-	internal Vector3 GetPosition() { throw null; }
-	internal float GetFitDistance(float width, float height) { throw null; }
-	internal void LookAt(Vector3 newPosition, Vector3 newTarget) { throw null; }
-	internal float GetTransitionProgress() { throw null; }
+	/// <summary>
+	/// Half the distance between the two eyes.
+	/// </summary>
+	private const float eyeOffset = 0.1f;
+
+	internal void Update(GameTime gameTime)
+	{
+		transition = (float) System.Math.Min(1.0, transition + gameTime.ElapsedGameTime.TotalSeconds / transitionDuration.TotalSeconds);
+	}
+
+	/// <summary>
+	/// The first eye sits to the left of the camera, the second to its right; both look at the
+	/// target.
+	/// </summary>
+	internal void GetView(bool firstEye, out Matrix view)
+	{
+		Vector3 eye = GetPosition();
+		Vector3 focus = Vector3.Lerp(startTarget, target, GetEase());
+		Vector3 right = Vector3.Normalize(Vector3.Cross(focus - eye, up));
+		view = Matrix.CreateLookAt(eye + right * (firstEye ? -eyeOffset : eyeOffset), focus, up);
+	}
+
+	internal Matrix GetView(bool firstEye)
+	{
+		Matrix view;
+		GetView(firstEye, out view);
+		return view;
+	}
+
+	internal Vector3 GetPosition()
+	{
+		return Vector3.Lerp(startPosition, position, GetEase());
+	}
+
+	/// <summary>
+	/// The camera Z at which a width × height area at Z = 0 just fits the field of view.
+	/// </summary>
+	internal float GetFitDistance(float width, float height)
+	{
+		return -System.Math.Max(height / 2f, width / 2f / aspectRatio) / halfFovTangent;
+	}
+
+	/// <summary>
+	/// Starts a move from where the camera is now. Asking again for the same end changes nothing.
+	/// </summary>
+	internal void LookAt(Vector3 newPosition, Vector3 newTarget)
+	{
+		if (newPosition == position && newTarget == target)
+		{
+			return;
+		}
+		startPosition = GetPosition();
+		startTarget = Vector3.Lerp(startTarget, target, GetEase());
+		position = newPosition;
+		target = newTarget;
+		transition = 0f;
+	}
+
+	internal float GetTransitionProgress()
+	{
+		return transition;
+	}
+
+	/// <summary>
+	/// Eases out: fast at first, slowing to a stop.
+	/// </summary>
+	private float GetEase()
+	{
+		return 1f - (1f - transition) * (1f - transition);
+	}
 }

@@ -85,9 +85,9 @@ public sealed class CarouselMenu : DrawableGameComponent
 			itemHeights[i] = ItemCollapsedHeight;
 		}
 
-		ItemTint.ajt(true);
-		DetailTint.ajt(true);
-		DetailTint.ajt(0.9f);
+		ItemTint.FixedDimensions = true;
+		DetailTint.FixedDimensions = true;
+		DetailTint.SpriteScale = 0.9f;
 		input.Update();
 	}
 
@@ -129,28 +129,28 @@ public sealed class CarouselMenu : DrawableGameComponent
 	/// </summary>
 	public Color GetItemTint()
 	{
-		return ItemTint.apa();
+		return ItemTint.Color;
 	}
 	/// <summary>
 	/// Item text color.
 	/// </summary>
 	public void SetItemTint(Color color)
 	{
-		ItemTint.ajt(color);
+		ItemTint.Color = color;
 	}
 	/// <summary>
 	/// Description text color.
 	/// </summary>
 	public Color GetDetailTint()
 	{
-		return DetailTint.apa();
+		return DetailTint.Color;
 	}
 	/// <summary>
 	/// Description text color.
 	/// </summary>
 	public void SetDetailTint(Color color)
 	{
-		DetailTint.ajt(color);
+		DetailTint.Color = color;
 	}
 	
 	/// <summary>

@@ -1,8 +1,10 @@
 /// <summary>
-/// SKELETON (contract).
+/// Shared string constants.
 /// </summary>
 internal static class Constants
 {
-    public const string LABEL_VALUE_SEP = null;
-    public const string GAMERSCORE_REQUEST_KEY = null;
+    /// <summary>
+    /// Friend filter used when the high score message names none.
+    /// </summary>
+    public const string GAMERSCORE_REQUEST_KEY = "";
 }

@@ -29,12 +29,12 @@ internal sealed class CubeMesh
     // Instance property getter
     public Texture2D GetTexture()
     {
-        return this.backFace.akw();
+        return this.backFace.GetTexture();
     }
 
     public float GetAlpha()
     {
-        return this.backFace.akx();
+        return this.backFace.GetAlpha();
     }
 
     // Instance property setter
@@ -49,29 +49,29 @@ internal sealed class CubeMesh
         // Moves the centre by half an edge in X and Y, so the position given is the box's
         // lower-left corner. Z is not shifted.
         center += 0.5f * new Vector3(this.size, this.size, 0.0f);
-        this.backFace.eu(center + Vector3.UnitZ * -this.size / 2.0f);
-        this.bottomFace.eu(center + Vector3.UnitY * -this.size / 2.0f);
-        this.topFace.eu(center + Vector3.UnitY * this.size / 2.0f);
-        this.leftFace.eu(center + Vector3.UnitX * -this.size / 2.0f);
-        this.rightFace.eu(center + Vector3.UnitX * this.size / 2.0f);
+        this.backFace.SetPosition(center + Vector3.UnitZ * -this.size / 2.0f);
+        this.bottomFace.SetPosition(center + Vector3.UnitY * -this.size / 2.0f);
+        this.topFace.SetPosition(center + Vector3.UnitY * this.size / 2.0f);
+        this.leftFace.SetPosition(center + Vector3.UnitX * -this.size / 2.0f);
+        this.rightFace.SetPosition(center + Vector3.UnitX * this.size / 2.0f);
     }
 
     public void SetTexture(Texture2D texture)
     {
-        this.backFace.es(texture);
-        this.bottomFace.es(texture);
-        this.topFace.es(texture);
-        this.leftFace.es(texture);
-        this.rightFace.es(texture);
+        this.backFace.SetTexture(texture);
+        this.bottomFace.SetTexture(texture);
+        this.topFace.SetTexture(texture);
+        this.leftFace.SetTexture(texture);
+        this.rightFace.SetTexture(texture);
     }
 
     public void SetSize(float value)
     {
-        this.rightFace.es(value);
-        this.leftFace.es(value);
-        this.topFace.es(value);
-        this.bottomFace.es(value);
-        this.backFace.es(value);
+        this.rightFace.SetAlpha(value);
+        this.leftFace.SetAlpha(value);
+        this.topFace.SetAlpha(value);
+        this.bottomFace.SetAlpha(value);
+        this.backFace.SetAlpha(value);
     }
 
     // Instance methods
@@ -87,20 +87,20 @@ internal sealed class CubeMesh
 
         if (drawSides)
         {
-            // A face flagged as hidden is still drawn when the value es() returns is on its
+            // A face flagged as hidden is still drawn when its GetPosition() is on its
             // outward side of zero.
-            if((hiddenSides & 1) == 0 || this.leftFace.es().X >= 0.0f)
-                this.leftFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
-            if ((hiddenSides & 2) == 0 || this.rightFace.es().X <= 0.0f)
-                this.rightFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if((hiddenSides & 1) == 0 || this.leftFace.GetPosition().X >= 0.0f)
+                this.leftFace.Draw(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if ((hiddenSides & 2) == 0 || this.rightFace.GetPosition().X <= 0.0f)
+                this.rightFace.Draw(ref view, ref projection, this.GetTexture().GraphicsDevice);
 
-            if ((hiddenSides & 4) == 0 || this.bottomFace.es().Y >= 0.0f)
-                this.bottomFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
-            if ((hiddenSides & 8) == 0 || this.topFace.es().Y <= 0.0f)
-                this.topFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if ((hiddenSides & 4) == 0 || this.bottomFace.GetPosition().Y >= 0.0f)
+                this.bottomFace.Draw(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            if ((hiddenSides & 8) == 0 || this.topFace.GetPosition().Y <= 0.0f)
+                this.topFace.Draw(ref view, ref projection, this.GetTexture().GraphicsDevice);
         }
 
         if (drawBack)
-            this.backFace.__n2ac1147808ca5fc73d893bfd(ref view, ref projection, this.GetTexture().GraphicsDevice);
+            this.backFace.Draw(ref view, ref projection, this.GetTexture().GraphicsDevice);
     }
 }

@@ -1,12 +1,31 @@
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// SKELETON (contract): a particle that travels from one point to another over its life.
+/// A particle that travels from one point to another over its life. Interval is its age, elapsed
+/// its life span.
 /// </summary>
 internal partial class Entity
 {
-	internal void SetLife(Vector3 from, Vector3 to, System.TimeSpan life) { throw null; }
-	internal bool IsAlive() { throw null; }
-	internal Vector3 GetPosition() { throw null; }
-	internal float GetProgress() { throw null; }
+	internal void SetLife(Vector3 from, Vector3 to, System.TimeSpan life)
+	{
+		Position = from;
+		Velocity = (to - from) / (float) life.TotalSeconds;
+		elapsed = life;
+		Interval = System.TimeSpan.Zero;
+	}
+
+	internal bool IsAlive()
+	{
+		return Interval < elapsed;
+	}
+
+	internal Vector3 GetPosition()
+	{
+		return Position + Velocity * (float) Interval.TotalSeconds;
+	}
+
+	internal float GetProgress()
+	{
+		return (float) System.Math.Min(1.0, Interval.TotalSeconds / elapsed.TotalSeconds);
+	}
 }

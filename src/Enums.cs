@@ -1,5 +1,5 @@
 /// <summary>
-/// SKELETON (contract): teams of balls, panels and paddles; numbered from 0, one palette entry
+/// Teams of balls, panels and paddles; numbered from 0, one palette entry
 /// and texture set each.
 /// </summary>
 internal enum Expression
@@ -10,7 +10,7 @@ internal enum Expression
 }
 
 /// <summary>
-/// SKELETON (contract): panel cells, contiguous from 1.
+/// Panel cells, contiguous from 1.
 /// </summary>
 internal enum Cell
 {
@@ -25,7 +25,7 @@ internal enum Cell
 }
 
 /// <summary>
-/// SKELETON (contract): the kind of a level, indexing ScoreEntry's three slot tables.
+/// The kind of a level, indexing ScoreEntry's three slot tables.
 /// </summary>
 internal enum ButtonCode
 {
@@ -36,7 +36,7 @@ internal enum ButtonCode
 }
 
 /// <summary>
-/// SKELETON (contract): the 3D mode chosen in the options; MainMenuScreen casts the mode index to it.
+/// The 3D mode chosen in the options; MainMenuScreen casts the mode index to it.
 /// </summary>
 internal enum Difficulty
 {

@@ -356,6 +356,7 @@ sealed class GameHost : Game
             Components.Add(new FrameTimer(this, TargetElapsedTime));
         }
 
+        Components.Add(new TileBackdrop(this));
         Components.Add(new SpinningModel(this));
         PlayScene stage = new PlayScene(this);
         setEngine(stage);
@@ -379,7 +380,9 @@ sealed class GameHost : Game
         //Create a nice and big window for the game to run in on Windows machines
         try
         {
-            mgmt.PreferMultiSampling = true;
+            // MonoGame's OpenGL device cannot be created with multisampling on Mesa's software
+            // renderer (Xvfb), where XNA would fall back, so multisampling stays off.
+            mgmt.PreferMultiSampling = false;
             InputState.Enabled = false;
 
             mgmt.PreferredBackBufferWidth = renderWidth = 1920;
@@ -486,15 +489,16 @@ sealed class GameHost : Game
             }
         }
 
-        //create both render targets
+        //create both render targets (a sample count of 1 was no multisampling in XNA; MonoGame
+        //wants 0 for that)
         var viewport = GraphicsDevice.Viewport;
         Camera.Current = new Camera(viewport.AspectRatio);
         // Both fields refer to the same target, which is 1080 pixels high with its width set by
         // the viewport aspect ratio. A 16:9 viewport gives 1920 by 1080.
         renderTarget1 = renderTarget2 = new RenderTarget2D(GraphicsDevice, (int)(GraphicsDevice.Viewport.AspectRatio * 1080), 1080, false,
-            SurfaceFormat.Color, DepthFormat.Depth24, 1, RenderTargetUsage.DiscardContents);
+            SurfaceFormat.Color, DepthFormat.Depth24, 0, RenderTargetUsage.DiscardContents);
         blurTarget1 = new RenderTarget2D(GraphicsDevice, renderTarget2.Width, renderTarget2.Height, false, SurfaceFormat.Color, DepthFormat.Depth24,
-            1, RenderTargetUsage.DiscardContents);
+            0, RenderTargetUsage.DiscardContents);
 
         sprites = new SpriteBatch(GraphicsDevice);
 

@@ -23,12 +23,12 @@ internal sealed class GameplayScreen : GameScreen
     {
         this.entry = scoreEntry;
         this.entry.Stage.Reset();
-        GameHost.GetStage().hl(scoreEntry);
-        GameHost.GetStage().gj = true;
+        GameHost.GetStage().ChangeLevel(scoreEntry);
+        GameHost.GetStage().IsStarted = true;
         cameraPosition = Vector3.Zero;
 
         GameHost.GetHitSound().Play();
-        this.hz(TimeSpan.FromMilliseconds(600.0));
+        this.SetTransitionOffTime(TimeSpan.FromMilliseconds(600.0));
     }
 
     private static readonly Vector3 cameraTarget = Vector3.UnitZ * 0.75f;
@@ -41,40 +41,40 @@ internal sealed class GameplayScreen : GameScreen
 
     public override void LoadContent()
     {
-        this.whiteTexture = new Texture2D(alm().GraphicsDevice, 1, 1);
+        this.whiteTexture = new Texture2D(GetScreenManager().GraphicsDevice, 1, 1);
         this.whiteTexture.SetData<Color>(new Color[] { Color.White });
-        this.redTexture = new Texture2D(this.alm().GraphicsDevice, 1, 1);
+        this.redTexture = new Texture2D(this.GetScreenManager().GraphicsDevice, 1, 1);
         this.redTexture.SetData<Color>(new Color[] { Color.Lerp(Color.White, Color.Red, 0.3f) });
-        this.blueTexture = new Texture2D(this.alm().GraphicsDevice, 1, 1);
+        this.blueTexture = new Texture2D(this.GetScreenManager().GraphicsDevice, 1, 1);
         this.blueTexture.SetData<Color>(new Color[] { Color.Lerp(Color.White, Color.Blue, 0.3f) });
-        this.pauseMenu = new MainMenuScreen2(this.alm().any());
+        this.pauseMenu = new MainMenuScreen2(this.GetScreenManager().GetFont());
         base.LoadContent();
     }
 
     public override void HandleInput(InputState input)
     {
         // Input is ignored while the transition value is above zero.
-        if (this.alk() > 0.0f)
+        if (this.GetTransitionPosition() > 0.0f)
             return;
 
-        var player = this.aln().Value;
+        var player = this.GetControllingPlayer().Value;
         Selector selected;
         if (this.Table().GetBallsRemaining() > 0 && !this.Table().IsComplete())
         {
             selected = null;
             // The confirm check excludes Start, so Start opens the pause menu instead of launching
             // the first flipper.
-            if (input.abl((PlayerIndex?)player, out player) && !input.abl(Buttons.Start, (PlayerIndex?)player, out player))
+            if (input.IsConfirmPressed((PlayerIndex?)player, out player) && !input.IsButtonPressed(Buttons.Start, (PlayerIndex?)player, out player))
             {
                 selected = Table().Flippers[0];
             }
-            else if (input.abl(Buttons.RightTrigger, (PlayerIndex?)player, out player))
+            else if (input.IsButtonPressed(Buttons.RightTrigger, (PlayerIndex?)player, out player))
             {
                 foreach (Selector flipper in Table().Flippers)
                     if (flipper.isLeftSide && !flipper.isRightSide)
                         selected = flipper;
             }
-            else if (input.abl(Buttons.LeftTrigger, (PlayerIndex?)player, out player))
+            else if (input.IsButtonPressed(Buttons.LeftTrigger, (PlayerIndex?)player, out player))
             {
                 foreach (Selector flipper in Table().Flippers)
                     if (flipper.isLeftSide && flipper.isRightSide)
@@ -85,29 +85,29 @@ internal sealed class GameplayScreen : GameScreen
             {
                 GameHost.GetJumpSound().Play();
                 Table().LaunchBall(selected);
-                Bootstrapper.aao(player, 0.8f, 0.25f);
+                Bootstrapper.Rumble(player, 0.8f, 0.25f);
             }
         }
 
         // A gamepad that disconnects also opens the pause menu, and it opens only when the menu's
-        // state is not sg.
-        if (!input.abf[(int)player].IsConnected || input.abm((PlayerIndex?)player, out player) || input.abl(Buttons.Start, (PlayerIndex?)player, out player))
+        // state is not Active.
+        if ((input.ConnectedPads[(int)player] && !input.GamePadStates[(int)player].IsConnected) || input.IsCancelPressed((PlayerIndex?)player, out player) || input.IsButtonPressed(Buttons.Start, (PlayerIndex?)player, out player))
         {
             if (pauseMenu.GetScreenState() != ScreenState.Active)
             {
                 GameHost.GetCoinSound().Play();
-                alm().ade(pauseMenu, player);
-                Bootstrapper.aao(player);
+                GetScreenManager().AddScreen(pauseMenu, player);
+                Bootstrapper.Rumble(player);
             }
         }
 
-        GamePadState pad = input.abf[(int)aln().Value];
+        GamePadState pad = input.GamePadStates[(int)GetControllingPlayer().Value];
         // Both sticks are mirrored on X before use; the first player's call passes true and the
         // second player's passes false.
-        Table().MoveFlippers(MirrorX(pad.ThumbSticks.Left), MirrorX(pad.ThumbSticks.Right), true);
+        Table().MoveFlippers(MirrorX(pad.ThumbSticks.Left) + ReadWasdKeys(input.KeyboardStates[(int)player]), MirrorX(pad.ThumbSticks.Right) + ReadArrowKeys(input.KeyboardStates[(int)player]), true);
         if (secondPlayer.HasValue)
         {
-            pad = input.abf[(int)secondPlayer.Value];
+            pad = input.GamePadStates[(int)secondPlayer.Value];
             this.Table().MoveFlippers(MirrorX(pad.ThumbSticks.Left), MirrorX(pad.ThumbSticks.Right), false);
         }
 
@@ -142,14 +142,14 @@ internal sealed class GameplayScreen : GameScreen
 
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        if (!otherScreenHasFocus && !this.alq())
+        if (!otherScreenHasFocus && !this.IsExiting())
         {
             // The camera distance is worked out once, on the first focused frame, from the board
             // size plus the flipper margins. A zero vector stands for "not yet set".
             if (cameraPosition == Vector3.Zero)
-                cameraPosition = new Vector3(0.0f, 0.0f, Camera.Current.fr(Table().BoardWidth + Table().Flippers[0].scale * 2.0f, Table().BoardHeight + Table().Flippers[0].scale * 1.5f));
+                cameraPosition = new Vector3(0.0f, 0.0f, Camera.Current.GetFitDistance(Table().BoardWidth + Table().Flippers[0].scale * 2.0f, Table().BoardHeight + Table().Flippers[0].scale * 1.5f));
 
-            Camera.Current.fs(cameraPosition, cameraTarget);
+            Camera.Current.LookAt(cameraPosition, cameraTarget);
 
             GameHost.presenceValue = 1 + entry.Rank;
             GameHost.presenceMode = this.secondPlayer.HasValue ? GamerPresenceMode.CoOpLevel : GamerPresenceMode.Level;
@@ -162,25 +162,25 @@ internal sealed class GameplayScreen : GameScreen
                 // Volume rises as the ball gets nearer in Z: 1.0 at depth 0 and 0.6 at full
                 // BoardDepth. Pan maps X from 0..width onto -0.5..0.5 and is scaled by that
                 // volume.
-                volume = Math.Min(1.0f, 0.6f + 0.4f * (1.0f - tableEvent.Ball.ds.Z / this.Table().BoardDepth));
-                pan = (tableEvent.Ball.ds.X / this.Table().BoardWidth - 0.5f) * volume;
+                volume = Math.Min(1.0f, 0.6f + 0.4f * (1.0f - tableEvent.Ball.Position.Z / this.Table().BoardDepth));
+                pan = (tableEvent.Ball.Position.X / this.Table().BoardWidth - 0.5f) * volume;
 
-                if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.tz)
+                if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.Flipper)
                 {
                     this.Rumble(tableEvent.IsNew, tableEvent.IsPending, (int)tableEvent.Hits);
                     GameHost.PlayToggleSound(true, volume, 0.0f, pan);
                 }
-                else if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.ty)
+                else if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.Panel)
                 {
                     GameHost.PlayToggleSound(false, volume, -0.5f, pan);
                 }
-                else if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.tx)
+                else if (tableEvent.Kind == PinballTable.TableEvent.ImpactKind.Wall)
                 {
-                    // Pitch follows ball speed du and is capped at 1.0 once du reaches 5.
-                    GameHost.PlayToggleSound(false, volume, Math.Min(1.0f, tableEvent.Ball.du / 5.0f), pan);
+                    // Pitch follows ball speed and is capped at 1.0 once it reaches 5.
+                    GameHost.PlayToggleSound(false, volume, Math.Min(1.0f, tableEvent.Ball.GetSpeed() / 5.0f), pan);
                 }
 
-                GameHost.GetStage().hk(tableEvent);
+                GameHost.GetStage().HandleTableEvent(tableEvent);
             }
         }
 
@@ -199,7 +199,7 @@ internal sealed class GameplayScreen : GameScreen
         float intensity = Math.Min(1.0f, hits / 5.0f);
         // Rumble goes to the second player only if the event is not new and a second player is
         // present.
-        var player = firstPlayer || !secondPlayer.HasValue ? aln().Value : secondPlayer.Value;
+        var player = firstPlayer || !secondPlayer.HasValue ? GetControllingPlayer().Value : secondPlayer.Value;
         float leftMotor = 0.1f;
         float rightMotor = 0.1f;
 
@@ -208,16 +208,16 @@ internal sealed class GameplayScreen : GameScreen
         else
             rightMotor = 0.32f + 0.33f * intensity;
 
-        float duration = (float)(Bootstrapper.aaj.TotalMilliseconds + Bootstrapper.aaj.TotalMilliseconds * intensity);
-        Bootstrapper.aao(player, TimeSpan.FromMilliseconds(duration), leftMotor, rightMotor);
+        float duration = (float)(Bootstrapper.RumbleDuration.TotalMilliseconds + Bootstrapper.RumbleDuration.TotalMilliseconds * intensity);
+        Bootstrapper.Rumble(player, TimeSpan.FromMilliseconds(duration), leftMotor, rightMotor);
     }
 
     private void Finish(bool showResults)
     {
-        GameHost.GetStage().gj = false;
+        GameHost.GetStage().IsStarted = false;
         // Quitting from the pause menu skips the results screen; every other finish shows it.
         if (showResults)
-            alm().ade(new MainMenuScreen3(this.entry, aln().GetValueOrDefault(), secondPlayer, alm()), aln());
-        alr();
+            GetScreenManager().AddScreen(new MainMenuScreen3(this.entry, GetControllingPlayer().GetValueOrDefault(), secondPlayer, GetScreenManager()), GetControllingPlayer());
+        ExitScreen();
     }
 }

@@ -1,11 +1,65 @@
+using System;
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// SKELETON (contract): one panel layer of a level.
+/// One panel layer of a level, in the plane z = Depth; cell (x, y) spans [x, x+1] x [y, y+1].
 /// </summary>
 internal sealed partial class Grid
 {
-	internal void Set(string text) { throw null; }
-	internal bool IsCleared() { throw null; }
-	internal bool IsCollidable(Piece ball, out Point cell, out Vector3 normal) { throw null; }
+	/// <summary>
+	/// Reads the panel text: one line per row (the first line is row 0), one digit per cell, the
+	/// digit being the Cell value (0 = Empty). Blank lines and surrounding whitespace are skipped.
+	/// </summary>
+	internal void Set(string text)
+	{
+		int y = 0;
+		foreach (string line in text.Split('\n'))
+		{
+			string row = line.Trim();
+			if (row.Length < 1)
+			{
+				continue;
+			}
+			for (int x = 0; x < width; x++)
+			{
+				Cells[x, y] = (Cell)(row[x] - '0');
+			}
+			y++;
+		}
+	}
+
+	internal bool IsCleared()
+	{
+		foreach (Cell cell in Cells)
+		{
+			if (cell != Cell.Empty)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// True when the ball's front reaches this layer's plane from its centre's side and the cell
+	/// under the ball's centre is not empty; the normal faces against the travel.
+	/// </summary>
+	internal bool IsCollidable(Piece ball, out Point cell, out Vector3 normal)
+	{
+		cell = noPoint;
+		normal = Vector3.Zero;
+		float z = ball.GetVelocity().Z;
+		if (z > 0f ? ball.Position.Z >= Depth || ball.Position.Z + ball.Size < Depth : z >= 0f || ball.Position.Z <= Depth || ball.Position.Z - ball.Size > Depth)
+		{
+			return false;
+		}
+		int x = (int)Math.Floor(ball.Position.X), y = (int)Math.Floor(ball.Position.Y);
+		if (x < 0 || y < 0 || x >= width || y >= height || Cells[x, y] == Cell.Empty)
+		{
+			return false;
+		}
+		cell = new Point(x, y);
+		normal = z > 0f ? -Vector3.UnitZ : Vector3.UnitZ;
+		return true;
+	}
 }

@@ -47,6 +47,11 @@ public sealed class InputState
     public readonly List<GestureSample> Gestures = new List<GestureSample>();
 
     /// <summary>
+    /// Input switch that the game sets at start-up.
+    /// </summary>
+    public static bool Enabled;
+
+    /// <summary>
     /// Creates a new input object.
     /// </summary>
     public InputState()

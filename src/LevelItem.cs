@@ -49,7 +49,7 @@ internal sealed class LevelItem : MenuItem
         // Pads numbers below 10 with a leading zero, e.g. 7 gives "07".
         this.numberText = (this.number < 10 ? "0" : string.Empty) + this.number;
         this.timeText =
-            (this.Level.Stage.qx / 60) + ":" + (this.Level.Stage.qx % 60).ToString("00");
+            (this.Level.Stage.TimeLimit / 60) + ":" + (this.Level.Stage.TimeLimit % 60).ToString("00");
     }
 
     public int GetAnimationStep()
@@ -91,9 +91,9 @@ internal sealed class LevelItem : MenuItem
 
     protected override void DrawFace(SpriteBatch spriteBatch, bool selected)
     {
-        Color color = selected ? ja : iz;
+        Color color = selected ? SelectedColor : NormalColor;
 
-        spriteBatch.DrawString(ip, this.numberText, numberPosition, color);
+        spriteBatch.DrawString(Font, this.numberText, numberPosition, color);
 
         bool showTrial = false;
         // Records full mode and shows TRIAL only while trial mode is on for a locked level.
@@ -115,18 +115,18 @@ internal sealed class LevelItem : MenuItem
                 this.cleared = true;
             }
             else
-                spriteBatch.DrawString(ip, remaining.ToString(), labelPosition + Vector2.UnitX * 130f, color, 0f, Vector2.Zero, 1.35f, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(Font, remaining.ToString(), labelPosition + Vector2.UnitX * 130f, color, 0f, Vector2.Zero, 1.35f, SpriteEffects.None, 0f);
         }
 
         if (this.cleared)
         {
-            spriteBatch.DrawString(ip, this.Level.Stage.qp, namePosition, color);
+            spriteBatch.DrawString(Font, this.Level.Stage.TableName, namePosition, color);
 
             if (!showTrial)
             {
-                spriteBatch.DrawString(ip, this.timeText, timePosition, color, 0f, Vector2.Zero, 1.1f, SpriteEffects.None, 0f);
+                spriteBatch.DrawString(Font, this.timeText, timePosition, color, 0f, Vector2.Zero, 1.1f, SpriteEffects.None, 0f);
 
-                foreach (Selector selector in this.Level.Stage.qw)
+                foreach (Selector selector in this.Level.Stage.Flippers)
                 {
                     Rectangle area = selectorArea;
                     // Side flags move each selector icon right: 80 for a non-left side, plus one
@@ -142,7 +142,7 @@ internal sealed class LevelItem : MenuItem
                     }
 
                     spriteBatch.Draw(
-                        GameHost.GetStage().gs[(int)selector.target + (selector.isRightSide ? 0 : 3)],
+                        GameHost.GetStage().Icons[(int)selector.target + (selector.isRightSide ? 0 : 3)],
                         area,
                         null,
                         color);
@@ -150,8 +150,8 @@ internal sealed class LevelItem : MenuItem
 
                 if (this.Level.GetScore() > 0)
                 {
-                    spriteBatch.DrawString(ip, this.Level.GetLabel(), labelPosition, color * 0.6f);
-                    spriteBatch.DrawString(ip, this.Level.GetScore().ToString(), scorePosition, color);
+                    spriteBatch.DrawString(Font, this.Level.GetLabel(), labelPosition, color * 0.6f);
+                    spriteBatch.DrawString(Font, this.Level.GetScore().ToString(), scorePosition, color);
                 }
             }
         }
@@ -161,12 +161,12 @@ internal sealed class LevelItem : MenuItem
             {
                 if (this.cleared)
                 {
-                    Vector2 center = new Vector2(this.jf().Width / 2, this.jf().Height / 2);
+                    Vector2 center = new Vector2(this.GetTexture().Width / 2, this.GetTexture().Height / 2);
                     Vector2 scale = new Vector2(1.25f, 1.05f);
                     // A black copy offset by 2.2 pixels is drawn first as a shadow under the
                     // tilted TRIAL label.
-                    spriteBatch.DrawString(ip, trialText, center - Vector2.One * 2.2f, Color.Black, -0.0585f, ip.MeasureString(trialText) / 2, scale, SpriteEffects.None, 0f);
-                    spriteBatch.DrawString(ip, trialText, center, trialColor, -0.0585f, ip.MeasureString(trialText) / 2, scale, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(Font, trialText, center - Vector2.One * 2.2f, Color.Black, -0.0585f, Font.MeasureString(trialText) / 2, scale, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(Font, trialText, center, trialColor, -0.0585f, Font.MeasureString(trialText) / 2, scale, SpriteEffects.None, 0f);
                 }
             }
         }

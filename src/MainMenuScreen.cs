@@ -47,16 +47,16 @@ internal sealed partial class MainMenuScreen : TransitionScreen
         string[] lines = ReadLines();
         // The saved first line picks the starting mode; GetDifficulty casts this cycler's index
         // straight to Difficulty, so the order of puzzleModes must match the enum.
-        MenuEntries.Add(new TextCycler("mode: {0}", puzzleModes, lines[0]));
+        GetMenuEntries().Add(new TextCycler("mode: {0}", puzzleModes, lines[0]));
         // Entry 1 is the round-length cycler over endingCriteria; it only has focus while the mode
         // index is not Difficulty.None.
-        MenuEntries.Add(new ToggleEntry(GetDifficulty() != Difficulty.None, lines[1]));
+        GetMenuEntries().Add(new ToggleEntry(GetDifficulty() != Difficulty.None, lines[1]));
         // A missing third line (no file, or a short file) falls back to "80%".
-        MenuEntries.Add(new TextCycler("music: {0}", musicModes, lines[2] == null ? musicModes[2] : lines[2]));
-        MenuEntries.Add(restoreDefaults);
-        MenuEntries.Add(new MenuItem(string.Empty));
+        GetMenuEntries().Add(new TextCycler("music: {0}", musicModes, lines[2] == null ? musicModes[2] : lines[2]));
+        GetMenuEntries().Add(restoreDefaults);
+        GetMenuEntries().Add(new MenuItem(string.Empty));
 
-        foreach (MenuItem menuEntry in MenuEntries)
+        foreach (MenuItem menuEntry in GetMenuEntries())
         {
             // set every entries color
             menuEntry.SelectedColor = Color.Black * 0.8f;
@@ -64,48 +64,48 @@ internal sealed partial class MainMenuScreen : TransitionScreen
 
         // Only the music entry drives volume, so a change there is applied at once rather than on
         // exit.
-        MenuEntries[2].ValueChanged += ReceiveFocus;
+        GetMenuEntries()[2].ValueChanged += ReceiveFocus;
     }
 
     #endregion
 
     #region Properties
 
-    public Difficulty GetDifficulty() { TextCycler tme = MenuEntries[0] as TextCycler; return (Difficulty)tme.GetCurrentIndex(); }
+    public Difficulty GetDifficulty() { TextCycler tme = GetMenuEntries()[0] as TextCycler; return (Difficulty)tme.GetCurrentIndex(); }
 
     /// <summary>
     /// Indexes endingCriteriaFloat by position, so it must stay the same length and order as
     /// endingCriteria.
     /// </summary>
-    public float GetSpeed() { return MainMenuScreen.endingCriteriaFloat[((TextCycler)MenuEntries[1]).GetCurrentIndex()]; }
+    public float GetSpeed() { return MainMenuScreen.endingCriteriaFloat[((TextCycler)GetMenuEntries()[1]).GetCurrentIndex()]; }
 
     /// <summary>
     /// musicModesFloat lines up with musicModes by index, so both arrays must keep the same length
     /// and order.
     /// </summary>
-    public float GetVolume() { return musicModesFloat[((TextCycler)MenuEntries[2]).GetCurrentIndex()]; }
+    public float GetVolume() { return musicModesFloat[((TextCycler)GetMenuEntries()[2]).GetCurrentIndex()]; }
 
     public void SetOptionalEntryVisible(bool visible)
     {
-        int count = MenuEntries.Count;
+        int count = GetMenuEntries().Count;
 
         // Index 3 is where restoreDefaults sits when shown; the two checks make repeated calls
         // with the same flag do nothing.
-        if (MenuEntries[3] == restoreDefaults && !visible)
+        if (GetMenuEntries()[3] == restoreDefaults && !visible)
         {
-            MenuEntries.RemoveAt(3);
+            GetMenuEntries().RemoveAt(3);
         }
 
-        if (MenuEntries[3] != restoreDefaults && visible)
+        if (GetMenuEntries()[3] != restoreDefaults && visible)
         {
-            MenuEntries.Insert(3, restoreDefaults);
+            GetMenuEntries().Insert(3, restoreDefaults);
         }
 
         // When an entry is added or removed, the selection resets to the first entry so the
         // selected index never points past the list or at the wrong item.
-        if (MenuEntries.Count != count)
+        if (GetMenuEntries().Count != count)
         {
-            SetSelectedEntry(0);
+            SetSelectedIndex(0);
         }
     }
 
@@ -154,15 +154,15 @@ internal sealed partial class MainMenuScreen : TransitionScreen
 
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        if (!otherScreenHasFocus && !IsExiting)
+        if (!otherScreenHasFocus && !IsExiting())
         {
             GameHost.presenceMode = (GamerPresenceMode)51;
             Camera.Current.LookAt(cameraPosition, cameraTarget);
 
             // Keeps the length entry's focus in step with the mode, which can change on any frame.
-            if (((ToggleEntry)MenuEntries[1]).HasFocus != (GetDifficulty() != Difficulty.None))
+            if (((ToggleEntry)GetMenuEntries()[1]).HasFocus != (GetDifficulty() != Difficulty.None))
             {
-                ((ToggleEntry)MenuEntries[1]).HasFocus = GetDifficulty() != Difficulty.None;
+                ((ToggleEntry)GetMenuEntries()[1]).HasFocus = GetDifficulty() != Difficulty.None;
             }
         }
 
@@ -172,7 +172,7 @@ internal sealed partial class MainMenuScreen : TransitionScreen
     public override void HandleInput(InputState input)
     {
         // Input is ignored until the screen has fully transitioned on.
-        if (TransitionPosition <= 0f)
+        if (GetTransitionPosition() <= 0f)
         {
             base.HandleInput(input);
         }
@@ -180,15 +180,15 @@ internal sealed partial class MainMenuScreen : TransitionScreen
 
     protected override void OnItemConfirm(int entryIndex, PlayerIndex playerIndex)
     {
-        if (MenuEntries[entryIndex] == restoreDefaults)
+        if (GetMenuEntries()[entryIndex] == restoreDefaults)
         {
             GameHost.GetCoinSound().Play();
 
-            ScreenManager.AddScreen(new PauseScreen(ScreenManager), ControllingPlayer);
+            GetScreenManager().AddScreen(new PauseScreen(GetScreenManager()), GetControllingPlayer());
         }
 
         // The last, blank entry acts as the confirm and save action.
-        if (entryIndex == MenuEntries.Count - 1)
+        if (entryIndex == GetMenuEntries().Count - 1)
         {
             OnConfirm(playerIndex);
         }
@@ -199,7 +199,7 @@ internal sealed partial class MainMenuScreen : TransitionScreen
     protected override void OnConfirm(PlayerIndex playerIndex)
     {
         // WriteLines runs after the base confirm, so the settings are saved on the way out.
-        PrepareExit();
+        ExitScreen();
         base.OnConfirm(playerIndex);
         WriteLines();
     }
@@ -209,21 +209,21 @@ internal sealed partial class MainMenuScreen : TransitionScreen
         Vector3 position;
         // Items alternate sides because offset flips sign each pass; at TransitionPosition 0.5
         // they sit 25 units left or right.
-        float offset = TransitionPosition * 50f;
+        float offset = GetTransitionPosition() * 50f;
         float distance;
         int index;
 
-        foreach (MenuItem item in MenuEntries)
+        foreach (MenuItem item in GetMenuEntries())
         {
             if (item.Font == null)
             {
-                item.Font = ScreenManager.GetMenuFont();
+                item.Font = GetScreenManager().GetFont();
             }
 
-            index = MenuEntries.IndexOf(item);
+            index = GetMenuEntries().IndexOf(item);
             // Spreads entries evenly from top to bottom; with 5 entries, index 2 lands halfway at
             // t = 0.5.
-            position = Vector3.Lerp(topPosition, bottomPosition, index / (MenuEntries.Count - 1f));
+            position = Vector3.Lerp(topPosition, bottomPosition, index / (GetMenuEntries().Count - 1f));
 
             item.SetDirection(itemDirection);
             // Lower indices are pushed further along itemDirection, and the pulse term adds up to
@@ -275,8 +275,8 @@ internal sealed partial class MainMenuScreen : TransitionScreen
     private void WriteLines()
     {
         string mode = puzzleModes[(int)GetDifficulty()];
-        string time = endingCriteria[((TextCycler)MenuEntries[1]).GetCurrentIndex()];
-        string music = musicModes[((TextCycler)MenuEntries[2]).GetCurrentIndex()];
+        string time = endingCriteria[((TextCycler)GetMenuEntries()[1]).GetCurrentIndex()];
+        string music = musicModes[((TextCycler)GetMenuEntries()[2]).GetCurrentIndex()];
 
         try
         {
@@ -330,6 +330,36 @@ internal sealed partial class MainMenuScreen : TransitionScreen
             {
                 // With no saved value, the length defaults to index 3, "9 Minutes".
                 SetCurrentIndex(3);
+                SetText(BuildText());
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Without focus the entry ignores input and is drawn faded.
+        /// </summary>
+        public bool HasFocus
+        {
+            get { return hasFocus; }
+            set
+            {
+                hasFocus = value;
+                NormalColor = value ? Color.White : Color.White * 0.35f;
+            }
+        }
+
+        #endregion
+
+        #region Events
+
+        public override void HandleInput(PlayerIndex playerIndex)
+        {
+            if (HasFocus)
+            {
+                base.HandleInput(playerIndex);
             }
         }
 

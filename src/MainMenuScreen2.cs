@@ -13,14 +13,14 @@ internal sealed class MainMenuScreen2 : TransitionScreen
     public MainMenuScreen2(SpriteFont font)
     {
         // Prepare menu
-        this.hz(true);
-        this.io().Add(new MenuItem(Resources.MenuItem_Continue));
-        this.io().Add(new MenuItem(Resources.MenuItem_Restart));
-        this.io().Add(new MenuItem(Resources.MenuItem_MainMenu));
-        foreach (MenuItem item in this.io())
+        this.SetPopup(true);
+        this.GetMenuEntries().Add(new MenuItem(Resources.MenuItem_Continue));
+        this.GetMenuEntries().Add(new MenuItem(Resources.MenuItem_Restart));
+        this.GetMenuEntries().Add(new MenuItem(Resources.MenuItem_MainMenu));
+        foreach (MenuItem item in this.GetMenuEntries())
         {
-            item.ip = font;
-            item.jg(Color.Black * 0.8f);
+            item.Font = font;
+            item.SetTextColor(Color.Black * 0.8f);
         }
     }
 
@@ -42,21 +42,21 @@ internal sealed class MainMenuScreen2 : TransitionScreen
         GameHost.GetCoinSound().Play();
         // The last item exits, index 1 restarts through the main menu screen, and every other item
         // only closes this menu.
-        if (index == this.io().Count - 1)
+        if (index == this.GetMenuEntries().Count - 1)
         {
             this.SetExiting(true);
-            this.alr();
+            this.ExitScreen();
         }
         else if (index == 1)
         {
             MainMenuScreen.Instance.SetOptionalEntryVisible(false);
-            // Adds the main menu screen only when its state is not sg, so it is not pushed twice.
+            // Adds the main menu screen only when its state is not Active, so it is not pushed twice.
             if (MainMenuScreen.Instance.GetScreenState() != ScreenState.Active)
-                this.alm().ade(MainMenuScreen.Instance, player);
+                this.GetScreenManager().AddScreen(MainMenuScreen.Instance, player);
         }
         else
         {
-            this.alr();
+            this.ExitScreen();
         }
         base.OnItemConfirm(index, player);
     }
@@ -64,16 +64,16 @@ internal sealed class MainMenuScreen2 : TransitionScreen
     protected override void OnConfirm(PlayerIndex player)
     {
         // Resets the menu selection to the first item before the base confirm runs.
-        this.io(0);
+        this.SetSelectedIndex(0);
         base.OnConfirm(player);
     }
 
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
     {
-        if (!otherScreenHasFocus && !this.alq())
+        if (!otherScreenHasFocus && !base.IsExiting())
         {
             GameHost.presenceMode = GamerPresenceMode.Winning;
-            Camera.Current.fs(new Vector3(-1.0f, 1.0f, -20.0f), Vector3.UnitZ * -6.0f);
+            Camera.Current.LookAt(new Vector3(-1.0f, 1.0f, -20.0f), Vector3.UnitZ * -6.0f);
         }
         base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
     }

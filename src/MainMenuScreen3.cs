@@ -103,13 +103,13 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 		// at least the exit item must always be present.
 		if (this.levelCleared)
 		{
-			this.GetMenuItems().Add(new MenuItem(nextLevelMsg));
+			this.GetMenuEntries().Add(new MenuItem(nextLevelMsg));
 		}
 		if (!this.levelCleared || BonusUnlocked)
 		{
-			this.GetMenuItems().Add(new MenuItem(retryMsg));
+			this.GetMenuEntries().Add(new MenuItem(retryMsg));
 		}
-		this.GetMenuItems().Add(new MenuItem(exitMsg));
+		this.GetMenuEntries().Add(new MenuItem(exitMsg));
 		// A cleared level gets 2.7 seconds of transition so the medal timings, which are fractions
 		// of that transition, have time to play.
 		this.SetTransitionOnTime(TimeSpan.FromSeconds(this.levelCleared ? 2.7 : 1d));
@@ -120,7 +120,7 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 			// online.
 			if (entry.Kind == ButtonCode.A && Gamer.SignedInGamers[playerIdx] != null && GameHost.CanPlayOnline(Gamer.SignedInGamers[playerIdx]))
 			{
-				SaveSlotScreen.GetCurrentSave().SubmitScore(entry.Rank, new PresenceInfo(Gamer.SignedInGamers[playerIdx].Gamertag, this.entry.Stage.GetScore()), SaveSlotScreen.GetSession());
+				SaveSlotScreen.GetCurrentSave().StoreEntry(entry.Rank, new PresenceInfo(Gamer.SignedInGamers[playerIdx].Gamertag, this.entry.Stage.GetScore()), SaveSlotScreen.GetSession());
 				// The save is written later in Update, once the transition has gone far enough,
 				// not here.
 				this.measureLevelRefreshes = true;
@@ -283,7 +283,7 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 
 		if (!otherScreenHasFocus && !this.IsExiting())
 		{
-			Camera.Current.SetTarget(challengingDisplayPos + Vector3.UnitZ * -10f, challengingDisplayOffset);
+			Camera.Current.LookAt(challengingDisplayPos + Vector3.UnitZ * -10f, challengingDisplayOffset);
 			string houdini = this.levelCleared ? StringTable.Get(286209497)
 				: StringTable.Get(286209476);
 			if (titleDrawer != null && titleDrawer.GetText() != houdini)
@@ -310,7 +310,7 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 			if (this.levelCleared && this.measureLevelsNotRefreshed)
 			{
 				this.measureLevelsNotRefreshed = false;
-				GameHost.GetOverlay().CheckUnlock(GameHost.GetOverlay().GetCurrentEntry());
+				GameHost.GetOverlay().IsLevelAvailable(GameHost.GetOverlay().GetCurrentEntry(), true);
 			}
 		}
 
@@ -344,29 +344,29 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 	{
 		int num;
 		// Every unselected item is drawn first, then the selected one last, so it ends up on top.
-		for (num = 0; num < this.GetMenuItems().Count; num++)
+		for (num = 0; num < this.GetMenuEntries().Count; num++)
 		{
 			if (num != this.GetSelectedIndex())
 			{
-				this.GetMenuItems()[num].Draw(this, num == this.GetSelectedIndex(), gameTime);
+				this.GetMenuEntries()[num].Draw(this, num == this.GetSelectedIndex(), gameTime);
 			}
 		}
-		if (this.GetMenuItems().Count > 0)
+		if (this.GetMenuEntries().Count > 0)
 		{
-			this.GetMenuItems()[this.GetSelectedIndex()].Draw(this, true, gameTime);
+			this.GetMenuEntries()[this.GetSelectedIndex()].Draw(this, true, gameTime);
 		}
 
 		Camera.Current.GetView(GameHost.IsDebugEnabled(), out this.resultsView);
 		Matrix matrix = Camera.Current.Projection;
 		// A missing font means the items were never styled; that runs once, and it shrinks each
 		// item by 0.75 only that one time.
-		if ((this.GetMenuItems()[0] as MenuItem).Font == null)
+		if ((this.GetMenuEntries()[0] as MenuItem).Font == null)
 		{
-			foreach (MenuItem menu in this.GetMenuItems())
+			foreach (MenuItem menu in this.GetMenuEntries())
 			{
 				menu.SetSize(menu.GetSize() * 0.75f);
 				menu.Font = this.GetScreenManager().GetFont();
-				menu.SetColor(Color.Black * 0.8f);
+				menu.SetTextColor(Color.Black * 0.8f);
 			}
 			GameHost.ApplyModelStyle(GameHost.GetPlayerModel(), false, 1f, null, Vector3.Zero);
 		}
@@ -423,11 +423,11 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 		// 0.16 times 0.16 times 22, about 0.56.
 		float litVianna = Math.Min(1f, this.GetTransitionPosition() * 4f);
 		float cheese = litVianna * litVianna * 22f;
-		foreach (MenuItem maclovianne in this.GetMenuItems())
+		foreach (MenuItem maclovianne in this.GetMenuEntries())
 		{
 			maclovianne.SetPosition(new Vector2(cheese, onPurposeDanYellXFactor));
-			maclovianne.SetScale(-(3.3f + maclovianne.GetSelectionFade() * 4.1f + maclovianne.GetSelectionFade() * this.GetPulse() * 2.2f));
-			onPurposeDanYellXFactor -= maclovianne.GetSize().Y * (1f + 0.4f / this.GetMenuItems().Count);
+			maclovianne.SetDepth(-(3.3f + maclovianne.GetSelectionFade() * 4.1f + maclovianne.GetSelectionFade() * this.GetPulse() * 2.2f));
+			onPurposeDanYellXFactor -= maclovianne.GetSize().Y * (1f + 0.4f / this.GetMenuEntries().Count);
 			// The sign flips on each item, so items slide in from alternating sides.
 			cheese = -cheese;
 		}
@@ -441,7 +441,7 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 	protected override void OnItemConfirm(int menuItemNum, PlayerIndex who)
 	{
 		GameplayScreen nextScreen = null;
-		string result = this.GetMenuItems()[menuItemNum].GetText();
+		string result = this.GetMenuEntries()[menuItemNum].GetText();
 		if (result == nextLevelMsg)
 		{
 			int idx = this.entry.Rank;
@@ -451,10 +451,10 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 				// Skips levels that are locked, or, in trial mode, not unlocked.
 				idx++;
 			} while (idx < thisScreenType.Length
-				&& (!GameHost.GetOverlay().CheckUnlock(thisScreenType[idx], false)
+				&& (!GameHost.GetOverlay().IsLevelAvailable(thisScreenType[idx], false)
 				|| (Guide.IsTrialMode && !thisScreenType[idx].IsUnlocked())));
 			// If no later level can be played, no screen is made and the exit path is taken.
-			if (idx < thisScreenType.Length && GameHost.GetOverlay().CheckUnlock(thisScreenType[idx], true)
+			if (idx < thisScreenType.Length && GameHost.GetOverlay().IsLevelAvailable(thisScreenType[idx], true)
 				&& (!Guide.IsTrialMode || thisScreenType[idx].IsUnlocked()))
 			{
 				nextScreen = new GameplayScreen(thisScreenType[idx]);

@@ -44,7 +44,7 @@ sealed class MenuScreen : TransitionScreen {
         if (s_InputOptions[0] == null) {
             for (int i = 0; i < s_InputOptions.Length; i++) {
                 s_InputOptions[i] = new MenuItem("Computer is Always Right.");
-                s_InputOptions[i].DefaultFont = defaultFont;
+                s_InputOptions[i].Font = defaultFont;
                 s_InputOptions[i].SetTextColor(Color.Black * 0.8f);
             }
         }
@@ -100,7 +100,7 @@ sealed class MenuScreen : TransitionScreen {
                 // slot indexes ScoreEntry.FirstSlots directly, so it must lie within that array's
                 // range.
                 int rank = SaveSlotScreen.FindSlotForGamer(slot, gamer);
-                string stageName = ScoreEntry.FirstSlots[slot].Stage.Name;
+                string stageName = ScoreEntry.FirstSlots[slot].Stage.TableName;
 
                 // An empty or null filter falls back to Constants.GAMERSCORE_REQUEST_KEY.
                 List<FriendGamer> gamerList = GameHost.GetFilteredFriends(gamer,
@@ -130,8 +130,8 @@ sealed class MenuScreen : TransitionScreen {
 
     public override void Update(GameTime gameTime, bool otherActive, bool covered) {
 
-        if (!IsDying()) {
-            Camera.Current.SetView(new Vector3(-1f, 6f, -20.1f), new Vector3(0, 6.1f, -6));
+        if (!IsExiting()) {
+            Camera.Current.LookAt(new Vector3(-1f, 6f, -20.1f), new Vector3(0, 6.1f, -6));
             // SelectorCommand only runs while the Guide overlay is hidden.
             if (m_CanUseSignedInFriends && !Guide.IsVisible)
                 SelectorCommand();
@@ -139,8 +139,8 @@ sealed class MenuScreen : TransitionScreen {
 
         // The banner rises 12 * SlideAmount² units above ButtonPosition. At a slide of 0.5 that is
         // 3 units. The position is reapplied until it settles exactly.
-        if (SlideAmount() != 0 || m_Banner.GetPosition() != ButtonPosition) {
-            m_Banner.SetPosition(ButtonPosition + Vector3.UnitY * 12 * SlideAmount() * SlideAmount());
+        if (GetTransitionPosition() != 0 || m_Banner.GetPosition() != ButtonPosition) {
+            m_Banner.SetPosition(ButtonPosition + Vector3.UnitY * 12 * GetTransitionPosition() * GetTransitionPosition());
         }
 
         base.Update(gameTime, otherActive, covered);

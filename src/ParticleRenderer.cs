@@ -36,7 +36,7 @@ internal sealed class ParticleRenderer
     public void Emit(Vector3 position, Vector3 direction, float spread, float size, int first, int count)
     {
         int index = 0;
-        while (index < explosions.Count && explosions[index].ald()) index++;
+        while (index < explosions.Count && explosions[index].IsAlive()) index++;
         if (index == explosions.Count)
         {
             if (explosions.Count < 1000)
@@ -44,7 +44,7 @@ internal sealed class ParticleRenderer
             else return;
         }
 
-        explosions[index].gg(position, direction, spread, size, textures, first, count);
+        explosions[index].Spawn(position, direction, spread, size, textures, first, count);
     }
 
     public void Update(GameTime gameTime)
@@ -59,9 +59,9 @@ internal sealed class ParticleRenderer
 
         int frame;
         foreach (var explosion in explosions)
-            if(explosion.ald()) {
+            if(explosion.IsAlive()) {
                 explosion.Interval += gameTime.ElapsedGameTime;
-                explosion.gg();
+                explosion.UpdateSprites();
                 // Adds 11 sprites per explosion. Each Vector4 holds a position in XYZ and a size
                 // in W, which Draw reads back.
                 for (frame = 0; frame < 11; frame++)
@@ -71,19 +71,19 @@ internal sealed class ParticleRenderer
 
     public void Draw()
     {
-        view = Camera.Current.fr(GameHost.IsDebugEnabled());
-        billboard.Anchor = Camera.Current.fr();
+        view = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        billboard.Anchor = Camera.Current.GetPosition();
 
         for (int i = 0; i < textures.Length; i++)
         {
-            billboard.es(textures[i]);
+            billboard.SetTexture(textures[i]);
             List<Vector4> sprites = batches[textures[i]];
 
             for (int j = 0; j < sprites.Count; j++)
             {
-                billboard.eu(new Vector3(sprites[j].X, sprites[j].Y, sprites[j].Z));
-                billboard.es(sprites[j].W, sprites[j].W);
-                billboard.es(ref view, ref projection);
+                billboard.SetPosition(new Vector3(sprites[j].X, sprites[j].Y, sprites[j].Z));
+                billboard.SetSize(sprites[j].W, sprites[j].W);
+                billboard.Draw(ref view, ref projection);
             }
         }
     }

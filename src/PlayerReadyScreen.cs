@@ -16,7 +16,7 @@ internal sealed class PlayerReadyScreen : TransitionScreen
     public PlayerReadyScreen(GameContext screenManager, ScoreEntry entry)
     {
         this.entry = entry;
-        GetItems().Add(new MenuItem(StringTable.Get(286208920)));
+        GetMenuEntries().Add(new MenuItem(StringTable.Get(286208920)));
 
         // The billboards are static and built once for the first instance; later screens reuse
         // them.
@@ -79,9 +79,9 @@ internal sealed class PlayerReadyScreen : TransitionScreen
         headerText.SetAlpha(alpha);
         background.SetAlpha(alpha);
 
-        background.ComputeTransform(ref view, ref projection);
-        statusText.ComputeTransform(ref view, ref projection);
-        headerText.ComputeTransform(ref view, ref projection);
+        background.Draw(ref view, ref projection);
+        statusText.Draw(ref view, ref projection);
+        headerText.Draw(ref view, ref projection);
     }
 
     protected override void OnItemConfirm(int index, PlayerIndex player)
@@ -112,11 +112,11 @@ internal sealed class PlayerReadyScreen : TransitionScreen
             player = (PlayerIndex)i;
             if (player == GetControllingPlayer().Value)
             {
-                if (input.IsMenuSelect(player, out source))
+                if (input.IsConfirmPressed(player, out source))
                 {
                     OnItemConfirm(0, source);
                 }
-                if (input.IsMenuCancel(player, out source))
+                if (input.IsCancelPressed(player, out source))
                 {
                     OnConfirm(source);
                 }
@@ -125,12 +125,12 @@ internal sealed class PlayerReadyScreen : TransitionScreen
             {
                 // The first other controller to press select becomes the second player; later ones
                 // are ignored until that one cancels.
-                if (input.IsMenuSelect(player, out source) && !secondPlayer.HasValue)
+                if (input.IsConfirmPressed(player, out source) && !secondPlayer.HasValue)
                 {
                     secondPlayer = player;
                 }
                 // Only the player who joined can leave, which frees the slot again.
-                if (input.IsMenuCancel(player, out source) && secondPlayer.HasValue && player == secondPlayer.Value)
+                if (input.IsCancelPressed(player, out source) && secondPlayer.HasValue && player == secondPlayer.Value)
                 {
                     secondPlayer = null;
                 }

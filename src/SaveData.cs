@@ -86,10 +86,10 @@ public sealed class SaveData : SlotTable
 	{
 		lock (sync)
 		{
-			// aol runs only when the entry was stored and a manager was given.
+			// OnEntryStored runs only when the entry was stored and a manager was given.
 			if (leaderboards[id].StoreEntry(candidate) && manager != null)
 			{
-				manager.aol();
+				manager.OnEntryStored();
 			}
 		}
 	}

@@ -55,7 +55,7 @@ public sealed class SaveSlotCache
 			PresenceInfo e = new PresenceInfo(reader, true);
 			if (e.Populated())
 			{
-				this.entryLookup[e.Gamertag()] = e;
+				this.entryLookup[e.GetGamertag()] = e;
 				this.entries.Add(e);
 			}
 		}
@@ -72,7 +72,7 @@ public sealed class SaveSlotCache
 		{
 			for (int i = 0; i < entries.Count; ++i)
 			{
-				if (entries[i].Gamertag() == gamertag)
+				if (entries[i].GetGamertag() == gamertag)
 				{
 					return true;
 				}
@@ -152,7 +152,7 @@ public sealed class SaveSlotCache
 			for (int select = 0; select < entries.Count; ++
 				select)
 			{
-				if (entries[select].Gamertag() == gamertag)
+				if (entries[select].GetGamertag() == gamertag)
 				{
 					exact = select;
 					break;
@@ -183,7 +183,7 @@ public sealed class SaveSlotCache
 			int exact = 0;
 			for (int select = 0; select < friends.Count; ++select)
 			{
-				if (friends[select].Gamertag() == player.Gamertag)
+				if (friends[select].GetGamertag() == player.Gamertag)
 				{
 					exact = select;
 					break;
@@ -246,7 +246,7 @@ public sealed class SaveSlotCache
 		for (int i = 0; i < entries.Count; ++i)
 		{
 			PresenceInfo entry = entries[i];
-			if (entry.Gamertag() == local)
+			if (entry.GetGamertag() == local)
 			{
 				friends.Add(entry);
 				if (update)
@@ -259,7 +259,7 @@ public sealed class SaveSlotCache
 				for(int j=0; j<player_friends.Count;j++)
 				{
 					FriendGamer friend = player_friends[j];
-					if (entry.Gamertag() == friend.Gamertag)
+					if (entry.GetGamertag() == friend.Gamertag)
 					{
 						friends.Add(entry);
 						// Both paths stop at the first matching friend, so an entry is added at
@@ -309,7 +309,7 @@ public sealed class SaveSlotCache
 
 		lock (sync)
 		{
-			string gamertag = candidate.Gamertag();
+			string gamertag = candidate.GetGamertag();
 			if (entryLookup.ContainsKey(gamertag))
 			{
 				PresenceInfo existing = entryLookup[gamertag];
@@ -325,7 +325,7 @@ public sealed class SaveSlotCache
 				// Equal
 				if (result == 0)
 				{						
-					existing.Value(candidate.Value());
+					existing.Value(candidate.GetBestTime());
 					return false;
 				}
 
@@ -354,12 +354,12 @@ public sealed class SaveSlotCache
 			if (candidate.Compare(entries[i]) >= 0)
 			{
 				entries.Insert(i, candidate);
-				entryLookup[candidate.Gamertag()] = candidate;
+				entryLookup[candidate.GetGamertag()] = candidate;
 				if (entries.Count > count)
 				{
 					PresenceInfo r = entries[count];
 					entries.RemoveAt(count);
-					entryLookup.Remove(r.Gamertag());
+					entryLookup.Remove(r.GetGamertag());
 				}
 				return true;
 			}
@@ -368,7 +368,7 @@ public sealed class SaveSlotCache
 		if (entries.Count < count)
 		{
 			entries.Add(candidate);
-			entryLookup[candidate.Gamertag()] = candidate;
+			entryLookup[candidate.GetGamertag()] = candidate;
 			return true;
 		}
 		return false;

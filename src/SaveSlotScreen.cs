@@ -24,10 +24,10 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         SlotIndex = level;
         // Both counts are read once here, so scores added while this screen is open do not change
         // the page counts.
-        entryCount = GetCurrentSave().GetNumEntries(level);
-        friendEntryCount = GetCurrentSave().GetNumEntries(level, GetActiveGamer());
+        entryCount = GetCurrentSave().GetEntryCount(level);
+        friendEntryCount = GetCurrentSave().GetFriendEntryCount(level, GetActiveGamer());
 
-        string titleText = ScoreEntry.FirstSlots[SlotIndex].Stage.Name;
+        string titleText = ScoreEntry.FirstSlots[SlotIndex].Stage.TableName;
 
         // One unit of height is added so the text surface is never zero-high; the world size is
         // the pixel size divided by 20, e.g. 200x40 pixels gives a 10x2 billboard.
@@ -141,7 +141,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
 
             // A file whose profile count differs from the number of slots is discarded, as is any
             // read that throws, and a fresh save replaces it.
-            if (tempSave != null && tempSave.GetNumProfiles() == ScoreEntry.FirstSlots.Length)
+            if (tempSave != null && tempSave.GetSlotCount() == ScoreEntry.FirstSlots.Length)
             {
                 loaded = true;
                 SetCurrentSave(tempSave);
@@ -186,7 +186,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
     internal static int FindSlotForGamer(int level, SignedInGamer gamer)
     {
         PresenceInfo[] best = new PresenceInfo[1];
-        GetCurrentSave().GetBest(level, best, gamer.Gamertag);
+        GetCurrentSave().FillPageByName(level, best, gamer.Gamertag);
         // Returns -1 when the gamer has no entry of their own for the level, otherwise that
         // entry's best time.
         if (best[0] == null || best[0].GetGamertag() != gamer.Gamertag) return -1;
@@ -213,7 +213,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
             // slot's score.
             if (entries[i].GetLabel() != null && entries[i].GetLabel() == closure.Gamer.Gamertag)
             {
-                GetCurrentSave().SetProfile(i, new PresenceInfo(closure.Gamer.Gamertag, entries[i].GetScore()), GetSession());
+                GetCurrentSave().StoreEntry(i, new PresenceInfo(closure.Gamer.Gamertag, entries[i].GetScore()), GetSession());
             }
         }
 
@@ -232,11 +232,11 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         gamertag = gamertag.Insert(2, StringTable.Get(286210760)).Insert(5, StringTable.Get(286210768));
         gamertag = gamertag.Insert(gamertag.Length - 2, StringTable.Get(286210779));
         string input = gamertag + StringTable.Get(286210723) + suffix;
-        // The hasher is static and fed with Update, so what it returns can depend on earlier calls
-        // as well as this input.
-        hasher.Update(input);
+        // The hasher is static; SetDataFromString replaces its data, so the hash depends on this
+        // input only.
+        hasher.SetDataFromString(input);
         // The hash text must be at least 9 characters long for this substring.
-        return hasher.GetHash().Substring(1, 8);
+        return hasher.GetHashString().Substring(1, 8);
     }
 
     private string GetPageText()
@@ -275,13 +275,13 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         {
             if (showFriends)
             {
-                // GetBest fills the page that holds the gamer and returns that page's number,
+                // FillFriendPage fills the page that holds the gamer and returns that page's number,
                 // which becomes the current page.
-                friendPage = GetCurrentSave().GetBest(SlotIndex, entries, GetActiveGamer());
+                friendPage = GetCurrentSave().FillFriendPage(SlotIndex, entries, GetActiveGamer());
             }
             else
             {
-                page = GetCurrentSave().GetBest(SlotIndex, entries, GetActiveGamer().Gamertag);
+                page = GetCurrentSave().FillPageByName(SlotIndex, entries, GetActiveGamer().Gamertag);
             }
             // The cursor moves only if the gamer appears on the page that was filled.
             for (int i = 0; i < entries.Length; i++)
@@ -298,25 +298,25 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
             int previous = showFriends ? friendPage : page;
             if (showFriends)
             {
-                // With zero entries the page count is 0, so the clamp gives -1 before GetPage is
+                // With zero entries the page count is 0, so the clamp gives -1 before CopyFriendPage is
                 // called.
                 friendPage = Math.Min(Math.Max(0, friendPage + delta), GetFriendPageCount() - 1);
                 // A page turn that hits the first or last page keeps the list and cursor
                 // unchanged.
-                if (friendPage == previous && GetItems().Count > 0 && delta != 0)
+                if (friendPage == previous && GetMenuEntries().Count > 0 && delta != 0)
                 {
                     return GetSelectedIndex();
                 }
-                GetCurrentSave().GetPage(SlotIndex, friendPage, entries, GetActiveGamer());
+                GetCurrentSave().CopyFriendPage(SlotIndex, friendPage, entries, GetActiveGamer());
             }
             else
             {
                 page = Math.Min(Math.Max(0, page + delta), GetPageCount() - 1);
-                if (page == previous && GetItems().Count > 0 && delta != 0)
+                if (page == previous && GetMenuEntries().Count > 0 && delta != 0)
                 {
                     return GetSelectedIndex();
                 }
-                GetCurrentSave().GetPage(SlotIndex, page, entries);
+                GetCurrentSave().CopyPage(SlotIndex, page, entries);
             }
 
             // The return value is reused as the new cursor: moving forward starts at the top row,
@@ -344,7 +344,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
             }
         }
 
-        GetItems().Clear();
+        GetMenuEntries().Clear();
         StringBuilder builder = new StringBuilder();
         int index = 0;
         // Each row reads as the time, a separator, then the gamertag; details parsing depends on
@@ -352,8 +352,8 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         while (index < 10 && entries[index] != null)
         {
             builder.Append(entries[index].GetBestTime()).Append(StringTable.Get(286210703)).Append(entries[index].GetGamertag());
-            GetItems().Add(new MenuItem(builder.ToString()));
-            (GetItems()[index] as MenuItem).Font = GameHost.fonts[1];
+            GetMenuEntries().Add(new MenuItem(builder.ToString()));
+            (GetMenuEntries()[index] as MenuItem).Font = GameHost.fonts[1];
             index++;
             // The builder is cleared for each row and reused.
             builder.Length = 0;
@@ -373,7 +373,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         string gamerTag;
 
         // show the details of the selected entry
-        if (input.WasButtonPressed(Buttons.X, player, out player) || input.WasKeyPressed(Keys.X, player, out player))
+        if (input.IsButtonPressed(Buttons.X, player, out player) || input.IsKeyPressed(Keys.X, player, out player))
         {
             //use a try catch here because it can get in a weird state and
             //at least this is safe in case it can't find the text
@@ -381,7 +381,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
             {
                 // The gamertag is taken as the text two characters past the separator; the catch
                 // covers an empty list or a row without it.
-                gamerTag = GetItems()[GetSelectedIndex()].GetText().Substring(GetItems()[GetSelectedIndex()].GetText().IndexOf(StringTable.Get(286210713)) + 2);
+                gamerTag = GetMenuEntries()[GetSelectedIndex()].GetText().Substring(GetMenuEntries()[GetSelectedIndex()].GetText().IndexOf(StringTable.Get(286210713)) + 2);
             }
             catch
             {
@@ -392,53 +392,53 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         }
 
         // switch between all scores and friends
-        if ((input.WasButtonPressed(Buttons.LeftThumbstickLeft, player, out player)
-            || input.WasButtonPressed(Buttons.DPadLeft, player, out player)
-            || input.WasKeyPressed(Keys.Left, player, out player)) && showFriends
-            || (input.WasButtonPressed(Buttons.LeftThumbstickRight, player, out player)
-            || input.WasButtonPressed(Buttons.DPadRight, player, out player)
-            || input.WasKeyPressed(Keys.Right, player, out player)) && !showFriends)
+        if ((input.IsButtonPressed(Buttons.LeftThumbstickLeft, player, out player)
+            || input.IsButtonPressed(Buttons.DPadLeft, player, out player)
+            || input.IsKeyPressed(Keys.Left, player, out player)) && showFriends
+            || (input.IsButtonPressed(Buttons.LeftThumbstickRight, player, out player)
+            || input.IsButtonPressed(Buttons.DPadRight, player, out player)
+            || input.IsKeyPressed(Keys.Right, player, out player)) && !showFriends)
         {
             showFriends = !showFriends;
             UpdateList(false, 0);
             // The other view can have fewer rows, so the cursor is pulled back into range.
-            if (GetSelectedIndex() >= GetItems().Count)
+            if (GetSelectedIndex() >= GetMenuEntries().Count)
             {
-                SetSelectedIndex(GetItems().Count - 1);
+                SetSelectedIndex(GetMenuEntries().Count - 1);
             }
             return;
         }
 
         // next page
-        if (input.WasButtonPressed(Buttons.RightShoulder, player, out player)
-            || input.WasButtonPressed(Buttons.RightTrigger, player, out player))
+        if (input.IsButtonPressed(Buttons.RightShoulder, player, out player)
+            || input.IsButtonPressed(Buttons.RightTrigger, player, out player))
         {
             SetSelectedIndex(UpdateList(false, 1));
             return;
         }
 
         // previous page
-        if (input.WasButtonPressed(Buttons.LeftShoulder, player, out player)
-            || input.WasButtonPressed(Buttons.LeftTrigger, player, out player))
+        if (input.IsButtonPressed(Buttons.LeftShoulder, player, out player)
+            || input.IsButtonPressed(Buttons.LeftTrigger, player, out player))
         {
             SetSelectedIndex(UpdateList(false, -1));
             return;
         }
 
         // jump to the signed in gamer
-        if (input.WasButtonPressed(Buttons.Y, player, out player) || input.WasKeyPressed(Keys.Y, player, out player))
+        if (input.IsButtonPressed(Buttons.Y, player, out player) || input.IsKeyPressed(Keys.Y, player, out player))
         {
             UpdateList(true, 0);
             return;
         }
 
-        if (input.IsMenuSelect(player, out player))
+        if (input.IsConfirmPressed(player, out player))
         {
             OnItemConfirm(GetSelectedIndex(), player);
             return;
         }
 
-        if (input.IsMenuCancel(player, out player))
+        if (input.IsCancelPressed(player, out player))
         {
             OnConfirm(player);
             return;
@@ -447,18 +447,18 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         int newCursorPosition = GetSelectedIndex();
         // The cursor is read from the controlling player only, not the player that pressed a
         // button above.
-        if (input.IsMenuUp(GetControllingPlayer()))
+        if (input.IsUpPressed(GetControllingPlayer()))
         {
             newCursorPosition--;
         }
-        else if (input.IsMenuDown(GetControllingPlayer()))
+        else if (input.IsDownPressed(GetControllingPlayer()))
         {
             newCursorPosition++;
         }
 
         // Moving off either end turns the page: -1 goes to the previous page, and any count past
         // the end goes to the next.
-        if (newCursorPosition >= GetItems().Count || newCursorPosition < 0)
+        if (newCursorPosition >= GetMenuEntries().Count || newCursorPosition < 0)
         {
             SetSelectedIndex(UpdateList(false, Math.Sign(newCursorPosition)));
             return;
@@ -527,14 +527,14 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
     public override void Draw2(GameTime gameTime)
     {
         Matrix transform = Camera.Current.GetView(GameHost.IsDebugEnabled());
-        prompt.ComputeTransform(ref transform, ref projection);
-        leftKeys.ComputeTransform(ref transform, ref projection);
-        rightKeys.ComputeTransform(ref transform, ref projection);
-        button.ComputeTransform(ref transform, ref projection);
-        title.ComputeTransform(ref transform, ref projection);
+        prompt.Draw(ref transform, ref projection);
+        leftKeys.Draw(ref transform, ref projection);
+        rightKeys.Draw(ref transform, ref projection);
+        button.Draw(ref transform, ref projection);
+        title.Draw(ref transform, ref projection);
         if (delete != null)
         {
-            delete.ComputeTransform(ref transform, ref projection);
+            delete.Draw(ref transform, ref projection);
         }
 
         base.Draw2(gameTime);
@@ -546,7 +546,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         // shrinks to zero as the transition ends.
         Vector3 position = new Vector3(GetTransitionPosition() * GetTransitionPosition() * 15f, 6f, -1.3f);
         Vector3 offset;
-        foreach (MenuItem item in GetItems())
+        foreach (MenuItem item in GetMenuEntries())
         {
             offset = item.GetOffsetDirection() * item.GetSelectionFade() + item.GetOffsetDirection() * item.GetSelectionFade() * GetPulse() * 2.5f;
             item.SetPosition(new Vector2(position.X + offset.X, position.Y + offset.Y));

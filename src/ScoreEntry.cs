@@ -107,9 +107,9 @@ internal sealed class ScoreEntry
     // Instance methods
     public int GetRemaining()
     {
-        // Entries of kind sy have no remaining bonus; for the others a negative difference is
+        // Entries of kind X have no remaining bonus; for the others a negative difference is
         // clamped, so 5 completed against a limit of 3 gives 0.
-        if (this.Kind != ButtonCode.sy)
+        if (this.Kind != ButtonCode.X)
         {
             return Math.Max(0, this.Stage.BonusLimit - ScoreEntry.CountCompleted(this.Kind));
         }
@@ -118,14 +118,14 @@ internal sealed class ScoreEntry
 
     public bool IsUnlocked()
     {
-        if (this.Kind == ButtonCode.sx)
+        if (this.Kind == ButtonCode.A)
         {
-            // For kind sx, ranks 0, 2, 3, 4, 5, 7 and 8 are unlocked, while rank 1, rank 6 and
+            // For kind A, ranks 0, 2, 3, 4, 5, 7 and 8 are unlocked, while rank 1, rank 6 and
             // ranks from 9 up stay locked.
             return (this.Rank < 6 && this.Rank != 1) || this.Rank == 7 || this.Rank == 8;
         }
-        // Kind sw unlocks only ranks 0 to 2; any other kind unlocks every rank below 1000.
-        return this.Rank < ((this.Kind == ButtonCode.sw) ? 3 : 1000);
+        // Kind B unlocks only ranks 0 to 2; any other kind unlocks every rank below 1000.
+        return this.Rank < ((this.Kind == ButtonCode.B) ? 3 : 1000);
     }
 
     public void Update(int newScore, string newLabel)
@@ -223,7 +223,7 @@ internal sealed class ScoreEntry
                     writer.Write(1);
                 // Only the level table is saved again, because MigrateProgress changes only
                 // FirstSlots.
-                ScoreEntry.Save(ButtonCode.sx);
+                ScoreEntry.Save(ButtonCode.A);
             }
         }
     }
@@ -281,16 +281,16 @@ internal sealed class ScoreEntry
         // last numbered level: 26 for the first and 10 for the second.
         string path = Path.Combine(game.Content.RootDirectory, Resources.PathBase_TutorialLevel + ScoreEntry.FirstSlots.Length + Resources.PathEnd_LevelFile);
         using (XmlReader firstReader = XmlReader.Create(path))
-            ScoreEntry.SetFirst(new ScoreEntry(new PinballTable(firstReader), ButtonCode.sy, 0, null, 0));
+            ScoreEntry.SetFirst(new ScoreEntry(new PinballTable(firstReader), ButtonCode.X, 0, null, 0));
 
         path = Path.Combine(game.Content.RootDirectory, Resources.PathBase_TutorialLevel + ScoreEntry.SecondSlots.Length + Resources.PathEnd_LevelFile);
         using (XmlReader secondReader = XmlReader.Create(path))
-            ScoreEntry.SetSecond(new ScoreEntry(new PinballTable(secondReader), ButtonCode.sy, 0, null, 0));
+            ScoreEntry.SetSecond(new ScoreEntry(new PinballTable(secondReader), ButtonCode.X, 0, null, 0));
     }
 
     private static void LoadStage(Game game, ScoreEntry[] slots, int index, string prefix)
     {
-        ButtonCode kind = (slots == ScoreEntry.FirstSlots ? ButtonCode.sx : (slots == ScoreEntry.SecondSlots ? ButtonCode.sw : ButtonCode.sy));
+        ButtonCode kind = (slots == ScoreEntry.FirstSlots ? ButtonCode.A : (slots == ScoreEntry.SecondSlots ? ButtonCode.B : ButtonCode.X));
         // Content files are numbered from 1, while Rank is the zero-based index.
         string path = Path.Combine(game.Content.RootDirectory, prefix + (index + 1) + Resources.PathEnd_LevelFile);
         using(XmlReader reader = XmlReader.Create(path))

@@ -1,5 +1,5 @@
 /// <summary>
-/// SKELETON (contract): base of SaveData.
+/// Base of the saved tables (SaveData)
 /// </summary>
 public abstract class SlotTable
 {

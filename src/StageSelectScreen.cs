@@ -32,8 +32,8 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     public StageSelectScreen(ButtonCode kind, bool singlePlayer, Texture2D markerTexture, SpriteFont font, GameContext context)
     {
-        ia(context);
-        this.selectionMarker.es(markerTexture);
+        SetScreenManager(context);
+        this.selectionMarker.SetTexture(markerTexture);
         selectedKind = kind;
         isSinglePlayer = singlePlayer;
 
@@ -58,12 +58,12 @@ internal sealed class StageSelectScreen : TransitionScreen
                     index,
                     size)
                           {
-                              ip = font
+                              Font = font
                           };
                 // Items are sized slightly larger than itemSize so neighbouring billboards overlap
                 // a little.
-                group[index].jf(itemSize * 1.01f);
-                group[index].jf(itemNormal);
+                group[index].SetSize(itemSize * 1.01f);
+                group[index].SetDirection(itemNormal);
             }
         }
 
@@ -90,7 +90,7 @@ internal sealed class StageSelectScreen : TransitionScreen
             new Vector3(1.1f, -1.6f, -6.2f),
             2.0f,
             0.5f,
-            this.titleBillboard.et(),
+            this.titleBillboard.GetNormal(),
             false,
             true);
 
@@ -102,8 +102,8 @@ internal sealed class StageSelectScreen : TransitionScreen
             -Vector3.UnitZ - Vector3.UnitX / 5,
             false,
             true);
-        this.hintBillboard.es(this.hintTexture);
-        this.hintBillboard.es(0f);
+        this.hintBillboard.SetTexture(this.hintTexture);
+        this.hintBillboard.SetAlpha(0f);
 
         // Fills the menu with the selected category; must run after itemGroups and all items
         // exist.
@@ -152,7 +152,12 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     public int CountItems()
     {
-        return io().Count;
+        return GetMenuEntries().Count;
+    }
+
+    public ScoreEntry GetCurrentEntry()
+    {
+        return (GetMenuEntries()[GetSelectedIndex()] as LevelItem).Level;
     }
 
     public bool IsLevelAvailable(ScoreEntry entry, bool select)
@@ -168,7 +173,7 @@ internal sealed class StageSelectScreen : TransitionScreen
                 // menu list holds just that column.
                 if (select && entry.Kind == this.selectedKind)
                 {
-                    io(index);
+                    SetSelectedIndex(index);
                 }
                 return items[index].IsCleared();
             }
@@ -179,7 +184,7 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     protected override void OnItemConfirm(int index, PlayerIndex player)
     {
-        LevelItem item = io()[index] as LevelItem;
+        LevelItem item = GetMenuEntries()[index] as LevelItem;
         // An uncleared item only plays a sound and never opens a level.
         if (!item.IsCleared())
         {
@@ -190,7 +195,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         // In trial mode a locked level opens the purchase screen instead of the game.
         if (Guide.IsTrialMode && !item.Level.IsUnlocked())
         {
-            alm().ade(new TrialPurchaseScreen(alm()), player);
+            GetScreenManager().AddScreen(new TrialPurchaseScreen(GetScreenManager()), player);
             return;
         }
 
@@ -201,11 +206,11 @@ internal sealed class StageSelectScreen : TransitionScreen
         // kind only gets the base confirm.
         if ((int)entry.Kind == 0 || entry.Kind == (ButtonCode)2)
         {
-            alm().ade(new GameplayScreen(entry), aln());
+            GetScreenManager().AddScreen(new GameplayScreen(entry), GetControllingPlayer());
         }
         else if (entry.Kind == (ButtonCode)1)
         {
-            alm().ade(new PlayerReadyScreen(alm(), entry), aln().Value);
+            GetScreenManager().AddScreen(new PlayerReadyScreen(GetScreenManager(), entry), GetControllingPlayer().Value);
         }
 
         base.OnItemConfirm(index, player);
@@ -216,7 +221,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         // Saves the cursor of the column being left before switching, so it can be restored later.
         if ((int)this.shownKind >= 0)
         {
-            this.savedSelection[(int)this.shownKind] = alt();
+            this.savedSelection[(int)this.shownKind] = GetSelectedIndex();
         }
 
         if (this.shownKind == this.selectedKind)
@@ -244,13 +249,13 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
         this.shownKind = this.selectedKind;
 
-        io().Clear();
+        GetMenuEntries().Clear();
         foreach (MenuItem entry in (int)this.selectedKind == 0 ? this.firstItems : this.selectedKind == (ButtonCode)1 ? this.secondItems : this.thirdItems)
         {
-            io().Add(entry);
+            GetMenuEntries().Add(entry);
         }
         // Restores the saved cursor, with -1 (never visited) mapped to the first item.
-        io(Math.Max(0, this.savedSelection[(int)this.selectedKind]));
+        SetSelectedIndex(Math.Max(0, this.savedSelection[(int)this.selectedKind]));
     }
 
     public void ScrollBy(int count)
@@ -274,22 +279,22 @@ internal sealed class StageSelectScreen : TransitionScreen
         // the first step is drawn as selected.
         for (int step = 0; step < count; step++)
         {
-            (io()[(this.cursorIndex + step) % io().Count] as LevelItem).DrawAt(this, step % io().Count == 0);
+            (GetMenuEntries()[(this.cursorIndex + step) % GetMenuEntries().Count] as LevelItem).DrawAt(this, step % GetMenuEntries().Count == 0);
         }
 
         // Throws DivideByZeroException if the list is empty.
-        this.cursorIndex = (this.cursorIndex + count) % io().Count;
+        this.cursorIndex = (this.cursorIndex + count) % GetMenuEntries().Count;
     }
 
     private bool CanSave()
     {
         // Saving is offered only in column 0, for a scored entry, when the active save gamer is
         // the one controlling this screen and has a slot above 0.
-        if ((int)this.selectedKind == 0 && SaveSlotScreen.GetActiveGamer() != null && (io()[alt()] as LevelItem).Level.GetScore() > 0)
+        if ((int)this.selectedKind == 0 && SaveSlotScreen.GetActiveGamer() != null && (GetMenuEntries()[GetSelectedIndex()] as LevelItem).Level.GetScore() > 0)
         {
-            if (SaveSlotScreen.GetActiveGamer() == Gamer.SignedInGamers[aln().Value])
+            if (SaveSlotScreen.GetActiveGamer() == Gamer.SignedInGamers[GetControllingPlayer().Value])
             {
-                return SaveSlotScreen.FindSlotForGamer(alt(), SaveSlotScreen.GetActiveGamer()) > 0;
+                return SaveSlotScreen.FindSlotForGamer(GetSelectedIndex(), SaveSlotScreen.GetActiveGamer()) > 0;
             }
         }
 
@@ -298,36 +303,36 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     public override void HandleInput(InputState input)
     {
-        int previousIndex = alt();
+        int previousIndex = GetSelectedIndex();
 
         base.HandleInput(input);
 
-        PlayerIndex player = aln().GetValueOrDefault(PlayerIndex.One);
+        PlayerIndex player = GetControllingPlayer().GetValueOrDefault(PlayerIndex.One);
         // While the cursor moved this frame or a transition runs, no other input is handled. A
         // jump by more than one, such as a wrap, is undone.
-        if (previousIndex != alt() || this.transitionTime > TimeSpan.Zero)
+        if (previousIndex != GetSelectedIndex() || this.transitionTime > TimeSpan.Zero)
         {
-            if (previousIndex != alt() - 1 && previousIndex != alt() + 1)
+            if (previousIndex != GetSelectedIndex() - 1 && previousIndex != GetSelectedIndex() + 1)
             {
-                io(previousIndex);
+                SetSelectedIndex(previousIndex);
             }
             return;
         }
 
-        if (input.abl(Buttons.RightShoulder, player, out player))
+        if (input.IsButtonPressed(Buttons.RightShoulder, player, out player))
         {
             // Shoulder buttons page by four, clamped to the ends of the list.
-            io(Math.Min(io().Count - 1, alt() + 4));
+            SetSelectedIndex(Math.Min(GetMenuEntries().Count - 1, GetSelectedIndex() + 4));
             return;
         }
-        if (input.abl(Buttons.LeftShoulder, player, out player))
+        if (input.IsButtonPressed(Buttons.LeftShoulder, player, out player))
         {
-            io(Math.Max(0, alt() - 4));
+            SetSelectedIndex(Math.Max(0, GetSelectedIndex() - 4));
             return;
         }
 
-        if (input.abl(Buttons.LeftThumbstickLeft, player, out player) || input.abl(Buttons.DPadLeft, player, out player) ||
-            input.abl(Keys.Left, player, out player))
+        if (input.IsButtonPressed(Buttons.LeftThumbstickLeft, player, out player) || input.IsButtonPressed(Buttons.DPadLeft, player, out player) ||
+            input.IsKeyPressed(Keys.Left, player, out player))
         {
             // Moving left stops at column 0. Column 2 is valid only when ThirdSlots has entries.
             if ((int)this.selectedKind > 0)
@@ -339,8 +344,8 @@ internal sealed class StageSelectScreen : TransitionScreen
                 }
             }
         }
-        if (input.abl(Buttons.LeftThumbstickRight, player, out player) || input.abl(Buttons.DPadRight, player, out player) ||
-            input.abl(Keys.Right, player, out player))
+        if (input.IsButtonPressed(Buttons.LeftThumbstickRight, player, out player) || input.IsButtonPressed(Buttons.DPadRight, player, out player) ||
+            input.IsKeyPressed(Keys.Right, player, out player))
         {
             // The upper limit is 2 when the third column has levels, otherwise 1.
             if ((int)this.selectedKind < (ScoreEntry.ThirdSlots.Length > 0 ? 2 : 1))
@@ -360,20 +365,20 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
 
         // X opens the save screen only when CanSave holds.
-        if (input.abl(Buttons.X, player, out player) || input.abl(Keys.X, player, out player))
+        if (input.IsButtonPressed(Buttons.X, player, out player) || input.IsKeyPressed(Keys.X, player, out player))
         {
             if (CanSave())
             {
                 GameHost.GetCoinSound().Play();
-                Bootstrapper.aao(player);
+                Bootstrapper.Rumble(player);
 
-                alm().ade(new SaveSlotScreen(alt()), player);
+                GetScreenManager().AddScreen(new SaveSlotScreen(GetSelectedIndex()), player);
             }
         }
 
         // The right stick pans the camera; the offset is clamped to length 2, so LengthSquared is
         // compared against 2 and the vector scaled to 2.
-        this.cameraOffset += new Vector3(input.abf[(int)aln()].ThumbSticks.Right, 0f);
+        this.cameraOffset += new Vector3(input.GamePadStates[(int)GetControllingPlayer()].ThumbSticks.Right, 0f);
         if (this.cameraOffset.LengthSquared() > 2f)
         {
             this.cameraOffset = Vector3.Normalize(this.cameraOffset) * 2f;
@@ -382,15 +387,15 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     protected override void LayoutItems()
     {
-        // alk() squared times -50 moves items off screen as that value grows from 0; at 0 they
+        // GetTransitionPosition() squared times -50 moves items off screen as that value grows from 0; at 0 they
         // rest at their set height.
-        float top = alk() * alk() * -50f;
+        float top = GetTransitionPosition() * GetTransitionPosition() * -50f;
 
         foreach (LevelItem[] group in this.itemGroups)
         {
             if (group.Length >= 1)
             {
-                if (this.transitionTime > TimeSpan.Zero || group[0] == io()[0])
+                if (this.transitionTime > TimeSpan.Zero || group[0] == GetMenuEntries()[0])
                 {
                     // Column offset from the selected one; ±2 wraps to ∓1, so with three columns
                     // each is at most one step away. E.g. selected 0, group 2 gives -2, then 1.
@@ -406,7 +411,7 @@ internal sealed class StageSelectScreen : TransitionScreen
 
                     // With only two columns the hidden one always sits on a fixed side: column 0
                     // to the right, column 1 to the left.
-                    if (ScoreEntry.ThirdSlots.Length < 1 && group[0] != io()[0])
+                    if (ScoreEntry.ThirdSlots.Length < 1 && group[0] != GetMenuEntries()[0])
                     {
                         offset = (int)group[0].Level.Kind == 0 ? 1 : -1;
                     }
@@ -416,14 +421,14 @@ internal sealed class StageSelectScreen : TransitionScreen
                     float x = offset + 8.5f;
                     // The active column scrolls so the cursor row stays in place; other columns
                     // are set at -8.
-                    float y = top + (group[0] == io()[0] ? alt() * itemSize.Y * 1.2f : -8f);
+                    float y = top + (group[0] == GetMenuEntries()[0] ? GetSelectedIndex() * itemSize.Y * 1.2f : -8f);
                     for (int index = 0; index < group.Length; index++)
                     {
                         LevelItem item = group[index];
                         // Each frame moves the item 3.5% of the way in X and 1/15 of the way in Y
                         // towards its target, which gives the eased slide.
-                        item.ih(new Vector2(item.als().X + (x - item.als().X) * 0.035f, item.als().Y + (y - item.als().Y) * (1f / 15f)));
-                        item.__n91ab26d63adcd8ee16f47153(-(1.3f + item.alz() * 0.5f * GetPulse()));
+                        item.SetPosition(new Vector2(item.NormalPosition().X + (x - item.NormalPosition().X) * 0.035f, item.NormalPosition().Y + (y - item.NormalPosition().Y) * (1f / 15f)));
+                        item.SetDepth(-(1.3f + item.GetSelectionFade() * 0.5f * GetPulse()));
                         y -= itemSize.Y * 1.2f;
                     }
                 }
@@ -447,7 +452,7 @@ internal sealed class StageSelectScreen : TransitionScreen
             this.transitionTime = TimeSpan.FromSeconds(transitionDuration.TotalSeconds);
 
             this.cameraPosition = new Vector3(-0.1f, 0.5f, -20.5f);
-            SignedInGamer gamer = Gamer.SignedInGamers[aln().Value];
+            SignedInGamer gamer = Gamer.SignedInGamers[GetControllingPlayer().Value];
             if (gamer != null && GameHost.CanPlayOnline(gamer) && SaveSlotScreen.GetActiveGamer() != gamer)
             {
                 SaveSlotScreen.HandleGamerSignedIn(gamer);
@@ -456,7 +461,7 @@ internal sealed class StageSelectScreen : TransitionScreen
 
         this.lastLoadState = GetScreenState();
 
-        if (!otherScreenHasFocus && !alq())
+        if (!otherScreenHasFocus && !IsExiting())
         {
             // isBusy ends true only if every column-0 item is cleared and scored; the loop stops
             // at the first that is not.
@@ -470,23 +475,23 @@ internal sealed class StageSelectScreen : TransitionScreen
                 }
             }
 
-            LevelItem selected = io()[alt()] as LevelItem;
+            LevelItem selected = GetMenuEntries()[GetSelectedIndex()] as LevelItem;
             if (selected.IsCleared())
             {
                 ScoreEntry entry = selected.Level;
-                entry.Stage.ana();
-                GameHost.GetStage().hl(entry);
+                entry.Stage.Reset();
+                GameHost.GetStage().ChangeLevel(entry);
             }
             else
             {
                 // An uncleared selection previews ScoreEntry.GetSecond() in place of its own
                 // stage.
-                GameHost.GetStage().hl(ScoreEntry.GetSecond());
+                GameHost.GetStage().ChangeLevel(ScoreEntry.GetSecond());
             }
 
             // The camera pulls back by 0.25 per row so lower entries stay in view.
-            this.cameraPosition.Z = -(15 + 0.25f * alt());
-            Camera.Current.fs(this.cameraPosition + this.cameraOffset, new Vector3(5.5f, 0f, 0f));
+            this.cameraPosition.Z = -(15 + 0.25f * GetSelectedIndex());
+            Camera.Current.LookAt(this.cameraPosition + this.cameraOffset, new Vector3(5.5f, 0f, 0f));
 
             string title = (int)this.selectedKind == 0
                                     ? "Defensive Buildings"
@@ -514,11 +519,11 @@ internal sealed class StageSelectScreen : TransitionScreen
             }
         }
 
-        this.titleBillboard.eu(new Vector3(this.titleBillboard.es().X, alk() * alk() * 20f + 1.5f + 0.05f * alt(), this.titleBillboard.es().Z));
+        this.titleBillboard.SetPosition(new Vector3(this.titleBillboard.GetPosition().X, GetTransitionPosition() * GetTransitionPosition() * 20f + 1.5f + 0.05f * GetSelectedIndex(), this.titleBillboard.GetPosition().Z));
         // Alpha is sqrt(|t - duration| / duration), capped at 1: it fades to 0 at the midpoint and
         // back to 1, e.g. t=0.675 s gives sqrt(0.5) ≈ 0.71.
-        this.titleBillboard.es((float)Math.Sqrt(Math.Min(1d, Math.Abs((this.transitionTime - transitionDuration).TotalSeconds) / transitionDuration.TotalSeconds)));
-        this.bannerBillboard.es(this.titleBillboard.akx());
+        this.titleBillboard.SetAlpha((float)Math.Sqrt(Math.Min(1d, Math.Abs((this.transitionTime - transitionDuration).TotalSeconds) / transitionDuration.TotalSeconds)));
+        this.bannerBillboard.SetAlpha(this.titleBillboard.GetAlpha());
 
         if (this.transitionTime > TimeSpan.Zero)
         {
@@ -528,29 +533,29 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
 
         {
-            var v = new Vector3(3.3f - alk() * 2.2f, 0.0f, -(1.0f + alk() * alk() * 60.0f));
-            this.hintBillboard.eu(v);
+            var v = new Vector3(3.3f - GetTransitionPosition() * 2.2f, 0.0f, -(1.0f + GetTransitionPosition() * GetTransitionPosition() * 60.0f));
+            this.hintBillboard.SetPosition(v);
         }
 
-        if (this.hintBillboard.akx() < 1f && CanSave())
+        if (this.hintBillboard.GetAlpha() < 1f && CanSave())
         {
             // The save hint fades in 1/30 of the way to 1 per frame and out by 1/15 of its value;
             // the checks below snap the tails to 0 and 1.
-            this.hintBillboard.es(Math.Min(1f, this.hintBillboard.akx() + (1f - this.hintBillboard.akx()) / 30));
+            this.hintBillboard.SetAlpha(Math.Min(1f, this.hintBillboard.GetAlpha() + (1f - this.hintBillboard.GetAlpha()) / 30));
         }
-        else if (this.hintBillboard.akx() > 0f && !CanSave())
+        else if (this.hintBillboard.GetAlpha() > 0f && !CanSave())
         {
-            this.hintBillboard.es(Math.Max(0f, this.hintBillboard.akx() - this.hintBillboard.akx() / 15));
-        }
-
-        if (this.hintBillboard.akx() < 0.005f)
-        {
-            this.hintBillboard.es(0f);
+            this.hintBillboard.SetAlpha(Math.Max(0f, this.hintBillboard.GetAlpha() - this.hintBillboard.GetAlpha() / 15));
         }
 
-        if (this.hintBillboard.akx() > 0.995f)
+        if (this.hintBillboard.GetAlpha() < 0.005f)
         {
-            this.hintBillboard.es(1f);
+            this.hintBillboard.SetAlpha(0f);
+        }
+
+        if (this.hintBillboard.GetAlpha() > 0.995f)
+        {
+            this.hintBillboard.SetAlpha(1f);
         }
 
         TimeSpan totalTime = gameTime.TotalGameTime;
@@ -559,8 +564,8 @@ internal sealed class StageSelectScreen : TransitionScreen
         // banner bob.
         float wave = ((totalTime.Seconds % 2 == 0 ? totalTime.Milliseconds : 1000 - totalTime.Milliseconds) / 1000f);
 
-        this.bannerBillboard.es(2f + 0.1f * wave, 0.5f + 0.025f * wave);
-        this.bannerBillboard.eu(new Vector3(this.bannerBillboard.es().X, -this.titleBillboard.es().Y, -(6f + wave * 0.3f)));
+        this.bannerBillboard.SetSize(2f + 0.1f * wave, 0.5f + 0.025f * wave);
+        this.bannerBillboard.SetPosition(new Vector3(this.bannerBillboard.GetPosition().X, -this.titleBillboard.GetPosition().Y, -(6f + wave * 0.3f)));
 
         base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
@@ -569,10 +574,10 @@ internal sealed class StageSelectScreen : TransitionScreen
 
     public override void Draw2(GameTime gameTime)
     {
-        this.selectionMarker.akw().GraphicsDevice.DepthStencilState = DepthStencilState.None;
+        this.selectionMarker.GetTexture().GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
         Matrix view;
-        Camera.Current.fr(GameHost.IsDebugEnabled(), out view);
+        Camera.Current.GetView(GameHost.IsDebugEnabled(), out view);
 
         this.DrawItems(gameTime, ref view);
 
@@ -586,7 +591,7 @@ internal sealed class StageSelectScreen : TransitionScreen
                 {
                     foreach (LevelItem item in this.itemGroups[groupIndex])
                     {
-                        item.__n8c232d8318693a9d56ec78e5(this, false, gameTime);
+                        item.Draw(this, false, gameTime);
                     }
                 }
             }
@@ -594,21 +599,21 @@ internal sealed class StageSelectScreen : TransitionScreen
 
         // Draws up to four items either side of the cursor, then the selected one last so it lands
         // on top.
-        for (int index = Math.Max(0, alt() - 4); index < Math.Min(io().Count, alt() + 5); index++)
+        for (int index = Math.Max(0, GetSelectedIndex() - 4); index < Math.Min(GetMenuEntries().Count, GetSelectedIndex() + 5); index++)
         {
-            if (index != alt())
+            if (index != GetSelectedIndex())
             {
-                io()[index].__n8c232d8318693a9d56ec78e5(this, index == alt(), gameTime);
+                GetMenuEntries()[index].Draw(this, index == GetSelectedIndex(), gameTime);
             }
         }
-        if (io().Count > 0)
+        if (GetMenuEntries().Count > 0)
         {
-            io()[alt()].__n8c232d8318693a9d56ec78e5(this, true, gameTime);
+            GetMenuEntries()[GetSelectedIndex()].Draw(this, true, gameTime);
         }
 
-        this.titleBillboard.es(ref view, ref this.projection);
-        this.bannerBillboard.es(ref view, ref this.projection);
-        this.hintBillboard.es(ref view, ref this.projection);
+        this.titleBillboard.Draw(ref view, ref this.projection);
+        this.bannerBillboard.Draw(ref view, ref this.projection);
+        this.hintBillboard.Draw(ref view, ref this.projection);
     }
 
     private Vector3 cameraPosition = Vector3.Forward * 20f;
@@ -621,7 +626,7 @@ internal sealed class StageSelectScreen : TransitionScreen
             {
                 // Draws the active column, plus during a transition every column except the
                 // previous one.
-                if (this.itemGroups[groupIndex][0] == io()[0] || this.transitionTime > TimeSpan.Zero && this.itemGroups[groupIndex][0].Level.Kind != this.previousKind)
+                if (this.itemGroups[groupIndex][0] == GetMenuEntries()[0] || this.transitionTime > TimeSpan.Zero && this.itemGroups[groupIndex][0].Level.Kind != this.previousKind)
                 {
                     for (int itemIndex = 0; itemIndex < this.itemGroups[groupIndex].Length; itemIndex++)
                     {
@@ -637,17 +642,17 @@ internal sealed class StageSelectScreen : TransitionScreen
         LevelItem item = this.itemGroups[groupIndex][itemIndex];
 
         // The selected item's marker is drawn fully opaque, others at 0.285 alpha.
-        this.selectionMarker.es(io()[alt()] == item ? 1f : 0.285f);
+        this.selectionMarker.SetAlpha(GetMenuEntries()[GetSelectedIndex()] == item ? 1f : 0.285f);
 
-        this.selectionMarker.eu(new Vector3(item.als(), item.__n32ba8661b4a53665df730582()) - item.alv() * 0.75f);
+        this.selectionMarker.SetPosition(new Vector3(item.NormalPosition(), item.GetDepth()) - item.GetOffsetDirection() * 0.75f);
 
-        this.selectionMarker.es(ref view, ref this.projection);
-        GameHost.ApplyModelStyle(GameHost.GetPlayerModel(), false, this.selectionMarker.akx(), null, Vector3.Zero);
+        this.selectionMarker.Draw(ref view, ref this.projection);
+        GameHost.ApplyModelStyle(GameHost.GetPlayerModel(), false, this.selectionMarker.GetAlpha(), null, Vector3.Zero);
 
         if (item.IsCleared())
         {
             // Icons and medals are drawn only for rows within five of the cursor index.
-            if (itemIndex > alt() - 5 && itemIndex < alt() + 6)
+            if (itemIndex > GetSelectedIndex() - 5 && itemIndex < GetSelectedIndex() + 6)
             {
                 DrawIcons(item, gameTime, ref view);
                 DrawMedals(item, gameTime, ref view);
@@ -655,21 +660,21 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
         else
         {
-            var world = Matrix.CreateScale(1.4f) * itemRotation * Matrix.CreateTranslation(selectionMarker.es());
+            var world = Matrix.CreateScale(1.4f) * itemRotation * Matrix.CreateTranslation(selectionMarker.GetPosition());
             GameHost.GetPlayerModel().Draw(world, view, projection);
         }
     }
 
     private void DrawIcons(LevelItem item, GameTime gameTime, ref Matrix view)
     {
-        int count = item.Level.Stage.qq.Length;
+        int count = item.Level.Stage.BallTeams.Length;
 
         Matrix world;
-        Matrix translation = Matrix.CreateTranslation(selectionMarker.es());
+        Matrix translation = Matrix.CreateTranslation(selectionMarker.GetPosition());
 
         // Each of the first 15 seconds of a cycle highlights one icon index; 15 or more icons
         // means later ones never highlight.
-        int highlighted = io()[alt()] == item ? (int)gameTime.TotalGameTime.TotalSeconds % 15 : -1;
+        int highlighted = GetMenuEntries()[GetSelectedIndex()] == item ? (int)gameTime.TotalGameTime.TotalSeconds % 15 : -1;
 
         Vector3 shift;
 
@@ -686,7 +691,7 @@ internal sealed class StageSelectScreen : TransitionScreen
             {
                 // The highlighted icon bulges out and back once a second, peaking at half a
                 // second.
-                shift = iconShift * (0.22f * item.alz() * (1f - Math.Abs(gameTime.TotalGameTime.Milliseconds - 500) / 500f));
+                shift = iconShift * (0.22f * item.GetSelectionFade() * (1f - Math.Abs(gameTime.TotalGameTime.Milliseconds - 500) / 500f));
             }
 
             world = iconScale * Matrix.CreateTranslation(shift + new Vector3(itemSize.X / 2f - 0.08f, y, z)) * itemRotation * translation;
@@ -694,8 +699,8 @@ internal sealed class StageSelectScreen : TransitionScreen
             GameHost.ApplyModelStyle(
                 GameHost.GetEnemyModel(),
                 false,
-                selectionMarker.akx(),
-                GameHost.GetStage().gr[item.Level.Stage.qq[index]],
+                selectionMarker.GetAlpha(),
+                GameHost.GetStage().TeamTextures[item.Level.Stage.BallTeams[index]],
                 Vector3.Zero);
             GameHost.GetEnemyModel().Draw(world, view, projection);
 
@@ -713,15 +718,15 @@ internal sealed class StageSelectScreen : TransitionScreen
 
         Vector3 position = medalStart;
 
-        int highlighted = io()[alt()] == item ? (int)gameTime.TotalGameTime.TotalSeconds % 15 : -1;
+        int highlighted = GetMenuEntries()[GetSelectedIndex()] == item ? (int)gameTime.TotalGameTime.TotalSeconds % 15 : -1;
 
         Matrix world;
-        Matrix translation = Matrix.CreateTranslation(selectionMarker.es());
+        Matrix translation = Matrix.CreateTranslation(selectionMarker.GetPosition());
         // Medal 0 shows for any positive score; medal n needs the score to reach threshold
-        // qz[n-1], and the first unmet threshold ends the loop.
+        // ScoreThresholds[n-1], and the first unmet threshold ends the loop.
         for (int medal = 0; medal < 4; medal++)
         {
-            if (medal > 0 && item.Level.GetScore() < item.Level.Stage.qz[medal - 1])
+            if (medal > 0 && item.Level.GetScore() < item.Level.Stage.ScoreThresholds[medal - 1])
             {
                 return;
             }

@@ -1,5 +1,5 @@
 /// <summary>
-/// SKELETON (contract).
+/// What a ball hit in one frame, handed to sounds, rumble and particles.
 /// </summary>
 internal sealed partial class PinballTable
 {
@@ -14,6 +14,15 @@ internal sealed partial class PinballTable
 			Flipper,
 		}
 
-		public TableEvent SetTeam(bool firstPlayer, bool strong) { throw null; }
+		/// <summary>
+		/// Returns a copy marked with the paddle's side: IsNew for the first player's paddles,
+		/// IsPending for a strong rumble.
+		/// </summary>
+		public TableEvent SetTeam(bool firstPlayer, bool strong)
+		{
+			this.IsNew = firstPlayer;
+			this.IsPending = strong;
+			return this;
+		}
 	}
 }

@@ -52,7 +52,7 @@ class TextCycler : MenuItem {
     }
 
     protected virtual string BuildText() {
-        // With an empty Values array, indexing here throws.
-        return Prefix + Constants.LABEL_VALUE_SEP + Values[GetCurrentIndex()];
+        // With an empty Values array, indexing here throws. Prefix is a format with the value as {0}.
+        return String.Format(Prefix, Values[GetCurrentIndex()]);
     }
 }

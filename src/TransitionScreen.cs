@@ -15,14 +15,14 @@ internal class TransitionScreen : GameScreen
     {
         TimeSpan duration;
         // The same 650 ms is passed to both transition setters.
-        ia(duration = TimeSpan.FromMilliseconds(650d));
-        hz(duration);
+        SetTransitionOnTime(duration = TimeSpan.FromMilliseconds(650d));
+        SetTransitionOffTime(duration);
     }
 
     public override void HandleInput(InputState input)
     {
         // Input is ignored until the transition value has fallen to 0.
-        if (alk() <= 0f)
+        if (GetTransitionPosition() <= 0f)
         {
             base.HandleInput(input);
         }
@@ -40,28 +40,28 @@ internal class TransitionScreen : GameScreen
     {
         LayoutItems();
 
-        for (int index = 0; index < io().Count; index++)
+        for (int index = 0; index < GetMenuEntries().Count; index++)
         {
-            if (index != alt())
+            if (index != GetSelectedIndex())
             {
-                io()[index].__n8c232d8318693a9d56ec78e5(this, index == alt(), gameTime);
+                GetMenuEntries()[index].Draw(this, index == GetSelectedIndex(), gameTime);
             }
         }
-        if (io().Count > 0)
+        if (GetMenuEntries().Count > 0)
         {
-            io()[alt()].__n8c232d8318693a9d56ec78e5(this, true, gameTime);
+            GetMenuEntries()[GetSelectedIndex()].Draw(this, true, gameTime);
         }
     }
 
     protected override void LayoutItems()
     {
-        var position = new Vector3(alk() * alk() * 15f, 3f, -1.3f);
-        foreach (MenuItem item in io())
+        var position = new Vector3(GetTransitionPosition() * GetTransitionPosition() * 15f, 3f, -1.3f);
+        foreach (MenuItem item in GetMenuEntries())
         {
-            Vector3 offset = item.alv() * item.alz() + item.alv() * item.alz() * GetPulse() * 2.5f;
-            item.ih(new Vector2(position.X + offset.X, position.Y + offset.Y));
-            item.__n91ab26d63adcd8ee16f47153(position.Z + offset.Z);
-            position.Y = position.Y - item.aly().Y * 1.2f;
+            Vector3 offset = item.GetOffsetDirection() * item.GetSelectionFade() + item.GetOffsetDirection() * item.GetSelectionFade() * GetPulse() * 2.5f;
+            item.SetPosition(new Vector2(position.X + offset.X, position.Y + offset.Y));
+            item.SetDepth(position.Z + offset.Z);
+            position.Y = position.Y - item.GetSize().Y * 1.2f;
             // Items zigzag: each row flips X to the other side of centre.
             position.X = -position.X;
         }
@@ -80,7 +80,7 @@ internal class TransitionScreen : GameScreen
     protected override void OnConfirm(PlayerIndex player)
     {
         // Runs before the confirm sound and the base call, as in OnItemConfirm.
-        Bootstrapper.aao(player);
+        Bootstrapper.Rumble(player);
         GameHost.GetCoinSound().Play();
 
         base.OnConfirm(player);
@@ -88,7 +88,7 @@ internal class TransitionScreen : GameScreen
 
     protected override void OnItemConfirm(int index, PlayerIndex player)
     {
-        Bootstrapper.aao(player);
+        Bootstrapper.Rumble(player);
 
         base.OnItemConfirm(index, player);
     }

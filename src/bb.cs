@@ -95,7 +95,7 @@ internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameCompone
 
         // assign texture to cubes
         foreach ( var c in Tiles ) {
-            c.es( textures[0] );
+            c.SetTexture( textures[0] );
         }
 
         base.LoadContent();
@@ -104,23 +104,23 @@ internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameCompone
     public override void Draw( Microsoft.Xna.Framework.GameTime gameTime ) {
         Microsoft.Xna.Framework.Matrix viewMatrix;
 
-        // Both branches differ only in the flag passed to fr. Depth is disabled, so the tunnel
+        // Both branches differ only in the flag passed to GetView. Depth is disabled, so the tunnel
         // always sits behind whatever is drawn after it.
         if ( GameHost.IsDebugEnabled() ) {
-            Camera.Current.fr( true, out viewMatrix );
+            Camera.Current.GetView( true, out viewMatrix );
             Game.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
             Game.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
 
             for ( var i = 0; i < Tiles.Length; i++ ) {
-                Tiles[i].es( ref viewMatrix, ref Projection );
+                Tiles[i].Draw(ref viewMatrix, ref Projection );
             }
         } else {
-            Camera.Current.fr( false, out viewMatrix );
+            Camera.Current.GetView( false, out viewMatrix );
             Game.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
             Game.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
 
             for ( var i = 0; i < Tiles.Length; i++ ) {
-                Tiles[i].es( ref viewMatrix, ref Projection );
+                Tiles[i].Draw(ref viewMatrix, ref Projection );
             }
         }
     }
@@ -231,18 +231,18 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
 
         var v = new Microsoft.Xna.Framework.Vector3(0.25f, 0.05f, -1.0f);
         foreach (var mi in introItems) {
-            mi.jg(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
-            mi.ip = g1;
-            mi.jf(Microsoft.Xna.Framework.Vector3.Normalize(v));
+            mi.SetTextColor(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
+            mi.Font = g1;
+            mi.SetDirection(Microsoft.Xna.Framework.Vector3.Normalize(v));
             v.X += .1f;
             v.Y += .075f;
         }
 
         v = new Microsoft.Xna.Framework.Vector3(0.25f, 0.05f, -1.0f);
         foreach (var mi in levelItems) {
-            mi.jg(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
-            mi.ip = g1;
-            mi.jf(Microsoft.Xna.Framework.Vector3.Normalize(v));
+            mi.SetTextColor(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
+            mi.Font = g1;
+            mi.SetDirection(Microsoft.Xna.Framework.Vector3.Normalize(v));
             v.X += .05f;
             v.Y += .025f;
         }
@@ -260,7 +260,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             tutorialLines[i].Redraw( false );
         }
 
-        GameHost.GetStage().hl( null );
+        GameHost.GetStage().ChangeLevel( null );
         // Row 0 of the labels is skipped, so the set has one entry fewer and entry i goes to slot
         // i - 1.
         var pes = new TextureSet[ TextureSet.Labels.GetLength( 0 ) - 1 ];
@@ -282,12 +282,12 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         carousel.ItemCollapsedHeight = 155;
         carousel.ItemExpandedHeight = 292;
         carousel.TitleScale = 1.25f;
-        // ajt is called with both a fraction and an integer on each tint. The calls are kept in
+        // Each tint gets both a sprite scale and a line spacing. The calls are kept in
         // this order.
-        carousel.ItemTint.ajt( .575f );
-        carousel.DetailTint.ajt( .5f );
-        carousel.DetailTint.ajt( 22 );
-        carousel.ItemTint.ajt( 22 );
+        carousel.ItemTint.SpriteScale = .575f;
+        carousel.DetailTint.SpriteScale = .5f;
+        carousel.DetailTint.VerticalSpacing = 22;
+        carousel.ItemTint.VerticalSpacing = 22;
     }
     private void ResetLines() {
         // Lines are stacked backwards along the scroll direction, ignoring X, so they scroll
@@ -295,42 +295,42 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         var dir = -Microsoft.Xna.Framework.Vector3.Normalize(new Microsoft.Xna.Framework.Vector3(0f, linesVelocity.Y, linesVelocity.Z));
         var ori = linesOrigin;
 
-        // While alk() is above zero, the lines are pushed off sideways by its square times 500.
-        if (((float)alk()) > 0f) {
-            ori.X += ((float)alk()) * ((float)alk()) * -500f;
+        // While GetTransitionPosition() is above zero, the lines are pushed off sideways by its square times 500.
+        if (((float)GetTransitionPosition()) > 0f) {
+            ori.X += ((float)GetTransitionPosition()) * ((float)GetTransitionPosition()) * -500f;
         }
 
         for (int i = 0; i < tutorialLines.Length; i++) {
             // The line is advanced by half its height before placing and half after, so
             // neighbouring edges touch before the gap is added. The gap is 12 after line 2, 7
             // after lines 0 and 3, and 5 otherwise.
-            ori += tutorialLines[i].akv().Y * dir * .5f;
-            tutorialLines[i].eu(ori);
-            ori += tutorialLines[i].akv().Y * dir * .5f;
+            ori += tutorialLines[i].GetSize().Y * dir * .5f;
+            tutorialLines[i].SetPosition(ori);
+            ori += tutorialLines[i].GetSize().Y * dir * .5f;
             ori = ori + dir * (i == 2 ? 12f : ((i == 0 || i == 3) ? 7f : 5f));
         }
     }
     private void ScrollLines() { // scroll text into view
         // Scrolling continues while the near edge of the last line is within Z 74. Once it passes,
         // every line is reset to the start.
-        if (tutorialLines[tutorialTexts.Length - 1].es().Z - tutorialLines[tutorialLines.Length - 1].akv().Y / 2f <= 74f) { // can see far end of lines
+        if (tutorialLines[tutorialTexts.Length - 1].GetPosition().Z - tutorialLines[tutorialLines.Length - 1].GetSize().Y / 2f <= 74f) { // can see far end of lines
             var amt = linesOrigin.X;
             if (invertStick) {
                 amt = -500f;
-            } else if (((float)alk()) > 0f) {
-                amt += ((float)alk()) * ((float)alk()) * -500f;
+            } else if (((float)GetTransitionPosition()) > 0f) {
+                amt += ((float)GetTransitionPosition()) * ((float)GetTransitionPosition()) * -500f;
             }
 
             // amt becomes the offset that moves line 0 to the target X. Every line gets the same
             // shift, so the block stays aligned.
-            amt -= tutorialLines[0].es().X;
+            amt -= tutorialLines[0].GetPosition().X;
 
             for (int i = 0; i < tutorialLines.Length; i++) {
-                tutorialLines[i].eu(tutorialLines[i].es() + Microsoft.Xna.Framework.Vector3.UnitX * amt + linesVelocity * (float)( 1.0 / /*fps*/60));
+                tutorialLines[i].SetPosition(tutorialLines[i].GetPosition() + Microsoft.Xna.Framework.Vector3.UnitX * amt + linesVelocity * (float)( 1.0 / /*fps*/60));
                 // Opacity is 1 at linesOrigin.Z and eases to 0 at Z 74. The value is clamped, so
                 // lines outside that range stay fully on or off.
-                tutorialLines[i].es(Microsoft.Xna.Framework.MathHelper.SmoothStep(0f, 1f,
-                    1f - Microsoft.Xna.Framework.MathHelper.Clamp((tutorialLines[i].es().Z - linesOrigin.Z) / (74f - linesOrigin.Z), 0f, 1f)));
+                tutorialLines[i].SetAlpha(Microsoft.Xna.Framework.MathHelper.SmoothStep(0f, 1f,
+                    1f - Microsoft.Xna.Framework.MathHelper.Clamp((tutorialLines[i].GetPosition().Z - linesOrigin.Z) / (74f - linesOrigin.Z), 0f, 1f)));
             }
         } else {
             ResetLines();
@@ -338,62 +338,62 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     }
 
     public override void LoadContent() {
-        logoBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207496)));
-        upsellBillboard.es(alm().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207518)));
+        logoBillboard.SetTexture(GetScreenManager().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207496)));
+        upsellBillboard.SetTexture(GetScreenManager().Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(StringTable.Get(286207518)));
 
         titleText.Redraw( false );
         creditText.Redraw( false );
 
         // The camera starts aimed at the logo's start point, offset by et() of the logo.
-        Camera.Current.fs(cameraStart, (logoStart - logoBillboard.et()));
+        Camera.Current.LookAt(cameraStart, (logoStart - logoBillboard.GetNormal()));
 
-        featuredItem.ja = Microsoft.Xna.Framework.Color.Lerp(featuredItem.ja, Microsoft.Xna.Framework.Color.Yellow, .6f);
-        featuredItem.iz = Microsoft.Xna.Framework.Color.Lerp(featuredItem.iz, Microsoft.Xna.Framework.Color.Yellow, .25f);
+        featuredItem.SelectedColor = Microsoft.Xna.Framework.Color.Lerp(featuredItem.SelectedColor, Microsoft.Xna.Framework.Color.Yellow, .6f);
+        featuredItem.NormalColor = Microsoft.Xna.Framework.Color.Lerp(featuredItem.NormalColor, Microsoft.Xna.Framework.Color.Yellow, .25f);
 
         base.LoadContent();
     }
     protected override void OnItemConfirm( int clickIndex, Microsoft.Xna.Framework.PlayerIndex clickPlayer ) { // clicked item
-        if ( clickIndex < 0 || clickIndex >= io().Count ) { // recover
+        if ( clickIndex < 0 || clickIndex >= GetMenuEntries().Count ) { // recover
             RefreshItems();
         }
 
         // This runs only on the first confirm after the screen is built.
         if ( themePending ) {
             themePending = false;
-            GameHost.GetOverlay().ks( GameHost.GetOverlay().ama() );
+            GameHost.GetOverlay().ScrollBy( GameHost.GetOverlay().CountItems() );
         }
 
-        var item = io()[clickIndex].ih();
+        var item = GetMenuEntries()[clickIndex].GetText();
         if (item == StringTable.Get(286208920)) {
             // A load already in progress is not started a second time.
             if ( GameHost.GetOverlay().GetScreenState() == ScreenState.Active) // already part way through
                 return;
 
-            alm().ade(GameHost.GetOverlay(), clickPlayer);
+            GetScreenManager().AddScreen(GameHost.GetOverlay(), clickPlayer);
         } else if (item == StringTable.Get(286209749)) {
             carouselOpen = carousel.Visible = carousel.Enabled = true;
-            alm().Game.Components.Add( carousel );
+            GetScreenManager().Game.Components.Add( carousel );
         } else if (item == StringTable.Get(286209165)) {
             if (MainMenuScreen.Instance.GetScreenState() == ScreenState.Active) // already part way through
                 return;
 
             MainMenuScreen.Instance.SetOptionalEntryVisible(true);
-            alm().ade(MainMenuScreen.Instance, clickPlayer);
+            GetScreenManager().AddScreen(MainMenuScreen.Instance, clickPlayer);
         } else if (item == StringTable.Get(286209320)) {
-            alr();
+            ExitScreen();
         } else if (item == StringTable.Get(286207980)) {
-            alm().ade(new TrialPurchaseScreen(alm()), clickPlayer);
+            GetScreenManager().AddScreen(new TrialPurchaseScreen(GetScreenManager()), clickPlayer);
         } else if (item == StringTable.Get(286209735)) { // play all levels
             GameHost.GetCoinSound().Play();
             showIntro = false;
-            io( 0 );
+            SetSelectedIndex( 0 );
             GameHost.ExtendCooldown();
         } else if (item == StringTable.Get(286209403)) {
             OnConfirm( clickPlayer );
         } else if (item == StringTable.Get(286209367)) {
-            alm().ade(new MenuScreen(alm(), clickPlayer, -1, null), clickPlayer);
+            GetScreenManager().AddScreen(new MenuScreen(GetScreenManager(), clickPlayer, -1, null), clickPlayer);
         } else if (item == StringTable.Get(286209348)) {
-            alm().ade(new SubScreen(this), clickPlayer);
+            GetScreenManager().AddScreen(new SubScreen(this), clickPlayer);
         }
 
         GameHost.GetCoinSound().Play();
@@ -408,31 +408,31 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             // input
             if (invertStick) {
                 for (int i=0; i<4; i++) { // companion support
-                    cameraOffset += GameplayScreen.MirrorX(input.abf[i].ThumbSticks.Right) * stickSpeed;
+                    cameraOffset += GameplayScreen.MirrorX(input.GamePadStates[i].ThumbSticks.Right) * stickSpeed;
                 }
             } else {
                 cameraOffset = Microsoft.Xna.Framework.Vector2.Zero;
             }
 
             // Toggling the free camera requires at least 40 completed entries.
-            if ( input.abl( Microsoft.Xna.Framework.Input.Buttons.RightShoulder, null, out inputPlayer ) && ScoreEntry.CountCompleted( ButtonCode.None ) >= 40 ) {
+            if ( input.IsButtonPressed( Microsoft.Xna.Framework.Input.Buttons.RightShoulder, null, out inputPlayer ) && ScoreEntry.CountCompleted( ButtonCode.None ) >= 40 ) {
                 invertStick = !invertStick;
                 return;
             }
 
             if (
-                input.abl( Microsoft.Xna.Framework.Input.Buttons.X, null, out inputPlayer ) ||
-                input.abl( Microsoft.Xna.Framework.Input.Keys.X, null, out inputPlayer )
+                input.IsButtonPressed( Microsoft.Xna.Framework.Input.Buttons.X, null, out inputPlayer ) ||
+                input.IsKeyPressed( Microsoft.Xna.Framework.Input.Keys.X, null, out inputPlayer )
             ) {
                 // The X shortcut goes to the purchase screen only in trial mode and while the
                 // upsell billboard still exists.
                 if ( Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode && upsellBillboard != null ) { // upsell
-                    alm().ade( new TrialPurchaseScreen( alm() ), inputPlayer );
+                    GetScreenManager().AddScreen( new TrialPurchaseScreen( GetScreenManager() ), inputPlayer );
                     return;
                 }
             }
 
-            var origSel = alt();
+            var origSel = GetSelectedIndex();
             var origPlay = showIntro;
 
             base.HandleInput(input); // update
@@ -440,24 +440,24 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             // A selection jump of more than one step is undone unless this input switched between
             // the intro and level menus. This keeps the cursor from skipping or wrapping through
             // items.
-            if (Math.Abs(origSel - alt()) > 1) {
+            if (Math.Abs(origSel - GetSelectedIndex()) > 1) {
                 if (showIntro == origPlay)
-                    io( origSel );
+                    SetSelectedIndex( origSel );
             }
         } else {
             // just pressed start
-            if ( input.abl( null, out inputPlayer ) )
+            if ( input.IsConfirmPressed( null, out inputPlayer ) )
                 introRemaining = TimeSpan.Zero;
         }
     }
 
     public override void Update(Microsoft.Xna.Framework.GameTime gameTime, bool covered, bool focus) {
         // Scaling waits until the item reports a nonzero size, then applies ×1.7 exactly once.
-        if (needsItemScale && (introItems[0].aly().X > 0)) {
+        if (needsItemScale && (introItems[0].GetSize().X > 0)) {
             needsItemScale = false;
 
             foreach (var item in introItems) {
-                item.jf(item.aly() * 1.7f);
+                item.SetSize(item.GetSize() * 1.7f);
             }
         }
 
@@ -467,11 +467,11 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
                 if (introRemaining > TimeSpan.Zero) {
                     // Over the last 5 s of the intro, the upsell slides down from 50 units above
                     // to its rest point.
-                    upsellBillboard.eu( new Microsoft.Xna.Framework.Vector3( -11f, .75f, -9.5f ) + Microsoft.Xna.Framework.Vector3.UnitY * 50f * ( introRemaining.TotalSeconds > 5 ? 1f : (float)( introRemaining.TotalSeconds / 5.0 ) ) );
+                    upsellBillboard.SetPosition( new Microsoft.Xna.Framework.Vector3( -11f, .75f, -9.5f ) + Microsoft.Xna.Framework.Vector3.UnitY * 50f * ( introRemaining.TotalSeconds > 5 ? 1f : (float)( introRemaining.TotalSeconds / 5.0 ) ) );
                 } else {
                     // The factor 1 - |ms - 500| / 500 is 0 at each whole second and 1 at the half
                     // second. Its sign flips each second, so depth bobs ±0.4.
-                    upsellBillboard.eu(new Microsoft.Xna.Framework.Vector3(-11f - (((float)alk()) * 13f), .75f, -(9.5f + .4f * (gameTime.TotalGameTime.Seconds % 2 == 0 ? 1 : -1) * (1f - Math.Abs((gameTime.TotalGameTime.Milliseconds - 500) /500f)))));
+                    upsellBillboard.SetPosition(new Microsoft.Xna.Framework.Vector3(-11f - (((float)GetTransitionPosition()) * 13f), .75f, -(9.5f + .4f * (gameTime.TotalGameTime.Seconds % 2 == 0 ? 1 : -1) * (1f - Math.Abs((gameTime.TotalGameTime.Milliseconds - 500) /500f)))));
                 }
             } else {
                 // take it away
@@ -479,8 +479,8 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             }
         }
         
-        if (!covered && !focus && Camera.Current.alb() >= 1f && GameHost.GetStage().alf() != ScoreEntry.GetFirst()) {
-            GameHost.GetStage().hl(null);
+        if (!covered && !focus && Camera.Current.GetTransitionProgress() >= 1f && GameHost.GetStage().GetCurrentLevel() != ScoreEntry.GetFirst()) {
+            GameHost.GetStage().ChangeLevel(null);
         }
 
         if (introRemaining > TimeSpan.Zero) { // fading in
@@ -494,38 +494,38 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             } else if (t < .6f) {
                 // The first 60% of the flight moves linearly to the mid point. The remaining 40%
                 // eases from mid to end.
-                Camera.Current.fs(Microsoft.Xna.Framework.Vector3.Lerp(cameraStart, cameraMid, t * (1f/.6f)), Microsoft.Xna.Framework.Vector3.Lerp(logoStart - logoBillboard.et(), targetMid, t * (1f/.6f)));
+                Camera.Current.LookAt(Microsoft.Xna.Framework.Vector3.Lerp(cameraStart, cameraMid, t * (1f/.6f)), Microsoft.Xna.Framework.Vector3.Lerp(logoStart - logoBillboard.GetNormal(), targetMid, t * (1f/.6f)));
             } else {
-                Camera.Current.fs(Microsoft.Xna.Framework.Vector3.SmoothStep(cameraMid, cameraEnd, (t - .6f) * (1f/.4f)), Microsoft.Xna.Framework.Vector3.SmoothStep(targetMid, targetEnd, (t - .6f) * (1f/.4f)));
+                Camera.Current.LookAt(Microsoft.Xna.Framework.Vector3.SmoothStep(cameraMid, cameraEnd, (t - .6f) * (1f/.4f)), Microsoft.Xna.Framework.Vector3.SmoothStep(targetMid, targetEnd, (t - .6f) * (1f/.4f)));
             }
 
-            logoBillboard.eu( new Microsoft.Xna.Framework.Vector3( logoStart.X - .3f, logoBillboard.es().Y + .41666666f * t, logoStart.Z + 1.4f * d ) );
+            logoBillboard.SetPosition( new Microsoft.Xna.Framework.Vector3( logoStart.X - .3f, logoBillboard.GetPosition().Y + .41666666f * t, logoStart.Z + 1.4f * d ) );
             logoWorld = Microsoft.Xna.Framework.Matrix.CreateRotationY(0f) *
                     Microsoft.Xna.Framework.Matrix.CreateRotationX(0.35f - .6f * d) *
-                    Microsoft.Xna.Framework.Matrix.CreateTranslation(logoBillboard.es() + Microsoft.Xna.Framework.Vector3.UnitX * 1.8f);
+                    Microsoft.Xna.Framework.Matrix.CreateTranslation(logoBillboard.GetPosition() + Microsoft.Xna.Framework.Vector3.UnitX * 1.8f);
             introProgress = d;
             // The logo becomes fully opaque once d drops to 0.5 or below. For example, d = 0.25
             // gives 1 - 0.5 = 0.5.
             logoFade = 1f - (d > .5f ? 1f : 2f * d);
         } else {
-            if (((float)alk()) < 1f)
+            if (((float)GetTransitionPosition()) < 1f)
                 ScrollLines();
 
             // The camera is only driven when uncovered or when fewer than two screens are stacked.
-            if (!covered || alm().aoc() < 2) {
+            if (!covered || GetScreenManager().GetScreenCount() < 2) {
                 GameHost.presenceMode = Microsoft.Xna.Framework.GamerServices.GamerPresenceMode.AtMenu;
 
                 if (invertStick)
-                    Camera.Current.fs(new Microsoft.Xna.Framework.Vector3(cameraOffset, -37f), new Microsoft.Xna.Framework.Vector3(cameraOffset, 6f));
+                    Camera.Current.LookAt(new Microsoft.Xna.Framework.Vector3(cameraOffset, -37f), new Microsoft.Xna.Framework.Vector3(cameraOffset, 6f));
                 else
-                    Camera.Current.fs(new Microsoft.Xna.Framework.Vector3(0f, -4.5f, -37f), (Microsoft.Xna.Framework.Vector3.UnitY * -4f + Microsoft.Xna.Framework.Vector3.UnitZ * 6f));
+                    Camera.Current.LookAt(new Microsoft.Xna.Framework.Vector3(0f, -4.5f, -37f), (Microsoft.Xna.Framework.Vector3.UnitY * -4f + Microsoft.Xna.Framework.Vector3.UnitZ * 6f));
             }
         }
 
         if (carouselOpen) {
             // The flag clears once the carousel has removed itself from the component list.
             carouselOpen = false;
-            foreach (var mgc in alm().Game.Components) {
+            foreach (var mgc in GetScreenManager().Game.Components) {
                 if ( mgc is CarouselMenu ) {
                     carouselOpen = true;
                     break;
@@ -536,7 +536,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         // This updates the menu set that is not currently shown, so it stays in step during the
         // cross-fade.
         foreach (var mi in showIntro ? levelItems : introItems) {
-            mi.__ncc2e4430fbdbd7ecd98584e9( this, false, gameTime );
+            mi.Update( this, false, gameTime );
         }
 
         base.Update(gameTime, covered, focus);
@@ -546,75 +546,75 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     }
     protected override void OnConfirm( Microsoft.Xna.Framework.PlayerIndex _ ) {
         if (!showIntro) { // back to demo
-            Bootstrapper.aao( _ );
+            Bootstrapper.Rumble( _ );
 
             showIntro = true;
-            io( 0 );
+            SetSelectedIndex( 0 );
             GameHost.GetCoinSound().Play();
             GameHost.ExtendCooldown();
         }
     }
 
     public override void Draw2(Microsoft.Xna.Framework.GameTime gameTime) {
-        Camera.Current.fr( GameHost.IsDebugEnabled(), out view );
+        Camera.Current.GetView( GameHost.IsDebugEnabled(), out view );
 
         if (introRemaining > TimeSpan.Zero) {
             projection = Camera.Current.Projection;
 
             // The logo is drawn without a depth test, on top of the tunnel.
-            logoBillboard.akw().GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
-            logoBillboard.es(ref view, ref projection);
+            logoBillboard.GetTexture().GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
+            logoBillboard.Draw(ref view, ref projection);
             GameHost.ApplyModelStyle( GameHost.GetTargetModel(), false, 1f, GameHost.GetEnemyTexture(), Microsoft.Xna.Framework.Vector3.Zero);
             GameHost.GetTargetModel().Draw(logoWorld, view, projection);
         }
 
-        if (((float)alk()) < 1f) {
+        if (((float)GetTransitionPosition()) < 1f) {
             for (int i = 0; i < tutorialLines.Length; i++) {
-                tutorialLines[i].es(ref view, ref projection);
+                tutorialLines[i].Draw(ref view, ref projection);
             }
         }
 
-        if (titleText.akx() > 0f) {
-            titleText.es(ref view, ref projection);
+        if (titleText.GetAlpha() > 0f) {
+            titleText.Draw(ref view, ref projection);
         }
 
         if (upsellBillboard != null) {
-            upsellBillboard.es(ref view, ref projection);
-            creditText.es(ref view, ref projection);
+            upsellBillboard.Draw(ref view, ref projection);
+            creditText.Draw(ref view, ref projection);
         }
 
         // draw menu buttons
         if (levelsFade > 0f && levelsFade < 1f && levelsFade > 0.5f == showIntro) {
             foreach (var mi in showIntro ? levelItems : introItems) {
-                mi.__n8c232d8318693a9d56ec78e5(this, false, gameTime);
+                mi.Draw(this, false, gameTime);
             }
         }
 
         // Unselected items are drawn last-to-first. The selected item is drawn last with its
         // highlight flag, so it ends up on top.
-        for (int i = io().Count - 1; i >= 0; i--) {
-            if (i == alt())
+        for (int i = GetMenuEntries().Count - 1; i >= 0; i--) {
+            if (i == GetSelectedIndex())
                 continue;
 
-            io()[i].__n8c232d8318693a9d56ec78e5(this, false, gameTime);
+            GetMenuEntries()[i].Draw(this, false, gameTime);
         }
 
-        if (io().Count > 0)
-            io()[alt()].__n8c232d8318693a9d56ec78e5(this, true, gameTime);
+        if (GetMenuEntries().Count > 0)
+            GetMenuEntries()[GetSelectedIndex()].Draw(this, true, gameTime);
 
 
         if (levelsFade > 0f && levelsFade < 1f && levelsFade > 0.5f != showIntro) {
             foreach (var mi in showIntro ? levelItems : introItems) {
-                mi.__n8c232d8318693a9d56ec78e5(this, false, gameTime);
+                mi.Draw(this, false, gameTime);
             }
         }
     }
     private void RefreshItems() {
         // The list is rebuilt when it is empty or still holds the other mode's items.
-        if ( io().Count < 1 || ( io()[0] == introItems[0] && !showIntro ) || ( io()[io().Count - 1] == levelItems[levelItems.Length - 1] && showIntro ) ) {
-            io().Clear();
+        if ( GetMenuEntries().Count < 1 || ( GetMenuEntries()[0] == introItems[0] && !showIntro ) || ( GetMenuEntries()[GetMenuEntries().Count - 1] == levelItems[levelItems.Length - 1] && showIntro ) ) {
+            GetMenuEntries().Clear();
             foreach (var mi in showIntro ? introItems : levelItems) {
-                io().Add( mi );
+                GetMenuEntries().Add( mi );
             }
         }
     }
@@ -626,7 +626,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         else if (!showIntro && levelsFade < 1f) // fade in to levels
             levelsFade = Math.Min(1f, levelsFade + .025f);
 
-        var ix = alk() * alk();
+        var ix = GetTransitionPosition() * GetTransitionPosition();
         // The sign flips per item, so the menu zigzags left and right as it slides out.
         var offX = 35f * (invertStick ? 2f : ix);
         var pad = 1.5f;
@@ -635,38 +635,38 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
 
         var v = new Microsoft.Xna.Framework.Vector3(-4f, -5.9f, -12.5f);
         foreach (var mi in introItems) {
-            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.alv() * mi.alz() * padMd + pad * mi.alv() * mi.alz() * GetPulse();
-            mi.ih(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
+            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
+            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
             // Intro items recede 30 units as levelsFade rises. Level items use 1 - levelsFade and
             // come forward.
-            mi.__n91ab26d63adcd8ee16f47153(tmp.Z + levelsFade * -extr);
+            mi.SetDepth(tmp.Z + levelsFade * -extr);
 
             offX = -offX;
             v.X += v.X * 1.13f;
-            v.Y -= mi.aly().Y * 1.6f;
+            v.Y -= mi.GetSize().Y * 1.6f;
             v.Z += 9;
         }
 
         v = new Microsoft.Xna.Framework.Vector3(-6f, -5.5f, -9f);
         foreach (var mi in levelItems) {
-            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.alv() * mi.alz() * padMd + pad * mi.alv() * mi.alz() * GetPulse();
-            mi.ih(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
-            mi.__n91ab26d63adcd8ee16f47153(tmp.Z + (1f-levelsFade) * -extr);
+            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
+            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
+            mi.SetDepth(tmp.Z + (1f-levelsFade) * -extr);
 
             offX = -offX;
             v.X += v.X * .25f;
-            v.Y -= mi.aly().Y * 1.4f;
+            v.Y -= mi.GetSize().Y * 1.4f;
             v.Z += 2.2f;
         }
 
         // At difficulty 0 the title follows the focus of item 1, between 0.24 and 1. Otherwise it
         // fades out by 0.0275 per call.
-        titleText.es( ( MainMenuScreen.Instance.GetDifficulty() == 0 ? ( io()[1] as MenuItem ).alz() * .76f + .24f : Math.Max(0f, titleText.akx() - .0275f) ) );
-        creditText.eu( creditPosition + ix * Microsoft.Xna.Framework.Vector3.UnitY * 100 );
+        titleText.SetAlpha( ( MainMenuScreen.Instance.GetDifficulty() == 0 ? ( GetMenuEntries()[1] as MenuItem ).GetSelectionFade() * .76f + .24f : Math.Max(0f, titleText.GetAlpha() - .0275f) ) );
+        creditText.SetPosition( creditPosition + ix * Microsoft.Xna.Framework.Vector3.UnitY * 100 );
 
         // scroll text
         var pos = titlePosition + Microsoft.Xna.Framework.Vector3.UnitY * -140f * ix + Microsoft.Xna.Framework.Vector3.UnitZ * levelsFade * -extr;
-        titleText.eu( pos );
+        titleText.SetPosition( pos );
     }
 
     private sealed class SubScreen : GameScreen {
@@ -674,8 +674,15 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         private bool isOpen = true;
 
         public SubScreen(MainMenuScreen4 a) {
-            hz(true);
+            SetPopup(true);
             owner = a;
+        }
+
+        public override void HandleInput(InputState input) {
+            Microsoft.Xna.Framework.PlayerIndex player;
+            // It has no entries, so cancel is the only input: it closes the popup.
+            if ( input.IsCancelPressed( GetControllingPlayer(), out player ) )
+                ExitScreen();
         }
     }
 }

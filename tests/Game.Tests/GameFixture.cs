@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the real game once (it needs a display, e.g. Xvfb, and ALSOFT_DRIVERS=null), with its
+/// own isolated storage, and runs it frame by frame for the tests.
+/// </summary>
+public sealed class GameFixture : IDisposable
+{
+    internal readonly GameHost Game;
+
+    public GameFixture()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("game-tests").FullName);
+        Game = new GameHost();
+        Game.RunOneFrame();
+    }
+
+    internal GameContext Screens()
+    {
+        foreach (IGameComponent component in Game.Components)
+            if (component is GameContext context)
+                return context;
+        return null;
+    }
+
+    internal GameScreen Top()
+    {
+        List<GameScreen> screens = (List<GameScreen>)typeof(GameContext).GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Screens());
+        return screens.Count > 0 ? screens[screens.Count - 1] : null;
+    }
+
+    internal void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            Game.RunOneFrame();
+    }
+
+    /// <summary>
+    /// An input state in which the given keys went down this frame for player one.
+    /// </summary>
+    internal static InputState Press(params Keys[] keys)
+    {
+        InputState input = new InputState();
+        input.KeyboardStates[0] = new KeyboardState(keys);
+        return input;
+    }
+
+    /// <summary>
+    /// The game is left to the end of the process: MonoGame shares audio state between Game
+    /// instances, and the crash-report test makes another one.
+    /// </summary>
+    public void Dispose()
+    {
+    }
+}
+
+[CollectionDefinition("game")]
+public sealed class GameCollection : ICollectionFixture<GameFixture>
+{
+}
