@@ -207,12 +207,12 @@ internal class MenuItem
     }
 
     /// <summary>
-    /// True when the face no longer shows the text, font, colours or selection.
+    /// True when there is no face yet or it no longer shows the text, font or colours.
     /// </summary>
-    private bool IsDirty(bool selected)
+    private bool IsStale()
     {
-        return this.face == null || selected != this.faceSelected || this.text != this.faceText ||
-            this.Font != this.faceFont || this.NormalColor != this.faceNormal || this.SelectedColor != this.faceSelectedColor;
+        return this.face == null || this.text != this.faceText || this.Font != this.faceFont ||
+            this.NormalColor != this.faceNormal || this.SelectedColor != this.faceSelectedColor;
     }
 
     public void Update(GameScreen screen, bool selected, GameTime gameTime)
@@ -221,7 +221,7 @@ internal class MenuItem
         this.selectionFade = selected ? Math.Min(this.selectionFade + step, 1f) : Math.Max(this.selectionFade - step, 0f);
 
         // Update runs outside the render passes, so a changed face is rendered at once.
-        if (IsDirty(selected))
+        if (IsStale() || selected != this.faceSelected)
         {
             Redraw(screen, selected, false);
         }
@@ -229,9 +229,10 @@ internal class MenuItem
 
     public void Draw(GameScreen screen, bool selected, GameTime gameTime)
     {
-        if (IsDirty(selected))
+        if (IsStale())
         {
-            // Rendered by DrawAll once both passes are done.
+            // Rendered by DrawAll once both passes are done; switching render targets there
+            // costs the frame, so faces are mostly rendered in Update.
             this.pendingScreen = screen;
             this.pendingSelected = selected;
             if (!pending.Contains(this))
