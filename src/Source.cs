@@ -688,7 +688,8 @@ internal sealed partial class PlayScene : DrawableGameComponent
 		Camera.Current.GetView(debug, out view);
 		Vector3 cameraPosition = Camera.Current.GetPosition();
 
-		Game.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Transparent, float.MaxValue, 0);
+		// The far plane is depth 1: XNA clamped float.MaxValue to it, OpenGL under MonoGame does not.
+		Game.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Transparent, 1f, 0);
 		
 		Game.GraphicsDevice.BlendState = BlendState.Opaque;
 		Game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
