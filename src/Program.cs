@@ -33,8 +33,10 @@ internal static class Program
         // and stack trace.
         try
         {
-            using (GameHost game = new GameHost())
-                game.Run();
+            // Not disposed: MonoGame's OpenGL entry points do not outlive a disposed Game, and the
+            // crash report below is a second one.
+            GameHost game = new GameHost();
+            game.Run();
         }
         catch (Exception exception)
         {

@@ -48,6 +48,8 @@ internal sealed class TextGame : Microsoft.Xna.Framework.Game {
     }
 
     protected override void Draw(GameTime gameTime) {
+        // The text is black, so the report is drawn on white.
+        GraphicsDevice.Clear(Color.White);
         if (m_SpriteBatch != null) {
             m_SpriteBatch.Begin();
             m_SpriteBatch.DrawString(m_Font, m_Text, new Vector2(20, 30), Color.Black,
