@@ -45,11 +45,6 @@ internal class GameScreen
         return this.controllingPlayer;
     }
 
-    public void SetControllingPlayer(PlayerIndex? player)
-    {
-        this.controllingPlayer = player;
-    }
-
     public ScreenState GetScreenState()
     {
         return this.screenState;

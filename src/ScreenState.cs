@@ -1,5 +1,5 @@
 /// <summary>
-/// SKELETON (contract). The pages of CarouselMenu (Main must stay 0) and the transition states of
+/// The pages of CarouselMenu (Main must stay 0) and the transition states of
 /// a GameScreen.
 /// </summary>
 public enum ScreenState
