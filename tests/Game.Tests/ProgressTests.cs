@@ -175,6 +175,18 @@ public sealed class ProgressTests
                 Assert.True(overlay.IsLevelAvailable(S.FirstSlots[2], false));
                 Assert.False(overlay.IsLevelAvailable(S.FirstSlots[3], false));
                 Assert.Throws<Exception>(() => overlay.IsLevelAvailable(S.GetFirst(), false));
+
+                // Confirm: an uncleared level only plays a sound, level 2 is locked in the trial and
+                // opens the purchase screen, a cleared level starts.
+                foreach ((int index, Type opens) in new[] { (3, typeof(StageSelectScreen)), (1, typeof(TrialPurchaseScreen)), (0, typeof(GameplayScreen)) })
+                {
+                    overlay.SetSelectedIndex(index);
+                    overlay.HandleInput(GameFixture.Press(Keys.Enter));
+                    Assert.IsType(opens, fixture.Top());
+                    if (fixture.Top() != overlay)
+                        fixture.Screens().RemoveScreen(fixture.Top());
+                }
+                GameHost.GetStage().IsStarted = false;
             }
         }
         finally
