@@ -23,6 +23,15 @@ public sealed class GameFixture : IDisposable
         Game.RunOneFrame();
     }
 
+    internal const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+
+    /// <summary>
+    /// Reads or writes a private field, of type t or of the object's own type.
+    /// </summary>
+    internal static object Get(object o, string field, Type t = null) => (t ?? o.GetType()).GetField(field, Hidden).GetValue(o);
+
+    internal static void Set(object o, string field, object v, Type t = null) => (t ?? o.GetType()).GetField(field, Hidden).SetValue(o, v);
+
     internal GameContext Screens()
     {
         foreach (IGameComponent component in Game.Components)
@@ -33,7 +42,7 @@ public sealed class GameFixture : IDisposable
 
     internal GameScreen Top()
     {
-        List<GameScreen> screens = (List<GameScreen>)typeof(GameContext).GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Screens());
+        List<GameScreen> screens = (List<GameScreen>)Get(Screens(), "screens");
         return screens.Count > 0 ? screens[screens.Count - 1] : null;
     }
 

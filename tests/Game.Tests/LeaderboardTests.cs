@@ -9,15 +9,13 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
+using static GameFixture;
 using State = SessionManager.SessionState;
 using Slots = SaveSlotScreen;
 
 [Collection("game")]
 public sealed class LeaderboardTests : IDisposable
 {
-	const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-	static object Get(object o, string f, Type t = null) => (t ?? o.GetType()).GetField(f, Hidden).GetValue(o);
-	static void Set(object o, string f, object v, Type t = null) => (t ?? o.GetType()).GetField(f, Hidden).SetValue(o, v);
 	static readonly string[] kept = { "gamer", "save", "pending" };
 	static SessionManager Session => Slots.GetSession();
 	static void Use(SaveData save) => Set(null, "currentSave", save, typeof(Slots));

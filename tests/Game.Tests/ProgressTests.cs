@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -49,7 +48,7 @@ public sealed class ProgressTests
         {
             for (int k = 0; k < 3; k++) Array.Copy(slots[k], S.AllSlots[k], slots[k].Length);
             for (int i = 0; i < 2; i++)
-                typeof(S).GetField(i == 0 ? "first" : "second", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, special[i]);
+                GameFixture.Set(null, i == 0 ? "first" : "second", special[i], typeof(S));
             S.ResetAll();
             foreach (var (e, v) in S.AllSlots.SelectMany(s => s).Zip(values))
                 if (v.Item1 > 0) e.Update(v.Item1, v.Item2);

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
@@ -106,7 +105,7 @@ public sealed class SceneTests
     static Vector3 Corner(Billboard billboard, float x, float y)
     {
         billboard.Rebuild();
-        return Vector3.Transform(new Vector3(x, y, 0), (Matrix)typeof(Billboard).GetField("Transform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(billboard));
+        return Vector3.Transform(new Vector3(x, y, 0), (Matrix)GameFixture.Get(billboard, "Transform", typeof(Billboard)));
     }
 
     [Fact]
@@ -135,7 +134,7 @@ public sealed class PlaySceneTests
     {
         PlayScene stage = GameHost.GetStage();
         bool started = stage.IsStarted;
-        Billboard wall = (Billboard)typeof(PlayScene).GetField("topWall", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(stage);
+        Billboard wall = (Billboard)GameFixture.Get(stage, "topWall");
         double total = 0;
         Action step = () => stage.Update(SceneTests.Step(0.1, total += 0.1));
         for (int i = 0; i < 7; i++)

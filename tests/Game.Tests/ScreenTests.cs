@@ -2,20 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
+using static GameFixture;
 using S = ScoreEntry;
 
 [Collection("game")]
 public sealed class ScreenTests : IDisposable
 {
-	const BindingFlags F = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-	static object Get(object o, string f, Type t = null) => (t ?? o.GetType()).GetField(f, F).GetValue(o);
-	static void Set(object o, string f, object v, Type t = null) => (t ?? o.GetType()).GetField(f, F).SetValue(o, v);
 	static void Key(GameScreen s, params Keys[] k) => s.HandleInput(GameFixture.Press(k));
 	static int Idx(GameScreen s, int i) => ((TextCycler)s.GetMenuEntries()[i]).GetCurrentIndex();
 	static GameTime Step(double ms) => new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms));
@@ -293,7 +290,7 @@ public sealed class ScreenTests : IDisposable
 		Assert.False((bool)Get(menu, "showIntro"));
 
 		// The gallery polls the keyboard itself.
-		var down = (List<Keys>)typeof(Keyboard).GetField("_keys", F).GetValue(null);
+		var down = (List<Keys>)Get(null, "_keys", typeof(Keyboard));
 		void Tap(Keys k) { down.Add(k); c.Update(Step(16)); down.Remove(k); c.Update(Step(16)); }
 		c.Update(Step(16));
 		Tap(Keys.Down);

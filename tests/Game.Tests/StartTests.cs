@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -28,7 +27,7 @@ public sealed class StartTests
         string message = new string('x', 200) + "\n" + new string('y', 10);
         // Not disposed: MonoGame shares audio and input state between Game instances in one process.
         TextGame report = new TextGame(message);
-        string text = (string)typeof(TextGame).GetField("m_Text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
+        string text = (string)GameFixture.Get(report, "m_Text");
         Assert.Equal(new[] { 90, 90, 20, 10 }, Array.ConvertAll(text.Split('\n'), row => row.Length));
     }
 }
