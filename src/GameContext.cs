@@ -43,6 +43,7 @@ internal sealed class GameContext : DrawableGameComponent
         }
 
         this.screens.Add(screen);
+        MenuItem.OnScreenAdded();
     }
 
     public void RemoveScreen(GameScreen screen)

@@ -19,6 +19,12 @@ internal class MenuItem
     /// </summary>
     private static readonly List<MenuItem> pending = new List<MenuItem>();
     private static SpriteBatch spriteBatch;
+    /// <summary>
+    /// Screens added so far. What a face shows can change while another screen is on top (a
+    /// level's score, and with it the unlocked rows, is recorded as its results screen is made),
+    /// so every face is rendered again after a screen is added.
+    /// </summary>
+    private static int screensAdded;
 
     public SpriteFont Font;
     public Color NormalColor = Color.White;
@@ -44,6 +50,7 @@ internal class MenuItem
     private SpriteFont faceFont;
     private Color faceNormal;
     private Color faceSelectedColor;
+    private int faceScreensAdded;
 
     public MenuItem(string text)
     {
@@ -203,16 +210,27 @@ internal class MenuItem
         this.faceFont = this.Font;
         this.faceNormal = this.NormalColor;
         this.faceSelectedColor = this.SelectedColor;
+        this.faceScreensAdded = screensAdded;
         pending.Remove(this);
     }
 
     /// <summary>
-    /// True when there is no face yet or it no longer shows the text, font or colours.
+    /// True when there is no face yet, it no longer shows the text, font or colours, or a screen
+    /// was added since it was rendered.
     /// </summary>
     private bool IsStale()
     {
         return this.face == null || this.text != this.faceText || this.Font != this.faceFont ||
-            this.NormalColor != this.faceNormal || this.SelectedColor != this.faceSelectedColor;
+            this.NormalColor != this.faceNormal || this.SelectedColor != this.faceSelectedColor ||
+            this.faceScreensAdded != screensAdded;
+    }
+
+    /// <summary>
+    /// GameContext calls it when a screen is added.
+    /// </summary>
+    public static void OnScreenAdded()
+    {
+        screensAdded++;
     }
 
     public void Update(GameScreen screen, bool selected, GameTime gameTime)

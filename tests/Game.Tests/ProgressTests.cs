@@ -140,6 +140,43 @@ public sealed class ProgressTests
     }
 
     [Fact]
+    public void FirstClearThenNextLevelStartsTheNextPlayableLevel()
+    {
+        StageSelectScreen overlay = GameHost.GetOverlay();
+        Func<GameScreen> top = fixture.Top;
+        using (new Keep())
+            try
+            {
+                S.ResetAll();
+                overlay.ScrollBy(-1);
+                overlay.SetSelectedIndex(0);
+                fixture.Screens().AddScreen(overlay, PlayerIndex.One);
+                fixture.Frames(70);
+                overlay.HandleInput(GameFixture.Press(Keys.Enter));
+                GameScreen play = Assert.IsType<GameplayScreen>(top());
+                fixture.Frames(40);
+                play.HandleInput(GameFixture.Press(Keys.Enter)); // launches a ball
+                PinballTable stage = S.FirstSlots[0].Stage;
+                stage.Balls.Clear();
+                stage.Targets.ForEach(p => Array.Clear(p.Cells));
+                for (int i = 0; i < 600 && !(top() is MainMenuScreen3); i++) fixture.Frames(1);
+                GameScreen results = Assert.IsType<MainMenuScreen3>(top());
+                for (int i = 0; i < 300 && results.GetTransitionPosition() > 0f; i++) fixture.Frames(1);
+
+                results.HandleInput(GameFixture.Press(Keys.Enter)); // next level; level 02 is locked in the trial
+                Assert.Same(S.FirstSlots[2], GameFixture.Get(Assert.IsType<GameplayScreen>(top()), "entry"));
+            }
+            finally
+            {
+                while (top() != overlay) fixture.Screens().RemoveScreen(top());
+                GameHost.GetStage().IsStarted = false;
+                overlay.ScrollBy(-1);
+                overlay.ExitScreen();
+                fixture.Frames(150);
+            }
+    }
+
+    [Fact]
     public void StageSelectSwitchesColumnsAndMovesTheCursor()
     {
         StageSelectScreen overlay = GameHost.GetOverlay();
