@@ -20,12 +20,20 @@ echo '/processorParam:PremultiplyAlpha=True'
 echo '/processorParam:ResizeToPowerOfTwo=False'
 echo '/processorParam:MakeSquare=False'
 echo '/processorParam:TextureFormat=Color'
-for n in 286210157 286210173 286210533 286210350 286208885 286208839 286209427 286210656 286210673 \
-	286207496 286207518 286209770 2862093770 Textures/Marbles/Star \
-	Textures/cannon-UPDATE-1 Textures/cannon-UPDATE-2 Textures/cannon-UPDATE-in-1 \
-	Textures/cannon-UPDATE-in-2 Textures/cannon-UPDATE-out-1 Textures/cannon-UPDATE-out-2 \
+for n in 286210157 286210173 286210533 286208885 286208839 286210656 286210673 \
+	286209770 2862093770 Textures/Marbles/Star \
 	Scrolls/DeakieInAmazing Scrolls/DeakieInPhenominal Scrolls/Cantglass Textures/Death; do
 	echo "/build:grey.png;$R/$n.xnb"
+done
+# Level-select row (StageSelectScreen sizes every row's face from it; LevelItem.DrawFace draws up
+# to about x 475, y 100): 512x128, the row's 4:1 shape.
+echo "/build:row.png;$R/286210350.xnb"
+# Drawn in front of the grey backdrop and board, so light: paddles (PlayScene.Icons, also the
+# row icons), intro logo (286207496), upsell (286207518), results new-best badge (286209427).
+for n in Textures/cannon-UPDATE-1 Textures/cannon-UPDATE-2 Textures/cannon-UPDATE-in-1 \
+	Textures/cannon-UPDATE-in-2 Textures/cannon-UPDATE-out-1 Textures/cannon-UPDATE-out-2 \
+	286207496 286207518 286209427; do
+	echo "/build:light.png;$R/$n.xnb"
 done
 # TextureSet (bb.cs): AssetPath = 286209761 + Labels[i][1] (rows 1..6); main texture + 2 frames.
 for l in 286205407 286205911 286202257 286202757 286202903 286203901; do
