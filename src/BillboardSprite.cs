@@ -30,8 +30,8 @@ sealed class BillboardSprite : Billboard {
 
         // Build raw matrix.
         Matrix World = Transform;
-        // Flat sprites turn to face Anchor around the world up axis; other sprites keep Transform
-        // unchanged.
+        // Flat sprites turn to face Anchor on every axis, with the world up axis as their up;
+        // other sprites keep Transform unchanged.
         if (IsFlat)
             World *= Matrix.CreateBillboard(GetPosition(), Anchor, Vector3.UnitY, null);
 

@@ -199,7 +199,7 @@ internal sealed class BoardRenderer
 							// We can safely remove this block, because it's empty.
 							this.fieldDataItems[i].Sprites[j, k] = null;
 						}
-						else if ((int)kind < ColoredKindLimit)
+						else if ((int)kind <= ColoredKindLimit)
 						{
 							// Get the (new) texture
 							this.fieldDataItems[i].Sprites[j, k].texture = this.GetTexture(kind, this.fieldDataItems[i].Map.Owner);

@@ -245,7 +245,7 @@ public sealed class CarouselMenu : DrawableGameComponent
 		bool right = input.IsButtonPressed(Buttons.LeftThumbstickRight, ControllingPlayer, out player) || input.IsButtonPressed(Buttons.DPadRight, ControllingPlayer, out player) || input.IsKeyPressed(Keys.Right, ControllingPlayer, out player);
 
 		// Cancel steps back one page. On the screenshot page confirm does the same, so confirm
-		// toggles between detail and screenshots.
+		// toggles between detail and screenshots, for an item that has screenshots.
 		if(cancel || (confirm && GetScreen() == ScreenState.Screenshots))
 		{
 			if(GetScreen() == ScreenState.Screenshots)
@@ -270,7 +270,7 @@ public sealed class CarouselMenu : DrawableGameComponent
 				screenshotIndex = Items[GetSelectedIndex()].GetFrameCount() > 0 ? 0 : -1;
 				screenshotTimer = ScreenshotInterval;
 			}
-			else if(GetScreen() == ScreenState.Detail)
+			else if(GetScreen() == ScreenState.Detail && screenshotIndex >= 0)
 			{
 				SetScreen(ScreenState.Screenshots);
 			}

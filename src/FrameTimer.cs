@@ -30,15 +30,14 @@ internal sealed class FrameTimer : GameComponent {
     }
 
     /// <summary>
-    /// lower is the newest stamp and upper the oldest, so the span covers 149 intervals but is
-    /// divided by 150.
+    /// lower is the newest stamp and upper the oldest, so the span covers 149 intervals.
     /// </summary>
     public float GetFrameRate() {
         TimeSpan lower = m_TimeValues[m_CurrentIndex == 0 ?
                                         FRAMES_CONSIDERED_FOR_FPS - 1 : m_CurrentIndex - 1];
         TimeSpan upper = m_TimeValues[m_CurrentIndex == FRAMES_CONSIDERED_FOR_FPS ?
                                         0 : m_CurrentIndex];
-        double seconds = (lower - upper).TotalSeconds / FRAMES_CONSIDERED_FOR_FPS;
+        double seconds = (lower - upper).TotalSeconds / (FRAMES_CONSIDERED_FOR_FPS - 1);
 
         return (float) (1f / seconds);
     }
@@ -50,10 +49,12 @@ internal sealed class FrameTimer : GameComponent {
     public int GetFramesSinceSecondChange() {
         int i = (m_CurrentIndex == 0 ? FRAMES_CONSIDERED_FOR_FPS : m_CurrentIndex) - 1;
         int second = m_TimeValues[i].Seconds;
+        int newest = i;
 
-        // If all 150 stamps share one Seconds value, this loop never ends.
+        // If all 150 stamps share one Seconds value, no second is complete yet and the count is 0.
         while (m_TimeValues[i].Seconds == second) {
             i = (i == 0 ? FRAMES_CONSIDERED_FOR_FPS : i) - 1;
+            if (i == newest) return 0;
         }
 
         int j;

@@ -682,7 +682,10 @@ sealed class GameHost : Game
             // The overlay fades over the last three frames of the count. At 2 left after the
             // decrement alpha is 1, at 1 it is 2/3, and at 0 it is 1/3.
             float alpha = System.Math.Min(1f, (1 + highwayPipCount) / 3f);
+            // The batch is immediate, so the overlay alone is blended by its alpha.
+            sprites.GraphicsDevice.BlendState = BlendState.AlphaBlend;
             sprites.Draw(toggleButton, fullScreen, Color.White * alpha);
+            sprites.GraphicsDevice.BlendState = BlendState.Opaque;
         }
         if (!split && !localOnly)
         {

@@ -17,7 +17,7 @@ internal sealed partial class MainMenuScreen : TransitionScreen
     private static readonly string[] endingCriteria = { "3 Minutes", "5 Minutes", "7 Minutes", "9 Minutes", "12 Minutes", "15 Minutes", "20 Minutes", "30 Minutes" };
     private static readonly float[] endingCriteriaFloat = { 0.0225f, 0.045f, 0.07f, 0.0975f, 0.1375f, 0.1925f, 0.2575f, 0.335f };
     private static readonly string[] musicModes = { "On", "90%", "80%", "70%" };
-    private static readonly float[] musicModesFloat = { 0f, 0.16f, 0.325f, 0.75f };
+    private static readonly float[] musicModesFloat = { 1f, 0.9f, 0.8f, 0.7f };
 
     private static readonly Vector3 topPosition = new Vector3(-3f, 2.7f, -14f);
     private static readonly Vector3 bottomPosition = new Vector3(-4f, -3.5f, -17f);

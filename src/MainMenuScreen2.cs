@@ -72,7 +72,7 @@ internal sealed class MainMenuScreen2 : TransitionScreen
     {
         if (!otherScreenHasFocus && !base.IsExiting())
         {
-            GameHost.presenceMode = GamerPresenceMode.Winning;
+            GameHost.presenceMode = GamerPresenceMode.Paused;
             Camera.Current.LookAt(new Vector3(-1.0f, 1.0f, -20.0f), Vector3.UnitZ * -6.0f);
         }
         base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);

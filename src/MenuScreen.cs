@@ -31,7 +31,10 @@ sealed class MenuScreen : TransitionScreen {
         float scale = 0.8f;
         // CanMessageSignedInFriends can show the Guide compose message as a side effect.
         m_CanUseSignedInFriends = CanMessageSignedInFriends(controller, slot, friendFilter);
-        string text = m_CanUseSignedInFriends ? s_EmailFriendsHighScoreMessage : s_NoNetworkHighScoreMessage;
+        // The banner names the gamer with the level's score, or the sum of the level scores
+        // without a slot.
+        string text = m_CanUseSignedInFriends ? String.Format(s_EmailFriendsHighScoreMessage, SignedInGamer.SignedInGamers[controller].Gamertag,
+            slot < 0 ? ScoreEntry.FirstSlots.Sum(e => e.GetScore()) : SaveSlotScreen.FindSlotForGamer(slot, SignedInGamer.SignedInGamers[controller])) : s_NoNetworkHighScoreMessage;
         m_Banner = new TextBillboard(game.GraphicsDevice, defaultFont, scale,
                                      defaultFont.MeasureString(text) * scale + offset,
                                      Vector3.UnitX * 1000f, 14f, 2.1f,

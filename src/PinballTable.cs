@@ -144,7 +144,8 @@ internal sealed partial class PinballTable
                         Targets[Targets.Count - 1].IsActive = false;
                     }
 
-                    string text = xml.ReadInnerXml();
+                    // ReadString stops on the end tag, so the loop's Read does not skip the next node.
+                    string text = xml.ReadString();
                     Targets[Targets.Count - 1].Set(text);
 
                     // Keeps an untouched copy of each panel so Reset can rebuild the board without
@@ -188,7 +189,14 @@ internal sealed partial class PinballTable
 
     public void Reset()
     {
-        // A table that has not yet launched any ball is already in its initial state.
+        // Paddles can move before the first launch, so they are put back before the check below.
+        foreach (Selector flipper in Flippers)
+        {
+            flipper.target = flipper.origin;
+            flipper.offset = flipper.anchor;
+        }
+
+        // A table that has not yet launched any ball is otherwise in its initial state.
         if (enterIndex == 0)
         {
             return;
@@ -206,12 +214,6 @@ internal sealed partial class PinballTable
         foreach (Grid backup in backupPanels)
         {
             Targets.Add(new Grid(backup));
-        }
-
-        foreach (Selector flipper in Flippers)
-        {
-            flipper.target = flipper.origin;
-            flipper.offset = flipper.anchor;
         }
     }
 
@@ -342,7 +344,10 @@ internal sealed partial class PinballTable
                     }
                 }
 
+                // A ball returned home is removed, and the next ball moves into its index.
+                int ballCount = Balls.Count;
                 BounceBall(j);
+                j -= ballCount - Balls.Count;
             }
         }
 

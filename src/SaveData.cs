@@ -116,9 +116,9 @@ public sealed class SaveData : SlotTable
 
 	public void CollectLeaderboards()
 	{
-		// Every entry is marked fresh so the next WriteNextPacket pass sends the whole of every
-		// board.
-		dirty = false;
+		// Received entries not yet saved are written first. Every entry is marked fresh so the next
+		// WriteNextPacket pass sends the whole of every board.
+		SaveToStorage();
 		lock (sync)
 		{
 			foreach (SaveSlotCache d in this.leaderboards)

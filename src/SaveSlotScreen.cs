@@ -328,9 +328,8 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
             else if (delta < 0)
             {
                 delta = 9;
-                // Assumes the page has at least one entry; an empty page walks below index 0 and
-                // throws.
-                while (entries[delta] == null)
+                // An empty page stops at index 0.
+                while (delta > 0 && entries[delta] == null)
                 {
                     delta--;
                 }

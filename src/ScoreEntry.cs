@@ -130,8 +130,11 @@ internal sealed class ScoreEntry
 
     public void Update(int newScore, string newLabel)
     {
-        // A zero score clears the label and skips both the lower-score check and the cache
-        // invalidation.
+        // The score change can alter how many steps count as completed, so the cached count for
+        // this kind is dropped.
+        completedCounts[(int)this.Kind] = -1;
+
+        // A zero score clears the label and skips the lower-score check.
         if (newScore == 0)
         {
             this.SetScore(0);
@@ -146,9 +149,6 @@ internal sealed class ScoreEntry
             throw new InvalidOperationException(Resources.LogicError_DontBoostChallengeHighScores);
         }
 
-        // The score change can alter how many steps count as completed, so the cached count for
-        // this kind is dropped.
-        completedCounts[(int)this.Kind] = -1;
         this.SetScore(newScore);
         this.SetLabel(newLabel);
     }

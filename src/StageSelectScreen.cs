@@ -377,9 +377,9 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
 
         // The right stick pans the camera; the offset is clamped to length 2, so LengthSquared is
-        // compared against 2 and the vector scaled to 2.
+        // compared against 4 and the vector scaled to 2.
         this.cameraOffset += new Vector3(input.GamePadStates[(int)GetControllingPlayer()].ThumbSticks.Right, 0f);
-        if (this.cameraOffset.LengthSquared() > 2f)
+        if (this.cameraOffset.LengthSquared() > 4f)
         {
             this.cameraOffset = Vector3.Normalize(this.cameraOffset) * 2f;
         }

@@ -88,9 +88,8 @@ public static class TextExtensions
 
                 // After drawing, the builder is emptied for the next line.
                 builder.Remove(0, builder.Length);
-                // The measured height is already scaled, so SpriteScale is applied a second time
-                // here to the line advance.
-                start.Y += (dimensions.Y * settings.SpriteScale) + settings.VerticalSpacing;
+                // The measured height is already scaled by SpriteScale.
+                start.Y += dimensions.Y + settings.VerticalSpacing;
 
                 // With FixedDimensions set, layout stops once the next line would run past the
                 // bottom of the area, and the rest of the text is dropped.

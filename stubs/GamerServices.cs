@@ -14,6 +14,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         Winning,
         CoOpLevel,
         Level,
+        Paused,
     }
 
     public static class Guide

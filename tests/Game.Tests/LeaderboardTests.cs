@@ -125,6 +125,16 @@ public sealed class LeaderboardTests : IDisposable
 	}
 
 	[Fact]
+	public void HighScoreBannerNamesTheGamerAndTheScore()
+	{
+		SignedInGamer.SignIn(PlayerIndex.One, "Ace");
+		Slots.GetCurrentSave().StoreEntry(4, new("Ace", 321), null);
+		string Banner(int slot) => ((TextBillboard)Get(new MenuScreen(fixture.Screens(), PlayerIndex.One, slot, null), "m_Banner")).GetText();
+		Assert.Equal(string.Format((string)Get(null, "s_EmailFriendsHighScoreMessage", typeof(MenuScreen)), "Ace", 321), Banner(4));
+		Assert.StartsWith("Ace", Banner(-1));
+	}
+
+	[Fact]
 	public void SignInConflictConfirmedMakesNewGamerActive()
 	{
 		SignedInGamer first = SignedInGamer.SignIn(PlayerIndex.One, "A"), second = SignedInGamer.SignIn(PlayerIndex.Two, "B");
@@ -145,6 +155,12 @@ public sealed class LeaderboardTests : IDisposable
 		for (int i = 0; i < 20; i++) save.StoreEntry(3, new("P" + (i + 10), 1000 - 10 * i), null);
 		foreach (var (tag, score) in new[] { ("Ace", 1005), ("Fa", 815), ("Fb", 1) }) save.StoreEntry(3, new(tag, score), null);
 		Slots.HandleGamerSignedIn(SignedInGamer.SignIn(PlayerIndex.One, "Ace", "Fa", "Fb"));
+		SaveSlotScreen empty = new(4);
+		fixture.Screens().AddScreen(empty, PlayerIndex.One);
+		Wait(() => empty.GetTransitionPosition() > 0);
+		empty.HandleInput(GameFixture.Press(Keys.Up)); // an empty board stays empty
+		Assert.Empty(empty.GetMenuEntries());
+		fixture.Screens().RemoveScreen(empty);
 		SaveSlotScreen screen = new(3);
 		fixture.Screens().AddScreen(screen, PlayerIndex.One);
 		Wait(() => screen.GetTransitionPosition() > 0);
@@ -196,12 +212,26 @@ public sealed class LeaderboardTests : IDisposable
 		SaveData a = new(2, 3), b = new(2, 3);
 		foreach (var (s, id, tag, score) in new[] { (a, 0, "A", 50), (a, 0, "B", 20), (a, 1, "C", 7), (b, 0, "B", 30), (b, 0, "D", 10), (b, 0, "E", 5) })
 			s.StoreEntry(id, new(tag, score), null);
-		Send(a, b);
-		Send(b, a);
-		foreach (SaveData s in new[] { a, b })
+		bool existed;
+		using (var storage = GameHost.OpenStorage(false)) existed = storage.FileExists(Slots.SaveFileName);
+		try
 		{
-			Assert.Equal("A50,B30,D10", Tags(page => s.CopyPage(0, 0, page)));
-			Assert.Equal("C7", Tags(page => s.CopyPage(1, 0, page)));
+			Send(a, b);
+			Send(b, a); // b's next pass first saves what it received
+			foreach (SaveData s in new[] { a, b })
+			{
+				Assert.Equal("A50,B30,D10", Tags(page => s.CopyPage(0, 0, page)));
+				Assert.Equal("C7", Tags(page => s.CopyPage(1, 0, page)));
+			}
+			using var file = GameHost.OpenStorage(false);
+			using BinaryReader reader = new(file.OpenFile(Slots.SaveFileName, FileMode.Open));
+			Assert.Equal("A50,B30,D10", Tags(page => new SaveData(reader).CopyPage(0, 0, page)));
+		}
+		finally
+		{
+			Use(game);
+			if (existed) Slots.SaveToStorage();
+			else using (var storage = GameHost.OpenStorage(false)) storage.DeleteFile(Slots.SaveFileName);
 		}
 	}
 

@@ -134,6 +134,13 @@ public sealed class PlayRulesTests
     }
 
     [Fact]
+    public void PanelsWithoutWhitespaceBetweenThemAllLoad()
+    {
+        PinballTable t = new PinballTable(Xml("<level width='2' height='1' depth='6' cue='t' entryDoorColors='neutral' paddleSpawns='neutral,,,'><panel i='4' type='dark'>01</panel><panel i='2' type='neutral'>10</panel></level>"));
+        Assert.Equal(new[] { 2, 4 }, t.Targets.Select(p => p.Depth));
+    }
+
+    [Fact]
     public void ParserRejectsBadLevels()
     {
         Assert.Throws<Exception>(() => Table("<level width='1' height='1' depth='1' cue='x' entryDoorColors='dark' paddleSpawns=',,,' />"));

@@ -98,6 +98,9 @@ public sealed class ProgressTests
             S.ResetAll();
             S.FirstSlots[0].Update(55, "a"); // thresholds 30, 55, 80
             Assert.Equal(3, S.CountCompleted(A));
+            S.FirstSlots[0].Update(0, null);
+            Assert.Equal(0, S.CountCompleted(A));
+            S.FirstSlots[0].Update(55, "a");
             S.FirstSlots[1].Update(84, "b"); // thresholds 32, 58, 84
             S.SecondSlots[9].Update(1, "c");
             Assert.Equal((7, 1), (S.CountCompleted(A), S.CountCompleted(B)));

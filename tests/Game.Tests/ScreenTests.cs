@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -178,10 +179,12 @@ public sealed class ScreenTests : IDisposable
 		{
 			WriteOpt("Red-Blue 3D" + Environment.NewLine);
 			MainMenuScreen o = ReadOptions();
-			Assert.Equal((Difficulty.Blue, 0.0975f, 0.325f), (o.GetDifficulty(), o.GetSpeed(), o.GetVolume()));
+			Assert.Equal((Difficulty.Blue, 0.0975f, 0.8f), (o.GetDifficulty(), o.GetSpeed(), o.GetVolume()));
 			WriteOpt(null);
 			o = ReadOptions();
-			Assert.Equal((Difficulty.None, 0.0975f, 0.325f), (o.GetDifficulty(), o.GetSpeed(), o.GetVolume()));
+			Assert.Equal((Difficulty.None, 0.0975f, 0.8f), (o.GetDifficulty(), o.GetSpeed(), o.GetVolume()));
+			WriteOpt("Flashbulb" + Environment.NewLine + "9 Minutes" + Environment.NewLine + "On" + Environment.NewLine);
+			Assert.Equal(1f, ReadOptions().GetVolume()); // music on is full volume
 		}
 		finally { WriteOpt(file); }
 	}
@@ -298,12 +301,39 @@ public sealed class ScreenTests : IDisposable
 		string pages = "";
 		foreach (Keys k in new[] { Keys.Enter, Keys.Enter, Keys.Escape, Keys.Escape }) { Tap(k); pages += c.GetScreen() + " "; }
 		Assert.Equal("Detail Screenshots Detail Main ", pages);
+		Set(c.Items[1], "frames", new Texture2D[0]); // an item without screenshots keeps its detail page
+		Tap(Keys.Enter);
+		Tap(Keys.Enter);
+		Assert.Equal(ScreenState.Detail, c.GetScreen());
+		Set(c.Items[1], "frames", null);
+		Tap(Keys.Escape);
 		Assert.Contains(c, fixture.Game.Components);
 		Tap(Keys.Escape);
 		Assert.DoesNotContain(c, fixture.Game.Components);
 		fixture.Frames(1);
 		Key(menu, Keys.Escape);
 		Assert.True((bool)Get(menu, "showIntro"));
+	}
+
+	[Fact]
+	public void WrappedTextAdvancesOneScaledLinePerLine()
+	{
+		GraphicsDevice device = fixture.Game.GraphicsDevice;
+		SpriteFont font = ctx.GetFont();
+		using RenderTarget2D target = new(device, 300, 600);
+		using SpriteBatch batch = new(device);
+		device.SetRenderTarget(target);
+		device.Clear(Color.Transparent);
+		batch.Begin();
+		batch.DrawWrappedString(font, "I I", new Rectangle(0, 0, (int)(font.MeasureString("I I").X * 2) - 1, 600), new TextExtensions.TextOptions { SpriteScale = 2, Color = Color.White });
+		batch.End();
+		device.SetRenderTarget(null);
+		Color[] pixels = new Color[300 * 600];
+		target.GetData(pixels);
+		bool Ink(int y) => y >= 0 && Enumerable.Range(0, 300).Any(x => pixels[y * 300 + x].A > 0);
+		int[] tops = Enumerable.Range(0, 600).Where(y => Ink(y) && !Ink(y - 1)).ToArray();
+		Assert.Equal(2, tops.Length);
+		Assert.Equal(font.MeasureString("I").Y * 2, tops[1] - tops[0], 1f);
 	}
 
 	[Fact]

@@ -1,4 +1,9 @@
 using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -19,6 +24,39 @@ public sealed class StartTests
         Assert.IsType<MainMenuScreen4>(fixture.Top());
         Assert.NotNull(ScoreEntry.GetFirst());
         Assert.Equal(26, ScoreEntry.FirstSlots.Length);
+    }
+
+    [Fact]
+    public void SaveIconFadesOverTheScene()
+    {
+        GameHost game = fixture.Game;
+        Assert.Equal(Difficulty.None, MainMenuScreen.Instance.GetDifficulty()); // one view per frame
+        Rectangle icon = (Rectangle)GameFixture.Get(game, "fullScreen");
+        Color Center(int iconFrames)
+        {
+            GameFixture.Set(null, "highwayPipCount", iconFrames, typeof(GameHost));
+            GameFixture.Set(game, "framestart", false);
+            typeof(GameHost).GetMethod("RenderScene", GameFixture.Hidden).Invoke(game, new object[] { new GameTime() });
+            Color[] pixel = new Color[1];
+            game.GraphicsDevice.GetBackBufferData(new Rectangle(icon.Center.X, icon.Center.Y, 1, 1), pixel, 0, 1);
+            return pixel[0];
+        }
+        Texture2D texture = (Texture2D)GameFixture.Get(game, "toggleButton");
+        Color[] texels = new Color[texture.Width * texture.Height];
+        texture.GetData(texels);
+        Color scene = Center(0), faded = Center(1), texel = texels[texels.Length / 2 + texture.Width / 2];
+        Assert.True(scene.R > 30, "the scene shows under the icon");
+        Assert.Equal(texel.R / 3f + scene.R * 2 / 3f, faded.R, 3f); // the last of three frames, at a third
+    }
+
+    [Fact]
+    public void FrameTimerCountsTheFramesOfTheLastWholeSecond()
+    {
+        FrameTimer timer = new FrameTimer(fixture.Game, TimeSpan.FromSeconds(1 / 60.0));
+        Task<int> first = Task.Run(timer.GetFramesSinceSecondChange);
+        Assert.True(first.Wait(5000) && first.Result == 0, "no whole second yet");
+        GameFixture.Set(timer, "m_TimeValues", Enumerable.Range(0, 150).Select(i => TimeSpan.FromSeconds(10 + i / 60.0)).ToArray());
+        Assert.Equal(60, timer.GetFramesSinceSecondChange());
     }
 
     [Fact]
