@@ -50,11 +50,12 @@ public sealed class StartTests
     }
 
     [Fact]
-    public void FrameTimerCountsTheFramesOfTheLastWholeSecond()
+    public async Task FrameTimerCountsTheFramesOfTheLastWholeSecond()
     {
         FrameTimer timer = new FrameTimer(fixture.Game, TimeSpan.FromSeconds(1 / 60.0));
         Task<int> first = Task.Run(timer.GetFramesSinceSecondChange);
-        Assert.True(first.Wait(5000) && first.Result == 0, "no whole second yet");
+        Assert.Same(first, await Task.WhenAny(first, Task.Delay(5000)));
+        Assert.Equal(0, await first); // no whole second yet
         GameFixture.Set(timer, "m_TimeValues", Enumerable.Range(0, 150).Select(i => TimeSpan.FromSeconds(10 + i / 60.0)).ToArray());
         Assert.Equal(60, timer.GetFramesSinceSecondChange());
     }
