@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -50,12 +50,14 @@ public sealed class StartTests
     }
 
     [Fact]
-    public async Task FrameTimerCountsTheFramesOfTheLastWholeSecond()
+    public void FrameTimerCountsTheFramesOfTheLastWholeSecond()
     {
         FrameTimer timer = new FrameTimer(fixture.Game, TimeSpan.FromSeconds(1 / 60.0));
-        Task<int> first = Task.Run(timer.GetFramesSinceSecondChange);
-        Assert.Same(first, await Task.WhenAny(first, Task.Delay(5000)));
-        Assert.Equal(0, await first); // no whole second yet
+        // A thread of its own, joined with a time limit: the test stays on the game's (GL) thread.
+        int first = -1;
+        Thread count = new Thread(() => first = timer.GetFramesSinceSecondChange()) { IsBackground = true };
+        count.Start();
+        Assert.True(count.Join(5000) && first == 0, "no whole second yet");
         GameFixture.Set(timer, "m_TimeValues", Enumerable.Range(0, 150).Select(i => TimeSpan.FromSeconds(10 + i / 60.0)).ToArray());
         Assert.Equal(60, timer.GetFramesSinceSecondChange());
     }
