@@ -53,12 +53,29 @@ public sealed class LeaderboardTests : IDisposable
 		return Slots.GetCurrentSave();
 	}
 
-	[Fact]
-	public void SavedBoardsLoadBackAndAWrongBoardCountIsReplaced()
+	/// <summary>
+	/// Runs a test that writes the game's save file, then puts the file back as it was.
+	/// </summary>
+	void KeepingTheSaveFile(Action test)
 	{
 		bool existed;
 		using (var storage = GameHost.OpenStorage(false)) existed = storage.FileExists(Slots.SaveFileName);
 		try
+		{
+			test();
+		}
+		finally
+		{
+			Use(game);
+			if (existed) Slots.SaveToStorage();
+			else using (var storage = GameHost.OpenStorage(false)) storage.DeleteFile(Slots.SaveFileName);
+		}
+	}
+
+	[Fact]
+	public void SavedBoardsLoadBackAndAWrongBoardCountIsReplaced()
+	{
+		KeepingTheSaveFile(() =>
 		{
 			SaveData full = new(ScoreEntry.FirstSlots.Length, 50000);
 			for (int k = 0; k < 25; k++) full.StoreEntry(5, new("G" + k * 7 % 25, k * 7 % 25), null);
@@ -67,13 +84,7 @@ public sealed class LeaderboardTests : IDisposable
 			Assert.Equal("G4,G3,G2,G1,G0", string.Join(",", page.Take(5).Select(p => p.GetGamertag())));
 			Assert.Equal(21, Rank(page[0]));
 			Assert.Equal(ScoreEntry.FirstSlots.Length, Reload(new SaveData(3, 10)).GetSlotCount());
-		}
-		finally
-		{
-			Use(game);
-			if (existed) Slots.SaveToStorage();
-			else using (var storage = GameHost.OpenStorage(false)) storage.DeleteFile(Slots.SaveFileName);
-		}
+		});
 	}
 
 	[Fact]
@@ -212,9 +223,7 @@ public sealed class LeaderboardTests : IDisposable
 		SaveData a = new(2, 3), b = new(2, 3);
 		foreach (var (s, id, tag, score) in new[] { (a, 0, "A", 50), (a, 0, "B", 20), (a, 1, "C", 7), (b, 0, "B", 30), (b, 0, "D", 10), (b, 0, "E", 5) })
 			s.StoreEntry(id, new(tag, score), null);
-		bool existed;
-		using (var storage = GameHost.OpenStorage(false)) existed = storage.FileExists(Slots.SaveFileName);
-		try
+		KeepingTheSaveFile(() =>
 		{
 			Send(a, b);
 			Send(b, a); // b's next pass first saves what it received
@@ -226,13 +235,7 @@ public sealed class LeaderboardTests : IDisposable
 			using var file = GameHost.OpenStorage(false);
 			using BinaryReader reader = new(file.OpenFile(Slots.SaveFileName, FileMode.Open));
 			Assert.Equal("A50,B30,D10", Tags(page => new SaveData(reader).CopyPage(0, 0, page)));
-		}
-		finally
-		{
-			Use(game);
-			if (existed) Slots.SaveToStorage();
-			else using (var storage = GameHost.OpenStorage(false)) storage.DeleteFile(Slots.SaveFileName);
-		}
+		});
 	}
 
 	[Fact]
