@@ -35,7 +35,7 @@ for n in Textures/cannon-UPDATE-1 Textures/cannon-UPDATE-2 Textures/cannon-UPDAT
 	286207496 286207518 286209427; do
 	echo "/build:light.png;$R/$n.xnb"
 done
-# TextureSet (bb.cs): AssetPath = 286209761 + Labels[i][1] (rows 1..6); main texture + 2 frames.
+# TextureSet (TitleScreen.cs): AssetPath = 286209761 + Labels[i][1] (rows 1..6); main texture + 2 frames.
 for l in 286205407 286205911 286202257 286202757 286202903 286203901; do
 	for s in 286200290 0 1; do echo "/build:grey.png;$R/286209761$l$s.xnb"; done
 done

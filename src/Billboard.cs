@@ -4,8 +4,67 @@ using Microsoft.Xna.Framework.Graphics;
 /// <summary>
 /// A textured quad in the scene. Its textured side faces along the normal.
 /// </summary>
-internal partial class Billboard
+internal class Billboard
 {
+	internal readonly bool IsFlat;
+	
+	internal Vector3 Anchor;
+	
+	private float alpha = 1f;
+	
+	protected Matrix Transform;
+	
+	private Texture2D texture = null;
+	
+	private bool isDirty;
+	internal readonly bool IsVisible;
+	
+	private Vector3 position;
+	
+	private Vector3 normal;
+	
+	private Vector2 size;
+	
+	private bool isRotated;
+	
+	private static VertexPositionNormalTexture[] vertices =
+		new VertexPositionNormalTexture[4];
+	
+	private static BasicEffect effect = null;
+	
+	internal Billboard(Vector3 center, float width, float height, Vector3 facing,
+		bool flat, bool visible)
+	{
+		IsFlat = flat;
+		SetPosition(center);
+		SetSize(width, height);
+		SetNormal(facing);
+		IsVisible = visible;
+	}
+	
+	/// <summary>
+	/// The quad is unit-sized and centred on the origin, facing +Z. The vertices are ordered
+	/// bottom-left, bottom-right, top-left, top-right, and texture coordinates are shifted into
+	/// 0..1.
+	/// </summary>
+	static Billboard()
+	{
+		Vector2 bottomLeft = new Vector2(-0.5f, -0.5f);
+		Vector2 topLeft = new Vector2(-0.5f, 0.5f);
+		Vector2 bottomRight = new Vector2(0.5f, -0.5f);
+		Vector2 topRight = new Vector2(0.5f, 0.5f);
+		Vector2 textureOffset = new Vector2(0.5f, 0.5f);
+		
+		vertices[0] = new VertexPositionNormalTexture(new Vector3(bottomLeft, 0f),
+			Vector3.UnitZ, bottomLeft + textureOffset);
+		vertices[2] = new VertexPositionNormalTexture(new Vector3(topLeft, 0f),
+			Vector3.UnitZ, topLeft + textureOffset);
+		vertices[1] = new VertexPositionNormalTexture(new Vector3(bottomRight, 0f),
+			Vector3.UnitZ, bottomRight + textureOffset);
+		vertices[3] = new VertexPositionNormalTexture(new Vector3(topRight, 0f),
+			Vector3.UnitZ, topRight + textureOffset);
+	}
+	
 	internal void SetPosition(Vector3 value)
 	{
 		position = value;

@@ -5,8 +5,39 @@ using Microsoft.Xna.Framework;
 /// began; transition runs from 0 to 1 over transitionDuration. GetView's flag is
 /// GameHost.IsDebugEnabled(): which of the two render passes (eyes) runs.
 /// </summary>
-internal sealed partial class Camera
+internal sealed class Camera
 {
+	internal readonly Matrix Projection = Matrix.Identity;
+	
+	private Vector3 position = new Vector3(0.0f, 0.0f, -1f);
+	
+	private Vector3 startPosition;
+	private Vector3 target = Vector3.Zero;
+	
+	private Vector3 startTarget;
+	
+	private float transition = 1f;
+	private readonly float aspectRatio;
+	
+	internal static Camera Current = null;
+	
+	private readonly System.TimeSpan transitionDuration =
+		System.TimeSpan.FromMilliseconds(4.69e+02);
+	
+	private static Vector3 up = Vector3.UnitY;
+	
+	private static readonly float halfFovTangent = (float) System.Math.Tan(0.3141592787825953);
+	
+	internal Camera(float aspect)
+	{
+		position = TitleScreen.cameraStart;
+		target = TitleScreen.logoStart;
+		aspectRatio = aspect;
+		// Field of view is 0.628 rad. halfFovTangent is the tangent of half of it.
+		Matrix.CreatePerspectiveFieldOfView(0.62831855f, aspectRatio, 0.5f,
+			340.0f, out Projection);
+	}
+	
 	/// <summary>
 	/// Half the distance between the two eyes.
 	/// </summary>

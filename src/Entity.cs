@@ -4,8 +4,23 @@ using Microsoft.Xna.Framework;
 /// A particle that travels from one point to another over its life. Interval is its age, elapsed
 /// its life span.
 /// </summary>
-internal partial class Entity
+internal class Entity
 {
+	internal Vector3 Position;
+	
+	internal Vector3 Velocity;
+	
+	private System.TimeSpan elapsed =
+		System.TimeSpan.FromMilliseconds(1.0);
+	
+	internal System.TimeSpan Interval =
+		System.TimeSpan.FromMilliseconds(1.0);
+	
+	internal Entity()
+	{
+		// sit back and do nothing
+	}
+	
 	internal void SetLife(Vector3 from, Vector3 to, System.TimeSpan life)
 	{
 		Position = from;

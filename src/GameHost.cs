@@ -350,7 +350,7 @@ sealed class GameHost : Game
         mgmt = new GraphicsDeviceManager(this);
         Content.RootDirectory = StringTable.Get(286210191);
 
-        PreferWidscreen |= Program.fullscreenFlag;
+        PreferWidscreen |= Program.frameTimerFlag;
         if (PreferWidscreen)
         {
             Components.Add(new FrameTimer(this, TargetElapsedTime));
@@ -367,7 +367,7 @@ sealed class GameHost : Game
         try
         {
             //Generate components (which if it fails, means we don't have Xbox Live).
-            if (Program.windowedFlag) throw new Exception(); //Disable Xbox Live toggle variable.
+            if (Program.offlineFlag) throw new Exception(); //Disable Xbox Live toggle variable.
             Components.Add(new GamerServicesComponent(this));
             setPerfAndAdmin(true);
 
@@ -408,12 +408,12 @@ sealed class GameHost : Game
     {
         var vp = GraphicsDevice.Viewport;
         // Initialize retries with a smaller size when the viewport is smaller than the requested
-        // one. The no-sound flag forces 800 by 450 even when 1280 by 720 would fit.
-        if (vp.Height < renderHeight || vp.Width < renderWidth || Program.noSoundFlag)
+        // one. The small-window flag forces 800 by 450 even when 1280 by 720 would fit.
+        if (vp.Height < renderHeight || vp.Width < renderWidth || Program.smallWindowFlag)
         {
             mgmt.PreferredBackBufferWidth = renderWidth = 1280;
             mgmt.PreferredBackBufferHeight = renderHeight = 720;
-            if (Program.noSoundFlag)
+            if (Program.smallWindowFlag)
             {
                 mgmt.PreferredBackBufferWidth = renderWidth = 800;
                 mgmt.PreferredBackBufferHeight = renderHeight = 450;
@@ -517,7 +517,7 @@ sealed class GameHost : Game
         base.LoadContent();
 
         GetStage().Start(null);
-        scoreMenu.AddScreen(new MainMenuScreen4(this, scoreMenu.GetFont(), fonts[1], buttonFont, fonts[0]), null);
+        scoreMenu.AddScreen(new TitleScreen(this, scoreMenu.GetFont(), fonts[1], buttonFont, fonts[0]), null);
     }
 
     bool newMusicItem = false;

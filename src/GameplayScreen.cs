@@ -15,7 +15,7 @@ internal sealed class GameplayScreen : GameScreen
     public System.Nullable<PlayerIndex> secondPlayer = null;
     private Texture2D whiteTexture;
     private Texture2D redTexture, blueTexture;
-    private MainMenuScreen2 pauseMenu;
+    private PauseMenuScreen pauseMenu;
     private Vector3 cameraPosition = Vector3.Zero;
 
     // Instance constructor
@@ -47,7 +47,7 @@ internal sealed class GameplayScreen : GameScreen
         this.redTexture.SetData<Color>(new Color[] { Color.Lerp(Color.White, Color.Red, 0.3f) });
         this.blueTexture = new Texture2D(this.GetScreenManager().GraphicsDevice, 1, 1);
         this.blueTexture.SetData<Color>(new Color[] { Color.Lerp(Color.White, Color.Blue, 0.3f) });
-        this.pauseMenu = new MainMenuScreen2(this.GetScreenManager().GetFont());
+        this.pauseMenu = new PauseMenuScreen(this.GetScreenManager().GetFont());
         base.LoadContent();
     }
 
@@ -217,7 +217,7 @@ internal sealed class GameplayScreen : GameScreen
         GameHost.GetStage().IsStarted = false;
         // Quitting from the pause menu skips the results screen; every other finish shows it.
         if (showResults)
-            GetScreenManager().AddScreen(new MainMenuScreen3(this.entry, GetControllingPlayer().GetValueOrDefault(), secondPlayer, GetScreenManager()), GetControllingPlayer());
+            GetScreenManager().AddScreen(new ResultsScreen(this.entry, GetControllingPlayer().GetValueOrDefault(), secondPlayer, GetScreenManager()), GetControllingPlayer());
         ExitScreen();
     }
 }

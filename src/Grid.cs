@@ -4,8 +4,52 @@ using Microsoft.Xna.Framework;
 /// <summary>
 /// One panel layer of a level, in the plane z = Depth; cell (x, y) spans [x, x+1] x [y, y+1].
 /// </summary>
-internal sealed partial class Grid
+internal sealed class Grid : IComparable
 {
+	internal readonly int Depth;
+	
+	internal readonly Cell[,] Cells;
+	
+	internal readonly Expression Owner;
+	
+	internal bool IsActive = true;
+	
+	private readonly int width, height;
+	
+	private static Point[] neighbours = new Point[8];
+	
+	private static readonly Point noPoint = new Point(-1, -1);
+	
+	internal Grid(int columns, int rows, int depth, Expression owner)
+	{
+		Cells = new Cell[columns, rows];
+		Depth = depth;
+		Owner = owner;
+		width = columns;
+		height = rows;
+	}
+	
+	/// <summary>
+	/// Copies the cell values into a new array of the same size, so edits to the copy's cells leave
+	/// the original's array untouched.
+	/// </summary>
+	internal Grid(Grid other) : this(other.width, other.height, other.Depth, other.Owner)
+	{
+		System.Array.Copy(other.Cells, Cells, Cells.Length);
+	}
+	
+	/// <summary>
+	/// Grids sort by Depth. Comparing with null or with anything that is not a Grid throws.
+	/// </summary>
+	public int CompareTo(object other)
+	{
+		if (other == null || !(other is Grid))
+		{
+			throw new System.Exception();
+		}
+		return Depth.CompareTo((other as Grid).Depth);
+	}
+	
 	/// <summary>
 	/// Reads the panel text: one line per row (the first line is row 0), one digit per cell, the
 	/// digit being the Cell value (0 = Empty). Blank lines and surrounding whitespace are skipped.

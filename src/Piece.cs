@@ -3,8 +3,37 @@ using Microsoft.Xna.Framework;
 /// <summary>
 /// A ball in play: velocity is kept equal to direction times speed.
 /// </summary>
-internal sealed partial class Piece
+internal sealed class Piece
 {
+	internal Expression Team;
+	internal Vector3 Position;
+	
+	internal float Size = 0.245f;
+	
+	internal static float Bounciness = 2.2f;
+	
+	private Vector3[] trail = new Vector3[100];
+	internal int Stacks;
+	private int trailCount = 0;
+	
+	private float trailTimer = 0.0f;
+	private Vector3 velocity;
+	
+	private Vector3 direction;
+	
+	private float speed;
+	
+	internal Piece(Expression team, Vector3 position, Vector3 launchVelocity)
+	{
+		Team = team;
+		Position = position;
+		// Speed and direction are both derived from the launch velocity, so they stay consistent
+		// with it.
+		SetVelocity(launchVelocity);
+		SetSpeed(GetVelocity().Length());
+		SetDirection(Vector3.Normalize(GetVelocity()));
+	}
+	
 	internal void Update(float seconds)
 	{
 		Position += velocity * seconds;

@@ -6,28 +6,27 @@ using System;
 internal static class Program
 {
     public static int argCount = -2;
-    public static bool debugFlag = false,
-        fullscreenFlag = false,
-        windowedFlag = false,
-        noSoundFlag = false;
+    public static bool fullscreenFlag = false,
+        frameTimerFlag = false,
+        offlineFlag = false,
+        smallWindowFlag = false;
 
     private static void Main(string[] args)
     {
-        // The flag fields do not match the switch names; the code assigns them exactly as written.
         argCount = args.Length;
         for (int i = 0; i < args.Length; i++)
             if (args[i] == "-fullscreen")
-                debugFlag = true;
-            else if (args[i] == "-gamepad")
                 fullscreenFlag = true;
+            else if (args[i] == "-gamepad")
+                frameTimerFlag = true;
             else if (args[i] == "-keyboard")
-                windowedFlag = true;
+                offlineFlag = true;
             else if (args[i] == "-no-camera-controls")
-                MainMenuScreen4.invertStick = true;
+                TitleScreen.freeCamera = true;
             else if (args[i] == "-touch")
-                noSoundFlag = true;
+                smallWindowFlag = true;
             else if (args[i] == "-unlimit-freecam")
-                MainMenuScreen4.introDuration += 15d;
+                TitleScreen.introDuration += 15d;
 
         // Any exception left unhandled by the game loop is shown in a text window with its message
         // and stack trace.

@@ -101,10 +101,10 @@ public sealed class LeaderboardTests : IDisposable
 			entry.Stage.Targets.Clear();
 			Set(entry.Stage, "score", best + 4321);
 			Guide.IsTrialMode = false;
-			new MainMenuScreen3(entry, PlayerIndex.One, null, fixture.Screens());
+			new ResultsScreen(entry, PlayerIndex.One, null, fixture.Screens());
 			Assert.Equal(best + 4321, Slots.FindSlotForGamer(7, gamer));
 			Guide.IsTrialMode = true;
-			new MainMenuScreen3(entry, PlayerIndex.Two, null, fixture.Screens());
+			new ResultsScreen(entry, PlayerIndex.Two, null, fixture.Screens());
 			Assert.Equal(-1, Slots.FindSlotForGamer(7, trial));
 		}
 		finally

@@ -129,9 +129,9 @@ public sealed class ProgressTests
                 stage.Targets.ForEach(p => Array.Clear(p.Cells));
                 stage.Update(0f);
 
-                Action results = () => new MainMenuScreen3(entry, PlayerIndex.One, null, fixture.Screens());
+                Action results = () => new ResultsScreen(entry, PlayerIndex.One, null, fixture.Screens());
                 results();
-                string name = MainMenuScreen3.GetGamertag(PlayerIndex.One);
+                string name = ResultsScreen.GetGamertag(PlayerIndex.One);
                 Assert.Equal((120, name), At(entry));
                 Assert.StartsWith("120:" + name + NL, Read(files[0]));
 
@@ -162,8 +162,8 @@ public sealed class ProgressTests
                 PinballTable stage = S.FirstSlots[0].Stage;
                 stage.Balls.Clear();
                 stage.Targets.ForEach(p => Array.Clear(p.Cells));
-                for (int i = 0; i < 600 && !(top() is MainMenuScreen3); i++) fixture.Frames(1);
-                GameScreen results = Assert.IsType<MainMenuScreen3>(top());
+                for (int i = 0; i < 600 && !(top() is ResultsScreen); i++) fixture.Frames(1);
+                GameScreen results = Assert.IsType<ResultsScreen>(top());
                 for (int i = 0; i < 300 && results.GetTransitionPosition() > 0f; i++) fixture.Frames(1);
 
                 results.HandleInput(GameFixture.Press(Keys.Enter)); // next level; level 02 is locked in the trial

@@ -20,7 +20,7 @@ public sealed class ScreenTests : IDisposable
 
 	readonly GameFixture fixture;
 	readonly GameContext ctx;
-	readonly MainMenuScreen4 menu;
+	readonly TitleScreen menu;
 	readonly object intro0, show0;
 	readonly int sel0;
 
@@ -28,7 +28,7 @@ public sealed class ScreenTests : IDisposable
 	{
 		fixture = f;
 		ctx = f.Screens();
-		menu = Assert.IsType<MainMenuScreen4>(f.Top());
+		menu = Assert.IsType<TitleScreen>(f.Top());
 		Settle(menu);
 		(intro0, show0, sel0) = (Get(menu, "introRemaining"), Get(menu, "showIntro"), menu.GetSelectedIndex());
 		if ((TimeSpan)intro0 > TimeSpan.Zero) Key(menu, Keys.Enter); // skips the intro
@@ -38,7 +38,7 @@ public sealed class ScreenTests : IDisposable
 	{
 		foreach (var c in fixture.Game.Components.OfType<CarouselMenu>().ToArray()) fixture.Game.Components.Remove(c);
 		while (fixture.Top() != menu && fixture.Top() != null) ctx.RemoveScreen(fixture.Top());
-		MainMenuScreen4.invertStick = false;
+		TitleScreen.freeCamera = false;
 		Set(menu, "introRemaining", intro0);
 		Set(menu, "showIntro", show0);
 		menu.SetSelectedIndex(sel0);
@@ -117,12 +117,12 @@ public sealed class ScreenTests : IDisposable
 			for (int i = 0; i < 10; i++) S.FirstSlots[i].Update(S.FirstSlots[i].Stage.ScoreThresholds[i < 9 ? 2 : 1], "t");
 			Assert.Equal(39, S.CountCompleted(ButtonCode.None));
 			menu.HandleInput(shoulder);
-			Assert.False(MainMenuScreen4.invertStick);
+			Assert.False(TitleScreen.freeCamera);
 			S.FirstSlots[9].Update(S.FirstSlots[9].Stage.ScoreThresholds[2], "t");
 			menu.HandleInput(shoulder);
-			Assert.True(MainMenuScreen4.invertStick);
+			Assert.True(TitleScreen.freeCamera);
 			menu.HandleInput(shoulder);
-			Assert.False(MainMenuScreen4.invertStick);
+			Assert.False(TitleScreen.freeCamera);
 		}
 	}
 
@@ -196,7 +196,7 @@ public sealed class ScreenTests : IDisposable
 		ctx.AddScreen(play, PlayerIndex.One);
 		Until(() => play.GetScreenState() == ScreenState.Active);
 		Key(play, Keys.Escape);
-		var pause = Assert.IsType<MainMenuScreen2>(fixture.Top());
+		var pause = Assert.IsType<PauseMenuScreen>(fixture.Top());
 		Settle(pause);
 		Assert.True(Stack.Contains(play) && !play.IsExiting() && GameHost.GetStage().IsStarted);
 
@@ -351,7 +351,7 @@ public sealed class ScreenTests : IDisposable
 	[Fact]
 	public void TransitionsEndAndSelectionWraps()
 	{
-		var s = new MainMenuScreen2(ctx.GetFont());
+		var s = new PauseMenuScreen(ctx.GetFont());
 		ctx.AddScreen(s, PlayerIndex.One);
 		try
 		{

@@ -21,7 +21,7 @@ public sealed class StartTests
     public void GameReachesItsMainMenu()
     {
         fixture.Frames(2);
-        Assert.IsType<MainMenuScreen4>(fixture.Top());
+        Assert.IsType<TitleScreen>(fixture.Top());
         Assert.NotNull(ScoreEntry.GetFirst());
         Assert.Equal(26, ScoreEntry.FirstSlots.Length);
     }

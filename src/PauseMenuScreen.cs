@@ -6,11 +6,11 @@ using Microsoft.Xna.Framework.Input;
 /// <summary>
 /// Pause menu with three items: continue, restart and back to main menu.
 /// </summary>
-internal sealed class MainMenuScreen2 : TransitionScreen
+internal sealed class PauseMenuScreen : TransitionScreen
 {
     private bool exiting;
 
-    public MainMenuScreen2(SpriteFont font)
+    public PauseMenuScreen(SpriteFont font)
     {
         // Prepare menu
         this.SetPopup(true);

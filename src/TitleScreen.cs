@@ -1,133 +1,7 @@
 using System;
-using System.Collections.Generic;
 
-internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameComponent {
-    public Microsoft.Xna.Framework.Matrix Projection;
-    public readonly Billboard[] Tiles;
-
-    private Microsoft.Xna.Framework.Graphics.Texture2D[] textures =
-        new Microsoft.Xna.Framework.Graphics.Texture2D[ 1 ];
-
-    public TileBackdrop( Microsoft.Xna.Framework.Game game )
-        : base( game ) {
-        // render range of cube renderer
-        Projection = Microsoft.Xna.Framework.Matrix.CreatePerspectiveFieldOfView(
-            (float)( Math.PI / 8.0 ), 320f / 180f, 10f, 450f );
-
-        // small constant that can be added to normals to alleviate backward-facing triangles
-        var nudgeValue = Microsoft.Xna.Framework.Vector3.UnitZ * -.000001f;
-
-        // distance between most corner of cubes
-        var width = 120f;
-        var height = 80f;
-        // distance between center of cubes
-        var dX = width / 2f;
-        var dY = height / 2f;
-        // walls start at higher x,y and get physically closer to camera
-        var starting = new Microsoft.Xna.Framework.Vector3( 120.005f - dX, 80f - dY, 180f );
-
-        // get list of cubes that make up tunnel walls
-        var list = new List<Billboard>();
-        // first, completely fill the XY plane
-        for ( var i = 0; i < 240.01f / width; i++ ) {
-            for ( var j = 0; j < 160f / height; j++ ) {
-                list.Add(
-                    new Billboard(
-                        new Microsoft.Xna.Framework.Vector3( starting.X - i * width, starting.Y - j * height, starting.Z ),
-                        width, height, -Microsoft.Xna.Framework.Vector3.UnitZ, false, false ) );
-            }
-        }
-
-        // walls on Y, iterate over perimeter
-        for ( var i = 0; i < 240.01f / width; i++ ) {
-            // 360 / 80 = 4.5, so j runs 0..4. Each Y wall gets 3 x 5 = 15 tiles, reaching 400
-            // units back from the back plane.
-            for ( var j = 0; j < 360f / height; j++ ) {
-                list.Add(
-                    new Billboard(
-                        new Microsoft.Xna.Framework.Vector3( starting.X - i * width, starting.Y + dY, starting.Z - dY - j * height ),
-                        width, height, -Microsoft.Xna.Framework.Vector3.UnitY + nudgeValue, false, false ) );
-            }
-        }
-
-        // other Y
-        for ( var i = 0; i < 240.01f / width; i++ ) {
-            for ( var j = 0; j < 360f / height; j++ ) {
-                list.Add(
-                    new Billboard(
-                        new Microsoft.Xna.Framework.Vector3( starting.X - i * width, -starting.Y - dY, starting.Z - dY - j * height ),
-                        width, height, Microsoft.Xna.Framework.Vector3.UnitY + nudgeValue, false, false ) );
-            }
-        }
-
-        // walls on X
-        for ( var i = 0; i < 360f / width; i++ ) {
-            for ( var j = 0; j < 160f / height; j++ ) {
-                list.Add(
-                    new Billboard(
-                        new Microsoft.Xna.Framework.Vector3( starting.X + dX, starting.Y - j * height, starting.Z - dX - i * width ),
-                        width, height, -Microsoft.Xna.Framework.Vector3.UnitX + nudgeValue, false, false ) );
-            }
-        }
-
-        // other X
-        for ( var i = 0; i < 360f / width; i++ ) {
-            for ( var j = 0; j < 160f / height; j++ ) {
-                list.Add(
-                    new Billboard(
-                        new Microsoft.Xna.Framework.Vector3( -( starting.X + dX ), starting.Y - j * height, starting.Z - dX - i * width ),
-                        width, height, Microsoft.Xna.Framework.Vector3.UnitX + nudgeValue, false, false ) );
-            }
-        }
-
-        // Depth testing is off when these are drawn, so this list order is the draw order. Tiles
-        // added later paint over earlier ones.
-        Tiles = list.ToArray(); // realize cube array
-    }
-
-    protected override void LoadContent() {
-        // load texture for cubes
-        for ( var i = 0; i < textures.Length; i++ ) {
-            // The asset name gets the index appended, so the array length sets how many numbered
-            // textures must exist.
-            textures[i] = Game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.Get( 286209377 ) + i );
-        }
-
-        // assign texture to cubes
-        foreach ( var c in Tiles ) {
-            c.SetTexture( textures[0] );
-        }
-
-        base.LoadContent();
-    }
-
-    public override void Draw( Microsoft.Xna.Framework.GameTime gameTime ) {
-        Microsoft.Xna.Framework.Matrix viewMatrix;
-
-        // Both branches differ only in the flag passed to GetView. Depth is disabled, so the tunnel
-        // always sits behind whatever is drawn after it.
-        if ( GameHost.IsDebugEnabled() ) {
-            Camera.Current.GetView( true, out viewMatrix );
-            Game.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
-            Game.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
-
-            for ( var i = 0; i < Tiles.Length; i++ ) {
-                Tiles[i].Draw(ref viewMatrix, ref Projection );
-            }
-        } else {
-            Camera.Current.GetView( false, out viewMatrix );
-            Game.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
-            Game.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;
-
-            for ( var i = 0; i < Tiles.Length; i++ ) {
-                Tiles[i].Draw(ref viewMatrix, ref Projection );
-            }
-        }
-    }
-}
-
-internal sealed class MainMenuScreen4 : TransitionScreen {
-    public static bool invertStick = false;
+internal sealed class TitleScreen : TransitionScreen {
+    public static bool freeCamera = false;
 
     private static readonly MenuItem playLevelsItem = new MenuItem( StringTable.Get( 286209735 ) );
     private static readonly MenuItem featuredItem = new MenuItem( StringTable.Get( 286209749 ) );
@@ -219,7 +93,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     /// </summary>
     private Microsoft.Xna.Framework.Vector2 stickSpeed = new Microsoft.Xna.Framework.Vector2(2f, .8f) * (float)( 1.0 / /*fps*/60);
 
-    public MainMenuScreen4(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Graphics.SpriteFont g1, Microsoft.Xna.Framework.Graphics.SpriteFont g2, Microsoft.Xna.Framework.Graphics.SpriteFont g3, Microsoft.Xna.Framework.Graphics.SpriteFont g4) {
+    public TitleScreen(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Graphics.SpriteFont g1, Microsoft.Xna.Framework.Graphics.SpriteFont g2, Microsoft.Xna.Framework.Graphics.SpriteFont g3, Microsoft.Xna.Framework.Graphics.SpriteFont g4) {
         titleText = new TextBillboard(game.GraphicsDevice, g2, g2.MeasureString(titleLabel),
             titlePosition, 8.3f, 2f, -Microsoft.Xna.Framework.Vector3.UnitZ, false, true);
         titleText.SetText(titleLabel);
@@ -315,7 +189,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
         // every line is reset to the start.
         if (tutorialLines[tutorialTexts.Length - 1].GetPosition().Z - tutorialLines[tutorialLines.Length - 1].GetSize().Y / 2f <= 74f) { // can see far end of lines
             var amt = linesOrigin.X;
-            if (invertStick) {
+            if (freeCamera) {
                 amt = -500f;
             } else if (((float)GetTransitionPosition()) > 0f) {
                 amt += ((float)GetTransitionPosition()) * ((float)GetTransitionPosition()) * -500f;
@@ -406,7 +280,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             return;
         if (introRemaining <= TimeSpan.Zero) { // display menu
             // input
-            if (invertStick) {
+            if (freeCamera) {
                 for (int i=0; i<4; i++) { // companion support
                     cameraOffset += GameplayScreen.MirrorX(input.GamePadStates[i].ThumbSticks.Right) * stickSpeed;
                 }
@@ -416,7 +290,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
 
             // Toggling the free camera requires at least 40 completed entries.
             if ( input.IsButtonPressed( Microsoft.Xna.Framework.Input.Buttons.RightShoulder, null, out inputPlayer ) && ScoreEntry.CountCompleted( ButtonCode.None ) >= 40 ) {
-                invertStick = !invertStick;
+                freeCamera = !freeCamera;
                 return;
             }
 
@@ -515,7 +389,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
             if (!covered || GetScreenManager().GetScreenCount() < 2) {
                 GameHost.presenceMode = Microsoft.Xna.Framework.GamerServices.GamerPresenceMode.AtMenu;
 
-                if (invertStick)
+                if (freeCamera)
                     Camera.Current.LookAt(new Microsoft.Xna.Framework.Vector3(cameraOffset, -37f), new Microsoft.Xna.Framework.Vector3(cameraOffset, 6f));
                 else
                     Camera.Current.LookAt(new Microsoft.Xna.Framework.Vector3(0f, -4.5f, -37f), (Microsoft.Xna.Framework.Vector3.UnitY * -4f + Microsoft.Xna.Framework.Vector3.UnitZ * 6f));
@@ -628,7 +502,7 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
 
         var ix = GetTransitionPosition() * GetTransitionPosition();
         // The sign flips per item, so the menu zigzags left and right as it slides out.
-        var offX = 35f * (invertStick ? 2f : ix);
+        var offX = 35f * (freeCamera ? 2f : ix);
         var pad = 1.5f;
         var padMd = 4f;
         var extr = 30f;
@@ -670,10 +544,10 @@ internal sealed class MainMenuScreen4 : TransitionScreen {
     }
 
     private sealed class SubScreen : GameScreen {
-        private readonly MainMenuScreen4 owner;
+        private readonly TitleScreen owner;
         private bool isOpen = true;
 
-        public SubScreen(MainMenuScreen4 a) {
+        public SubScreen(TitleScreen a) {
             SetPopup(true);
             owner = a;
         }

@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.GamerServices;
 /// The screen shown when a level ends: medals, score, and the choice
 /// to go on to the next level, retry or leave.
 /// </summary>
-internal sealed class MainMenuScreen3 : TransitionScreen
+internal sealed class ResultsScreen : TransitionScreen
 {
 	/// <summary>
 	/// Whether every layer of the level was cleared.
@@ -66,13 +66,13 @@ internal sealed class MainMenuScreen3 : TransitionScreen
 	private bool measureLevelsNotRefreshed = true;
 
 	/// <summary>
-	/// Constructs a new MainMenuScreen3.
+	/// Constructs a new ResultsScreen.
 	/// </summary>
 	/// <param name="entry">The entry of the level that was played.</param>
 	/// <param name="playerIdx">The index of the player.</param>
 	/// <param name="controllingIdx">The second player.</param>
 	/// <param name="context">Used to load the shared assets.</param>
-	public MainMenuScreen3(ScoreEntry entry, PlayerIndex playerIdx, PlayerIndex? controllingIdx, GameContext context)
+	public ResultsScreen(ScoreEntry entry, PlayerIndex playerIdx, PlayerIndex? controllingIdx, GameContext context)
 	{
 		// The billboards and sounds are static, so they are loaded only by the first instance and
 		// shared after that.
