@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 /// <summary>
 /// position and target hold where the current move ends, startPosition and startTarget where it
 /// began; transition runs from 0 to 1 over transitionDuration. GetView's flag is
-/// GameHost.IsDebugEnabled(): which of the two render passes (eyes) runs.
+/// GameHost.IsFirstEye(): which of the two render passes (eyes) runs.
 /// </summary>
 internal sealed class Camera
 {

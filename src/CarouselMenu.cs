@@ -472,8 +472,8 @@ public sealed class CarouselMenu : DrawableGameComponent
 		DrawFramedRectangle(new Rectangle(markerX, markerY, MarkerSize, MarkerSize), whiteTexture, MarkerColor, MarkerBorderColor, Padding);
 
 		// Leaves room for the marker gap and the image, whose width is the expanded image height
-		// times LineHeight.
-		int textLeft = (int) (MarkerSize * 4 + (ItemExpandedHeight - Padding * 4) * Items[index].LineHeight + Padding);
+		// times AspectRatio.
+		int textLeft = (int) (MarkerSize * 4 + (ItemExpandedHeight - Padding * 4) * Items[index].AspectRatio + Padding);
 		int textTop = (int) (Font.MeasureString(Items[index].Key).Y * TitleScale + Padding * 2);
 		Rectangle textBounds = new Rectangle(bounds.X + textLeft, bounds.Y + textTop, bounds.Width - textLeft - Padding, bounds.Height - textTop - Padding);
 		TextExtensions.DrawWrappedString(spriteBatch, Font, Items[index].Category, textBounds, ItemTint);
@@ -513,7 +513,7 @@ public sealed class CarouselMenu : DrawableGameComponent
 		// animated frame height, up to the expanded inner height.
 		int maxHeight = GetScreen() == ScreenState.Detail ? ItemCollapsedHeight : ItemExpandedHeight - Padding * 4;
 		int imageHeight = Math.Min(bounds.Height - Padding * 4, maxHeight);
-		int imageWidth = (int) (imageHeight * item.LineHeight);
+		int imageWidth = (int) (imageHeight * item.AspectRatio);
 		bounds = new Rectangle(bounds.X + MarkerSize * 2 + Padding, bounds.Y + Padding * 2, imageWidth, imageHeight);
 		spriteBatch.Draw(item.GetTexture(), bounds, Color.White);
 

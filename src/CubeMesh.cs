@@ -23,7 +23,7 @@ internal sealed class CubeMesh
         this.rightFace = new Billboard(position, this.size, this.size, Vector3.UnitX, false, true);
         this.SetCenter(position);
         this.SetTexture(texture);
-        this.SetSize(0.975f);
+        this.SetFaceAlpha(0.975f);
     }
 
     // Instance property getter
@@ -40,8 +40,7 @@ internal sealed class CubeMesh
     // Instance property setter
     public void SetAlpha(float value)
     {
-        // SetAlpha calls SetSize with the value instead of changing transparency.
-        this.SetSize(value);
+        this.SetFaceAlpha(value);
     }
 
     public void SetCenter(Vector3 center)
@@ -65,7 +64,7 @@ internal sealed class CubeMesh
         this.rightFace.SetTexture(texture);
     }
 
-    public void SetSize(float value)
+    public void SetFaceAlpha(float value)
     {
         this.rightFace.SetAlpha(value);
         this.leftFace.SetAlpha(value);

@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// A particle that travels from one point to another over its life. Interval is its age, elapsed
+/// A particle that travels from one point to another over its life. Interval is its age, lifetime
 /// its life span.
 /// </summary>
 internal class Entity
@@ -10,7 +10,7 @@ internal class Entity
 	
 	internal Vector3 Velocity;
 	
-	private System.TimeSpan elapsed =
+	private System.TimeSpan lifetime =
 		System.TimeSpan.FromMilliseconds(1.0);
 	
 	internal System.TimeSpan Interval =
@@ -25,13 +25,13 @@ internal class Entity
 	{
 		Position = from;
 		Velocity = (to - from) / (float) life.TotalSeconds;
-		elapsed = life;
+		lifetime = life;
 		Interval = System.TimeSpan.Zero;
 	}
 
 	internal bool IsAlive()
 	{
-		return Interval < elapsed;
+		return Interval < lifetime;
 	}
 
 	internal Vector3 GetPosition()
@@ -41,6 +41,6 @@ internal class Entity
 
 	internal float GetProgress()
 	{
-		return (float) System.Math.Min(1.0, Interval.TotalSeconds / elapsed.TotalSeconds);
+		return (float) System.Math.Min(1.0, Interval.TotalSeconds / lifetime.TotalSeconds);
 	}
 }

@@ -20,7 +20,7 @@ sealed class GameHost : Game
             new Color(78, 80, 78),
         };
 
-    static bool PreferWidscreen = false;
+    static bool showFrameTimer = false;
 
 
     // variables
@@ -29,8 +29,8 @@ sealed class GameHost : Game
     SpriteBatch sprites;
     GameContext scoreMenu;
     RenderTarget2D renderTarget1, renderTarget2, blurTarget1;
-    Rectangle fullScreen;
-    Texture2D toggleButton;
+    Rectangle saveIconBounds;
+    Texture2D saveIcon;
     SpriteFont scoreFont;
     Song mainTheme, mainTheme2, slideTheme;
     TimeSpan mainThemeDuration = TimeSpan.FromSeconds(1);
@@ -46,11 +46,11 @@ sealed class GameHost : Game
     public static GamerPresenceMode presenceMode = (GamerPresenceMode)47;
     private static GamerPresenceMode lastSetPresence;
 
-    private static int highwayPipCount = 0;
+    private static int saveIconFrames = 0;
 
-    private static bool performanceProfilerDotNet;
-    private static bool performanceProfilerXNA;
-    static bool localFull;
+    private static bool liveAvailable;
+    private static bool updateStarted;
+    static bool firstEye;
 
     static Model ring1;
     static Model ring2;
@@ -67,7 +67,7 @@ sealed class GameHost : Game
     static SoundEffect starPentalBg;
     static SoundEffect starPentalDis;
     static SoundEffect starPentalExp;
-    static PlayScene engines;
+    static PlayScene playScene;
 
     private static readonly Dictionary<SoundEffect, SoundEffectInstance[]> soundPool = new Dictionary<SoundEffect, SoundEffectInstance[]>();
     private static int rotatingIndex = 0;
@@ -84,51 +84,51 @@ sealed class GameHost : Game
 
     public static void ExtendFlash(int count)
     {
-        // Negative counts are rejected, so the pip counter only grows here and shrinks by one per
+        // Negative counts are rejected, so the frame count only grows here and shrinks by one per
         // drawn frame.
         if (count < 0) throw new ArgumentException();
-        highwayPipCount += count;
+        saveIconFrames += count;
     }
 
 
     public static IsolatedStorageFile OpenStorage(bool cont)
     {
-        if (cont) highwayPipCount += 3;
+        if (cont) saveIconFrames += 3;
         return IsolatedStorageFile.GetUserStoreForApplication();
     }
 
     public static bool IsConnected()
     {
-        return performanceProfilerDotNet;
+        return liveAvailable;
     }
-    static void setPerfAndAdmin(bool val)
+    static void setLiveAvailable(bool val)
     {
-        performanceProfilerDotNet = val;
+        liveAvailable = val;
     }
     public static bool IsConnectivityReady()
     {
-        return performanceProfilerXNA;
+        return updateStarted;
     }
-    static void setColoursShift(bool val)
+    static void setUpdateStarted(bool val)
     {
-        performanceProfilerXNA = val;
+        updateStarted = val;
     }
 
     public static PlayScene GetStage()
     {
-        return engines;
+        return playScene;
     }
-    static void setEngine(PlayScene eng)
+    static void setStage(PlayScene eng)
     {
-        engines = eng;
+        playScene = eng;
     }
-    public static bool IsDebugEnabled()
+    public static bool IsFirstEye()
     {
-        return localFull;
+        return firstEye;
     }
-    static void setLocalMatch(bool val)
+    static void setFirstEye(bool val)
     {
-        localFull = val;
+        firstEye = val;
     }
 
     ///models
@@ -350,8 +350,8 @@ sealed class GameHost : Game
         mgmt = new GraphicsDeviceManager(this);
         Content.RootDirectory = StringTable.Get(286210191);
 
-        PreferWidscreen |= Program.frameTimerFlag;
-        if (PreferWidscreen)
+        showFrameTimer |= Program.frameTimerFlag;
+        if (showFrameTimer)
         {
             Components.Add(new FrameTimer(this, TargetElapsedTime));
         }
@@ -359,7 +359,7 @@ sealed class GameHost : Game
         Components.Add(new TileBackdrop(this));
         Components.Add(new SpinningModel(this));
         PlayScene stage = new PlayScene(this);
-        setEngine(stage);
+        setStage(stage);
         Components.Add(stage);
         Components.Add(scoreMenu = new GameContext(this));
 
@@ -369,7 +369,7 @@ sealed class GameHost : Game
             //Generate components (which if it fails, means we don't have Xbox Live).
             if (Program.offlineFlag) throw new Exception(); //Disable Xbox Live toggle variable.
             Components.Add(new GamerServicesComponent(this));
-            setPerfAndAdmin(true);
+            setLiveAvailable(true);
 
         }
         catch (Exception)
@@ -442,11 +442,11 @@ sealed class GameHost : Game
         mainTheme = Content.Load<Song>(StringTable.Get(286210101));
         mainTheme2 = Content.Load<Song>(StringTable.Get(286210053));
         slideTheme = Content.Load<Song>(StringTable.Get(286210068));
-        toggleButton = Content.Load<Texture2D>(StringTable.Get(286210533));
-        // The button is scaled by 1.5 unless the render height is exactly 720. It is square and
+        saveIcon = Content.Load<Texture2D>(StringTable.Get(286210533));
+        // The save icon is scaled by 1.5 unless the render height is exactly 720. It is square and
         // centred at 10 percent across and 90 percent down the screen.
-        int width = (int)(toggleButton.Width * (renderHeight == 720 ? 1f : 1.5f));
-        fullScreen = new Rectangle((int)(renderWidth * 0.1f - width / 2f), (int)(renderHeight * 0.9f - width / 2f),
+        int width = (int)(saveIcon.Width * (renderHeight == 720 ? 1f : 1.5f));
+        saveIconBounds = new Rectangle((int)(renderWidth * 0.1f - width / 2f), (int)(renderHeight * 0.9f - width / 2f),
             width, width);
         int i;
         for (i = 0; i < mainThemeOrder.Length; i++)
@@ -520,21 +520,21 @@ sealed class GameHost : Game
         scoreMenu.AddScreen(new TitleScreen(this, scoreMenu.GetFont(), fonts[1], buttonFont, fonts[0]), null);
     }
 
-    bool newMusicItem = false;
+    bool exitConfirmShown = false;
     protected override void Update(GameTime gameTime)
     {
         if (bufferedTime > TimeSpan.Zero) bufferedTime -= gameTime.ElapsedGameTime;
 
         // Once no screens are left, the exit confirmation is shown only once, because the flag is
         // never cleared.
-        if (scoreMenu.GetScreenCount() < 1 && !newMusicItem)
+        if (scoreMenu.GetScreenCount() < 1 && !exitConfirmShown)
         {
-            newMusicItem = true;
+            exitConfirmShown = true;
             MediaPlayer.Stop();
             SaveSlotScreen.GetSession().Run(new ConfirmDialog(Exit), true);
         }
 
-        setColoursShift(true);
+        setUpdateStarted(true);
         if (localScreenHeight == 0)
             localScreenHeight = GraphicsDevice.PresentationParameters.BackBufferHeight;
 
@@ -637,8 +637,8 @@ sealed class GameHost : Game
             // Both passes draw the whole component list. The static flag tells components which
             // pass is running; the first pass renders into renderTarget2 and the second into
             // blurTarget1.
-            setLocalMatch(g == 0);
-            RenderTarget2D target = IsDebugEnabled() ? renderTarget2 : blurTarget1;
+            setFirstEye(g == 0);
+            RenderTarget2D target = IsFirstEye() ? renderTarget2 : blurTarget1;
             GraphicsDevice.SetRenderTarget(target);
             GraphicsDevice.Clear(Color.Black);
             base.Draw(gameTime);
@@ -676,15 +676,15 @@ sealed class GameHost : Game
         sprites.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
         if (!localOnly || framestart) sprites.Draw(renderTarget2, first, MainMenuScreen.Instance.GetEntryColor(true));
 
-        if (highwayPipCount > 0)
+        if (saveIconFrames > 0)
         {
-            highwayPipCount--;
+            saveIconFrames--;
             // The overlay fades over the last three frames of the count. At 2 left after the
             // decrement alpha is 1, at 1 it is 2/3, and at 0 it is 1/3.
-            float alpha = System.Math.Min(1f, (1 + highwayPipCount) / 3f);
+            float alpha = System.Math.Min(1f, (1 + saveIconFrames) / 3f);
             // The batch is immediate, so the overlay alone is blended by its alpha.
             sprites.GraphicsDevice.BlendState = BlendState.AlphaBlend;
-            sprites.Draw(toggleButton, fullScreen, Color.White * alpha);
+            sprites.Draw(saveIcon, saveIconBounds, Color.White * alpha);
             sprites.GraphicsDevice.BlendState = BlendState.Opaque;
         }
         if (!split && !localOnly)
@@ -696,10 +696,10 @@ sealed class GameHost : Game
         }
         if (!localOnly || !framestart) sprites.Draw(blurTarget1, second, MainMenuScreen.Instance.GetEntryColor(false));
 
-        if (PreferWidscreen)
+        if (showFrameTimer)
         {
             // The overlay reads Components[0] as the timer. This holds only because the
-            // constructor adds FrameTimer first when PreferWidscreen is set.
+            // constructor adds FrameTimer first when showFrameTimer is set.
             FrameTimer timer = Components[0] as FrameTimer;
             string render = (int)(timer.GetSlowFrameRatio() * 100) + (GameHost.IsConnected() ? StringTable.Get(286210315) : StringTable.Get(286210307)) + localScreenHeight;
             sprites.DrawString(scoreFont, render, fpsPosition,

@@ -18,7 +18,6 @@ internal sealed class GameplayScreen : GameScreen
     private PauseMenuScreen pauseMenu;
     private Vector3 cameraPosition = Vector3.Zero;
 
-    // Instance constructor
     public GameplayScreen(ScoreEntry scoreEntry)
     {
         this.entry = scoreEntry;
@@ -33,7 +32,6 @@ internal sealed class GameplayScreen : GameScreen
 
     private static readonly Vector3 cameraTarget = Vector3.UnitZ * 0.75f;
 
-    //methoden
     private PinballTable Table()
     {
         return this.entry.Stage;
@@ -184,7 +182,7 @@ internal sealed class GameplayScreen : GameScreen
             }
         }
 
-        if (pauseMenu.IsExiting())
+        if (pauseMenu.IsQuitChosen())
             this.Finish(false);
         else if (!this.Table().IsComplete() && (this.Table().GetTimeLeft() == 0.0f || (!this.Table().HasBallsInPlay() && this.Table().GetBallsRemaining() < 1 && !this.Table().AllTargetsHit())) || this.Table().IsDone())
             this.Finish(true);

@@ -63,13 +63,13 @@ internal sealed class LevelItem : MenuItem
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override int GridX()
+    public override int GetFaceWidth()
     {
         return this.size.X;
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override int GridY()
+    public override int GetFaceHeight()
     {
         return this.size.Y;
     }

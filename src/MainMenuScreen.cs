@@ -64,7 +64,7 @@ internal sealed partial class MainMenuScreen : TransitionScreen
 
         // Only the music entry drives volume, so a change there is applied at once rather than on
         // exit.
-        GetMenuEntries()[2].ValueChanged += ReceiveFocus;
+        GetMenuEntries()[2].ValueChanged += OnMusicChanged;
     }
 
     #endregion
@@ -297,7 +297,7 @@ internal sealed partial class MainMenuScreen : TransitionScreen
         catch { }
     }
 
-    private void ReceiveFocus(object sender, ValueChangedArgs e)
+    private void OnMusicChanged(object sender, ValueChangedArgs e)
     {
         if (MediaPlayer.GameHasControl)
         {

@@ -76,7 +76,7 @@ internal class MenuItem
         this.SelectedColor = color;
     }
 
-    public Vector2 NormalPosition()
+    public Vector2 GetPosition()
     {
         return this.position;
     }
@@ -147,7 +147,7 @@ internal class MenuItem
     /// <summary>
     /// Width of the face in pixels.
     /// </summary>
-    public virtual int GridX()
+    public virtual int GetFaceWidth()
     {
         return Math.Max(1, (int)Math.Ceiling(this.Font.MeasureString(this.text).X));
     }
@@ -155,7 +155,7 @@ internal class MenuItem
     /// <summary>
     /// Height of the face in pixels.
     /// </summary>
-    public virtual int GridY()
+    public virtual int GetFaceHeight()
     {
         return Math.Max(1, (int)Math.Ceiling(this.Font.MeasureString(this.text).Y));
     }
@@ -181,13 +181,13 @@ internal class MenuItem
         {
             spriteBatch = new SpriteBatch(device);
         }
-        if (this.face == null || this.face.Width != GridX() || this.face.Height != GridY())
+        if (this.face == null || this.face.Width != GetFaceWidth() || this.face.Height != GetFaceHeight())
         {
             if (this.face != null)
             {
                 this.face.Dispose();
             }
-            this.face = new RenderTarget2D(device, GridX(), GridY(), false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
+            this.face = new RenderTarget2D(device, GetFaceWidth(), GetFaceHeight(), false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
         }
 
         RenderTargetBinding[] oldTargets = restoreTargets ? device.GetRenderTargets() : null;
@@ -270,7 +270,7 @@ internal class MenuItem
         this.billboard.SetNormal(this.direction);
         this.billboard.SetAlpha(screen.GetTransitionAlpha());
 
-        Matrix view = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        Matrix view = Camera.Current.GetView(GameHost.IsFirstEye());
         Matrix projection = Camera.Current.Projection;
         this.billboard.Draw(ref view, ref projection);
     }

@@ -34,7 +34,7 @@ sealed class MenuScreen : TransitionScreen {
         // The banner names the gamer with the level's score, or the sum of the level scores
         // without a slot.
         string text = m_CanUseSignedInFriends ? String.Format(s_EmailFriendsHighScoreMessage, SignedInGamer.SignedInGamers[controller].Gamertag,
-            slot < 0 ? ScoreEntry.FirstSlots.Sum(e => e.GetScore()) : SaveSlotScreen.FindSlotForGamer(slot, SignedInGamer.SignedInGamers[controller])) : s_NoNetworkHighScoreMessage;
+            slot < 0 ? ScoreEntry.FirstSlots.Sum(e => e.GetScore()) : SaveSlotScreen.GetGamerScore(slot, SignedInGamer.SignedInGamers[controller])) : s_NoNetworkHighScoreMessage;
         m_Banner = new TextBillboard(game.GraphicsDevice, defaultFont, scale,
                                      defaultFont.MeasureString(text) * scale + offset,
                                      Vector3.UnitX * 1000f, 14f, 2.1f,
@@ -102,7 +102,7 @@ sealed class MenuScreen : TransitionScreen {
             else {
                 // slot indexes ScoreEntry.FirstSlots directly, so it must lie within that array's
                 // range.
-                int rank = SaveSlotScreen.FindSlotForGamer(slot, gamer);
+                int score = SaveSlotScreen.GetGamerScore(slot, gamer);
                 string stageName = ScoreEntry.FirstSlots[slot].Stage.TableName;
 
                 // An empty or null filter falls back to Constants.GAMERSCORE_REQUEST_KEY.
@@ -113,7 +113,7 @@ sealed class MenuScreen : TransitionScreen {
                     gamers[i] = gamerList[i];
                 }
                 
-                Guide.ShowComposeMessage(controller, String.Format(s_SlotScoreMessage, rank,
+                Guide.ShowComposeMessage(controller, String.Format(s_SlotScoreMessage, score,
                     slot + 1, stageName), gamers);
             }
 
@@ -151,7 +151,7 @@ sealed class MenuScreen : TransitionScreen {
     
     public override void Draw2(GameTime gameTime) {
 
-        Matrix transformMatrix = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        Matrix transformMatrix = Camera.Current.GetView(GameHost.IsFirstEye());
         // Uses the projection captured when the screen was built, not the camera's live one.
         m_Banner.Draw(ref transformMatrix, ref ProjectionView);
         base.Draw2(gameTime);
@@ -160,7 +160,7 @@ sealed class MenuScreen : TransitionScreen {
         base.LayoutItems();
         for (int i = 0; i < GetMenuEntries().Count; i++ ) {
             // Entries are stacked two units apart, starting at Y = 6, keeping each one's normal X.
-            GetMenuEntries()[i].SetPosition(new Vector2(GetMenuEntries()[i].NormalPosition().X, 6 - i * 2));
+            GetMenuEntries()[i].SetPosition(new Vector2(GetMenuEntries()[i].GetPosition().X, 6 - i * 2));
         }
     }
 }

@@ -20,7 +20,7 @@ internal sealed class OrbitingEffect : ParticleEmitter
 	/// <summary>
 	/// How many radians it advances per step.
 	/// </summary>
-	private readonly float periodInSecondsBetweenIncrements;
+	private readonly float radiansPerStep;
 	/// <summary>
 	/// How far around the circle I have gone.
 	/// </summary>
@@ -42,9 +42,9 @@ internal sealed class OrbitingEffect : ParticleEmitter
 	/// <param name="circleRadius">The radius of the circle.</param>
 	/// <param name="texture">The particle texture.</param>
 	/// <param name="quadSize">The particle size, in width and height.</param>
-	/// <param name="decrementsPerRotation">How far it advances per second of the update interval.</param>
+	/// <param name="radiansPerSecond">How far it advances per second of the update interval.</param>
 	public OrbitingEffect(TimeSpan timeItOrbits, Vector3 orbitCenter,
-		float circleRadius, Texture2D texture, Vector2 quadSize, float decrementsPerRotation)
+		float circleRadius, Texture2D texture, Vector2 quadSize, float radiansPerSecond)
 		: base(timeItOrbits, Vector3.UnitX * circleRadius, -Vector3.UnitX * circleRadius,
 		circleRadius * 0.3f, circleRadius * 0.45f, TimeSpan.FromSeconds(circleRadius * 0.1f),
 		TimeSpan.FromSeconds(circleRadius * 0.75f), texture,
@@ -52,14 +52,14 @@ internal sealed class OrbitingEffect : ParticleEmitter
 	{
 		this.circleCenter = orbitCenter;
 		this.orbitRadius = circleRadius;
-		this.rotationAmount = decrementsPerRotation;
+		this.rotationAmount = radiansPerSecond;
 		// The step per update is rate times the 0.1 s interval; a rate of 2 makes 0.2 radians per
 		// step.
-		double periodInSeconds = rotationAmount;
+		double rate = rotationAmount;
 		// The static field howLong is declared below this constructor, but static fields are set
 		// before any instance is made, so it already holds 100 ms here.
 		TimeSpan interval = howLong;
-		this.periodInSecondsBetweenIncrements = (float)(periodInSeconds * interval.TotalSeconds);
+		this.radiansPerStep = (float)(rate * interval.TotalSeconds);
 	}
 	/// <summary>
 	/// How long it waits between steps.
@@ -80,7 +80,7 @@ internal sealed class OrbitingEffect : ParticleEmitter
 			sinceLastUpdate -= howLong;
 			// WrapAngle keeps the angle within ±π, so it does not grow without end.
 			radiansOrbited = MathHelper.WrapAngle(radiansOrbited
-				+ periodInSecondsBetweenIncrements);
+				+ radiansPerStep);
 			// The ends sit opposite each other on the circle.
 			this.Origin = this.orbitRadius * new Vector3
 				((float)Math.Cos(radiansOrbited), (float)Math.Sin(radiansOrbited), 0);

@@ -71,7 +71,7 @@ internal sealed class ParticleRenderer
 
     public void Draw()
     {
-        view = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        view = Camera.Current.GetView(GameHost.IsFirstEye());
         billboard.Anchor = Camera.Current.GetPosition();
 
         for (int i = 0; i < textures.Length; i++)

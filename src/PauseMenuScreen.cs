@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 /// </summary>
 internal sealed class PauseMenuScreen : TransitionScreen
 {
-    private bool exiting;
+    private bool quitChosen;
 
     public PauseMenuScreen(SpriteFont font)
     {
@@ -25,15 +25,15 @@ internal sealed class PauseMenuScreen : TransitionScreen
     }
 
     // Instance property getter
-    public bool IsExiting()
+    public bool IsQuitChosen()
     {
-        return this.exiting;
+        return this.quitChosen;
     }
 
     // Instance property setter
-    private void SetExiting(bool value)
+    private void SetQuitChosen(bool value)
     {
-        this.exiting = value;
+        this.quitChosen = value;
     }
 
     // Instance methods
@@ -44,7 +44,7 @@ internal sealed class PauseMenuScreen : TransitionScreen
         // only closes this menu.
         if (index == this.GetMenuEntries().Count - 1)
         {
-            this.SetExiting(true);
+            this.SetQuitChosen(true);
             this.ExitScreen();
         }
         else if (index == 1)

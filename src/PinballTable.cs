@@ -9,9 +9,9 @@ internal sealed partial class PinballTable
 {
     #region Static
 
-    private static readonly Dictionary<Cell, string> stringCollection = new Dictionary<Cell, string>();
+    private static readonly Dictionary<Cell, string> cellNames = new Dictionary<Cell, string>();
     public static readonly Dictionary<Cell, string>[] LocalizedNames = new Dictionary<Cell, string>[] { new Dictionary<Cell, string>(), new Dictionary<Cell, string>(), new Dictionary<Cell, string>() };
-    private static readonly List<TableEvent> gameList = new List<TableEvent>();
+    private static readonly List<TableEvent> events = new List<TableEvent>();
 
     #endregion
 
@@ -35,7 +35,7 @@ internal sealed partial class PinballTable
     /// <summary>
     /// float.MinValue marks that the end-of-level sequence has not started; Reset sets it back.
     /// </summary>
-    private float gameTime = -3.4028235E+38f;
+    private float endCountdown = -3.4028235E+38f;
     private float elapsed;
 
     private int enterIndex;
@@ -53,7 +53,7 @@ internal sealed partial class PinballTable
     {
         // The name tables are filled once, on the first table built, and shared by all tables
         // after that.
-        if (stringCollection.Count < 1) StaticConstructor();
+        if (cellNames.Count < 1) FillNameTables();
 
         bool lvlBegin = false;
 
@@ -185,7 +185,7 @@ internal sealed partial class PinballTable
     /// <summary>
     /// Level completed
     /// </summary>
-    public bool IsDone() { return IsComplete() && gameTime <= 0f; }
+    public bool IsDone() { return IsComplete() && endCountdown <= 0f; }
 
     public void Reset()
     {
@@ -206,7 +206,7 @@ internal sealed partial class PinballTable
         SetScore(0);
         enterIndex = 0;
         SetComplete(false);
-        gameTime = float.MinValue;
+        endCountdown = float.MinValue;
 
         Targets.Clear();
         Balls.Clear();
@@ -295,7 +295,7 @@ internal sealed partial class PinballTable
             UpdateGameTime(seconds);
         }
 
-        gameList.Clear();
+        events.Clear();
 
         if (!IsComplete())
         {
@@ -332,7 +332,7 @@ internal sealed partial class PinballTable
                         {
                             Balls[j].Stacks++;
 
-                            gameList.Add(new TableEvent(TableEvent.ImpactKind.Panel, normal, Balls[j]));
+                            events.Add(new TableEvent(TableEvent.ImpactKind.Panel, normal, Balls[j]));
                             break;
                         }
                         // played if the panel stops the ball
@@ -351,7 +351,7 @@ internal sealed partial class PinballTable
             }
         }
 
-        return gameList;
+        return events;
     }
 
     #region Helpers
@@ -360,32 +360,32 @@ internal sealed partial class PinballTable
     {
         // First completed frame: clear the balls, bank the leftover seconds as score, and start
         // the countdown at 1.
-        if (this.gameTime == float.MinValue)
+        if (this.endCountdown == float.MinValue)
         {
             while (Balls.Count > 0)
             {
                 Balls.RemoveAt(Balls.Count - 1);
             }
-            gameTime = 1f;
+            endCountdown = 1f;
             this.SetScore(this.GetScore() + (int)this.GetTimeLeft());
             return;
         }
 
-        // gameTime falls by 1 every 5.5 seconds; IsDone turns true when it reaches 0.
-        this.gameTime -= seconds / 5.5f;
+        // endCountdown falls by 1 every 5.5 seconds; IsDone turns true when it reaches 0.
+        this.endCountdown -= seconds / 5.5f;
         float time = this.GetTimeLeft();
 
         if (time > 0f)
         {
-            // Drains the remaining time faster as gameTime shrinks, so the bonus display counts
+            // Drains the remaining time faster as endCountdown shrinks, so the bonus display counts
             // down quickly.
-            float subtraction = time * seconds * 1.1f / (this.gameTime * 1.375f);
+            float subtraction = time * seconds * 1.1f / (this.endCountdown * 1.375f);
 
             this.elapsed += subtraction;
         }
 
         // Unused balls are counted off one by one as the countdown moves on, each worth 5 points.
-        if (enterIndex < BallTeams.Length && 1f - this.gameTime >= 0.71f * ((float)enterIndex / BallTeams.Length))
+        if (enterIndex < BallTeams.Length && 1f - this.endCountdown >= 0.71f * ((float)enterIndex / BallTeams.Length))
         {
             this.enterIndex++;
             this.SetScore(this.GetScore() + 5);
@@ -486,7 +486,7 @@ internal sealed partial class PinballTable
         // normal.
         if (ball.GetVelocity() != oldVelocity)
         {
-            gameList.Add(new TableEvent(TableEvent.ImpactKind.Wall, newVelocity, ball));
+            events.Add(new TableEvent(TableEvent.ImpactKind.Wall, newVelocity, ball));
         }
 
         if (ball.GetVelocity().Z < 0f && ball.Position.Z - ball.Size <= 0f)
@@ -510,8 +510,8 @@ internal sealed partial class PinballTable
 
                     AwardCombo(ball);
 
-                    gameList.Add(new TableEvent(TableEvent.ImpactKind.Flipper, normal, ball));
-                    gameList[gameList.Count - 1] = gameList[gameList.Count - 1].SetTeam(flipper.isLeftSide, flipper.isRightSide);
+                    events.Add(new TableEvent(TableEvent.ImpactKind.Flipper, normal, ball));
+                    events[events.Count - 1] = events[events.Count - 1].SetTeam(flipper.isLeftSide, flipper.isRightSide);
 
                     ball.Stacks = 0;
 
@@ -552,8 +552,8 @@ internal sealed partial class PinballTable
 
         // The touch radius shrinks toward the front and back of the paddle slab: full at Z = -0.5
         // and zero at 0 or -1.
-        float rayonAt = 1f - 2f * Math.Abs(ball.Z + 0.5f);
-        ballRadius *= (float)Math.Sqrt(rayonAt);
+        float radiusFactor = 1f - 2f * Math.Abs(ball.Z + 0.5f);
+        ballRadius *= (float)Math.Sqrt(radiusFactor);
 
         Vector2 ballVector2 = new Vector2(ball.X, ball.Y);
         return (ballVector2 - paddle).Length() < ballRadius + paddleSize;
@@ -581,13 +581,13 @@ internal sealed partial class PinballTable
         }
     }
 
-    static void StaticConstructor()
+    static void FillNameTables()
     {
         // Walks Cell values from 1 until one has no name (ToString returns the number), so the
         // enum values must be contiguous.
         for (int i = 1; ((Cell)i).ToString() != i.ToString(); i++)
         {
-            stringCollection.Add((Cell)i, ((Cell)i).ToString().ToLowerInvariant());
+            cellNames.Add((Cell)i, ((Cell)i).ToString().ToLowerInvariant());
         }
 
         // fill collection with images
@@ -600,7 +600,7 @@ internal sealed partial class PinballTable
 
             start += "panel_";
 
-            foreach (KeyValuePair<Cell, string> kvp in stringCollection)
+            foreach (KeyValuePair<Cell, string> kvp in cellNames)
             {
                 LocalizedNames[n].Add(kvp.Key, start + kvp.Value);
             }

@@ -396,7 +396,7 @@ internal sealed class PlayScene : DrawableGameComponent
 		}
 		
 		projection = Camera.Current.Projection;
-		if (GameHost.IsDebugEnabled())
+		if (GameHost.IsFirstEye())
 			this.DrawScene(true, gameTime);
 		else
 			this.DrawScene(false, gameTime);

@@ -72,7 +72,7 @@ internal sealed class PlayerReadyScreen : TransitionScreen
     {
         Matrix view;
         Matrix projection = Camera.Current.Projection;
-        Camera.Current.GetView(GameHost.IsDebugEnabled(), out view);
+        Camera.Current.GetView(GameHost.IsFirstEye(), out view);
 
         float alpha = GetTransitionAlpha();
         statusText.SetAlpha(alpha);

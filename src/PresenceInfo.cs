@@ -42,17 +42,17 @@ public sealed class PresenceInfo
 		return gamertag;
 	}
 
-	public int GetBestTime()
+	public int GetScore()
 	{
 		return score;
 	}
 
-	public void Value(int value)
+	public void SetScore(int value)
 	{
 		score = value;
 	}
 
-	public void Rank(int value)
+	public void SetRank(int value)
 	{
 		rank = value;
 	}
@@ -79,7 +79,7 @@ public sealed class PresenceInfo
 		return fresh;
 	}
 
-	public void IsFreshContent(bool value)
+	public void SetFresh(bool value)
 	{
 		fresh = value;
 	}

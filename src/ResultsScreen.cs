@@ -27,11 +27,11 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// The score reached.
 	/// </summary>
-	private readonly int currentStageIdx;
+	private readonly int score;
 	/// <summary>
 	/// Whether the save data still has to be written.
 	/// </summary>
-	private bool measureLevelRefreshes;
+	private bool savePending;
 	/// <summary>
 	/// The view matrix used to draw.
 	/// </summary>
@@ -51,7 +51,7 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// The badge shown for a new best score.
 	/// </summary>
-	private static Billboard challengingDisplayDrawer;
+	private static Billboard newBestBadge;
 	/// <summary>
 	/// The second player, passed on to the next game.
 	/// </summary>
@@ -59,11 +59,11 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// How far the transition must go before each medal sounds.
 	/// </summary>
-	private readonly float[] harmonica_match_times = new float[] { 0.3f, 0.45f, 0.6f, 0.75f };
+	private readonly float[] medalTimes = new float[] { 0.3f, 0.45f, 0.6f, 0.75f };
 	/// <summary>
 	/// Whether the overlay still has to be refreshed.
 	/// </summary>
-	private bool measureLevelsNotRefreshed = true;
+	private bool unlockCheckPending = true;
 
 	/// <summary>
 	/// Constructs a new ResultsScreen.
@@ -87,7 +87,7 @@ internal sealed class ResultsScreen : TransitionScreen
 		}
 
 		this.entry = entry;
-		this.currentStageIdx = this.entry.Stage.GetScore();
+		this.score = this.entry.Stage.GetScore();
 		// The level counts as cleared only if every target reports cleared; an empty Targets list
 		// counts as cleared.
 		this.levelCleared = true;
@@ -123,7 +123,7 @@ internal sealed class ResultsScreen : TransitionScreen
 				SaveSlotScreen.GetCurrentSave().StoreEntry(entry.Rank, new PresenceInfo(Gamer.SignedInGamers[playerIdx].Gamertag, this.entry.Stage.GetScore()), SaveSlotScreen.GetSession());
 				// The save is written later in Update, once the transition has gone far enough,
 				// not here.
-				this.measureLevelRefreshes = true;
+				this.savePending = true;
 			}
 			// The best score is replaced only if strictly beaten, so a tie leaves newBest false
 			// and keeps the stored name.
@@ -134,7 +134,7 @@ internal sealed class ResultsScreen : TransitionScreen
 				ScoreEntry.Save(entry.Kind);
 			}
 			GameHost.presenceMode = (GamerPresenceMode)26;
-			GameHost.presenceValue = this.currentStageIdx;
+			GameHost.presenceValue = this.score;
 			GameHost.ApplyModelStyle(GameHost.GetPlayerModel(), false, 1f, null, Vector3.Zero);
 		}
 		else
@@ -147,8 +147,8 @@ internal sealed class ResultsScreen : TransitionScreen
 		// howFar equal to 1.
 		this.secondPlayer = controllingIdx;
 		titleDrawer.SetPosition(gameplayscreenResultsUpMiddle + Vector3.UnitY * 80f);
-		challengingDisplayDrawer.SetPosition(challengeDisplayStartPosition + Vector3.UnitX * -100f);
-		resultsTextDrawer.SetPosition(whereYouresDisplayedAt + Vector3.UnitX * 100f);
+		newBestBadge.SetPosition(newBestBadgePosition + Vector3.UnitX * -100f);
+		resultsTextDrawer.SetPosition(labelPosition + Vector3.UnitX * 100f);
 		resultsDrawer.SetPosition(gameplayscreenResultsRightMiddle + Vector3.One * 53f);
 	}
 
@@ -167,11 +167,11 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// The sound that even medals make.
 	/// </summary>
-	private static SoundEffectInstance hiHar = null;
+	private static SoundEffectInstance evenMedalSound = null;
 	/// <summary>
 	/// The sound that odd medals make.
 	/// </summary>
-	private static SoundEffectInstance hiHar2 = null;
+	private static SoundEffectInstance oddMedalSound = null;
 
 	/// <summary>
 	/// Whether the bonus option (retrying cleared levels) is available.
@@ -204,7 +204,7 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// Where the label is drawn.
 	/// </summary>
-	private static readonly Vector3 whereYouresDisplayedAt = new Vector3(10.1f, 1.9f,
+	private static readonly Vector3 labelPosition = new Vector3(10.1f, 1.9f,
 		3f);
 	/// <summary>
 	/// Where the score shows up.
@@ -219,7 +219,7 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// <summary>
 	/// Where the new-best badge is displayed at.
 	/// </summary>
-	private static readonly Vector3 challengeDisplayStartPosition = new Vector3(-10.8f, 1f,
+	private static readonly Vector3 newBestBadgePosition = new Vector3(-10.8f, 1f,
 		7f);
 
 	/// <summary>
@@ -237,16 +237,16 @@ internal sealed class ResultsScreen : TransitionScreen
 			{
 				// The transition position runs from 1 down to 0 while coming on, so 1 minus it
 				// grows; each medal plays once that passes its time.
-				if (1f - this.GetTransitionPosition() > this.harmonica_match_times[a])
+				if (1f - this.GetTransitionPosition() > this.medalTimes[a])
 				{
 					// Play a medal if we haven't yet.
-					if (a == 0 || this.currentStageIdx >= this.entry.Stage.ScoreThresholds[a - 1])
+					if (a == 0 || this.score >= this.entry.Stage.ScoreThresholds[a - 1])
 					{
 						// Setting the time to 1.0 means the test above can never pass again, so
 						// each medal plays only once per screen.
-						this.harmonica_match_times[a] = 1.0f;
+						this.medalTimes[a] = 1.0f;
 						// play different sounds for even and odd medals.
-						SoundEffectInstance instance = (a % 2 == 0) ? hiHar : hiHar2;
+						SoundEffectInstance instance = (a % 2 == 0) ? evenMedalSound : oddMedalSound;
 						// Medals 0 to 3 get a volume of 0.55, 0.60, 0.65, 0.70 and a pitch of 0,
 						// 1/7, 2/7, 3/7.
 						instance.Volume = 0.55f + a / 20f;
@@ -268,34 +268,34 @@ internal sealed class ResultsScreen : TransitionScreen
 			float howFar = (this.GetScreenState() == ScreenState.TransitionOn && this.levelCleared) ?
 				Math.Max(0f, this.GetTransitionPosition() - 0.6f) : this.GetTransitionPosition() * this.GetTransitionPosition() * 2f;
 			titleDrawer.SetPosition(gameplayscreenResultsUpMiddle + Vector3.UnitY * howFar * 80f);
-			challengingDisplayDrawer.SetPosition(challengeDisplayStartPosition + Vector3.UnitX * howFar * -100f);
-			resultsTextDrawer.SetPosition(whereYouresDisplayedAt + Vector3.UnitX * howFar * 100f);
+			newBestBadge.SetPosition(newBestBadgePosition + Vector3.UnitX * howFar * -100f);
+			resultsTextDrawer.SetPosition(labelPosition + Vector3.UnitX * howFar * 100f);
 			resultsDrawer.SetPosition(gameplayscreenResultsRightMiddle + Vector3.One * howFar * 53f);
 		}
 
 		// The deferred save runs once the transition is below 0.64, and the flag makes it run only
 		// once.
-		if (this.measureLevelRefreshes && this.GetTransitionPosition() < 0.64f)
+		if (this.savePending && this.GetTransitionPosition() < 0.64f)
 		{
 			SaveSlotScreen.SaveToStorage();
-			this.measureLevelRefreshes = false;
+			this.savePending = false;
 		}
 
 		if (!otherScreenHasFocus && !this.IsExiting())
 		{
 			Camera.Current.LookAt(challengingDisplayPos + Vector3.UnitZ * -10f, challengingDisplayOffset);
-			string houdini = this.levelCleared ? StringTable.Get(286209497)
+			string title = this.levelCleared ? StringTable.Get(286209497)
 				: StringTable.Get(286209476);
-			if (titleDrawer != null && titleDrawer.GetText() != houdini)
+			if (titleDrawer != null && titleDrawer.GetText() != title)
 			{
-				titleDrawer.SetText(houdini);
+				titleDrawer.SetText(title);
 				titleDrawer.Redraw(false);
 			}
 			if (resultsDrawer != null)
 			{
-				if (resultsDrawer.GetText() != this.currentStageIdx.ToString())
+				if (resultsDrawer.GetText() != this.score.ToString())
 				{
-					resultsDrawer.SetText(this.currentStageIdx.ToString());
+					resultsDrawer.SetText(this.score.ToString());
 					resultsDrawer.Redraw(false);
 					// The label is filled in only the first time the score text is set, as
 					// LoadAssets left it empty.
@@ -307,9 +307,9 @@ internal sealed class ResultsScreen : TransitionScreen
 				}
 			}
 			// The unlock check runs only once per screen.
-			if (this.levelCleared && this.measureLevelsNotRefreshed)
+			if (this.levelCleared && this.unlockCheckPending)
 			{
-				this.measureLevelsNotRefreshed = false;
+				this.unlockCheckPending = false;
 				GameHost.GetOverlay().IsLevelAvailable(GameHost.GetOverlay().GetCurrentEntry(), true);
 			}
 		}
@@ -317,17 +317,17 @@ internal sealed class ResultsScreen : TransitionScreen
 		// Wobble the new-best badge.
 		if (this.levelCleared)
 		{
-			TimeSpan tourBus = gameTime.TotalGameTime;
-			float aPerson = tourBus.Milliseconds / 1000f;
+			TimeSpan totalTime = gameTime.TotalGameTime;
+			float angle = totalTime.Milliseconds / 1000f;
 			// On even seconds the value goes from -1 to 0, on odd seconds from 0 to 1, so the
 			// angle sweeps from -π to π over two seconds.
 			if (gameTime.TotalGameTime.Seconds % 2 == 0)
 			{
-				aPerson = -1.0f * (1.0f - aPerson);
+				angle = -1.0f * (1.0f - angle);
 			}
-			aPerson *= MathHelper.Pi;
-			challengingDisplayDrawer.SetNormal(
-				new Vector3(1.25f + (float)Math.Cos(aPerson), (float)Math.Sin(aPerson), -2.5f));
+			angle *= MathHelper.Pi;
+			newBestBadge.SetNormal(
+				new Vector3(1.25f + (float)Math.Cos(angle), (float)Math.Sin(angle), -2.5f));
 		}
 
 		// The base update runs after the positions are set, and LayoutItems after it, so the
@@ -356,7 +356,7 @@ internal sealed class ResultsScreen : TransitionScreen
 			this.GetMenuEntries()[this.GetSelectedIndex()].Draw(this, true, gameTime);
 		}
 
-		Camera.Current.GetView(GameHost.IsDebugEnabled(), out this.resultsView);
+		Camera.Current.GetView(GameHost.IsFirstEye(), out this.resultsView);
 		Matrix matrix = Camera.Current.Projection;
 		// A missing font means the items were never styled; that runs once, and it shrinks each
 		// item by 0.75 only that one time.
@@ -380,7 +380,7 @@ internal sealed class ResultsScreen : TransitionScreen
 			for (num = 0; num < 4; num++)
 			{
 				// Stops at the first medal not earned, matching the rule used in Update.
-				if (num > 0 && this.currentStageIdx < this.entry.Stage.ScoreThresholds[num - 1])
+				if (num > 0 && this.score < this.entry.Stage.ScoreThresholds[num - 1])
 				{
 					break;
 				}
@@ -406,7 +406,7 @@ internal sealed class ResultsScreen : TransitionScreen
 			resultsTextDrawer.Draw(ref this.resultsView, ref matrix);
 			if (this.newBest)
 			{
-				challengingDisplayDrawer.Draw(ref this.resultsView, ref matrix);
+				newBestBadge.Draw(ref this.resultsView, ref matrix);
 			}
 		}
 
@@ -418,18 +418,18 @@ internal sealed class ResultsScreen : TransitionScreen
 	/// </summary>
 	protected override void LayoutItems()
 	{
-		float onPurposeDanYellXFactor = 2.35f;
+		float y = 2.35f;
 		// Items move in over the first quarter of the transition; with p of 0.1, the offset is
 		// 0.16 times 0.16 times 22, about 0.56.
-		float litVianna = Math.Min(1f, this.GetTransitionPosition() * 4f);
-		float cheese = litVianna * litVianna * 22f;
-		foreach (MenuItem maclovianne in this.GetMenuEntries())
+		float slide = Math.Min(1f, this.GetTransitionPosition() * 4f);
+		float x = slide * slide * 22f;
+		foreach (MenuItem item in this.GetMenuEntries())
 		{
-			maclovianne.SetPosition(new Vector2(cheese, onPurposeDanYellXFactor));
-			maclovianne.SetDepth(-(3.3f + maclovianne.GetSelectionFade() * 4.1f + maclovianne.GetSelectionFade() * this.GetPulse() * 2.2f));
-			onPurposeDanYellXFactor -= maclovianne.GetSize().Y * (1f + 0.4f / this.GetMenuEntries().Count);
+			item.SetPosition(new Vector2(x, y));
+			item.SetDepth(-(3.3f + item.GetSelectionFade() * 4.1f + item.GetSelectionFade() * this.GetPulse() * 2.2f));
+			y -= item.GetSize().Y * (1f + 0.4f / this.GetMenuEntries().Count);
 			// The sign flips on each item, so items slide in from alternating sides.
-			cheese = -cheese;
+			x = -x;
 		}
 	}
 
@@ -506,12 +506,12 @@ internal sealed class ResultsScreen : TransitionScreen
 		SpriteFont scoreFont = context.Game.Content.Load<SpriteFont>(StringTable.Get(286211513));
 		Vector3 tilt = Vector3.UnitY * 0.1f;
 		titleDrawer = new TextBillboard(context.GraphicsDevice, titleFont, titleFont.MeasureString(StringTable.Get(286209497)), gameplayscreenResultsUpMiddle, 40f, 9f, Vector3.Normalize(new Vector3(0.05f, -0.2f, -1.1f)), false, true);
-		resultsTextDrawer = new TextBillboard(context.GraphicsDevice, titleFont, titleFont.MeasureString(StringTable.Get(286209455)), whereYouresDisplayedAt, 7f, 2.3f, -Vector3.UnitZ - tilt, false, true);
+		resultsTextDrawer = new TextBillboard(context.GraphicsDevice, titleFont, titleFont.MeasureString(StringTable.Get(286209455)), labelPosition, 7f, 2.3f, -Vector3.UnitZ - tilt, false, true);
 		resultsTextDrawer.SetText(string.Empty);
 		resultsDrawer = new TextBillboard(context.GraphicsDevice, scoreFont, scoreFont.MeasureString(StringTable.Get(286209414)) * 0.8f, gameplayscreenResultsRightMiddle, 4f, 2.4f, -Vector3.UnitZ + tilt, false, true);
-		challengingDisplayDrawer = new Billboard(challengeDisplayStartPosition, 8f, 8f, new Vector3(0.1f, 0f, -1f), false, true);
-		challengingDisplayDrawer.SetTexture(context.Game.Content.Load<Texture2D>(StringTable.Get(286209427)));
-		hiHar = GameHost.GetExplodeSound().CreateInstance();
-		hiHar2 = GameHost.GetExplodeSound().CreateInstance();
+		newBestBadge = new Billboard(newBestBadgePosition, 8f, 8f, new Vector3(0.1f, 0f, -1f), false, true);
+		newBestBadge.SetTexture(context.Game.Content.Load<Texture2D>(StringTable.Get(286209427)));
+		evenMedalSound = GameHost.GetExplodeSound().CreateInstance();
+		oddMedalSound = GameHost.GetExplodeSound().CreateInstance();
 	}
 }

@@ -21,7 +21,7 @@ public sealed class SaveSlotCache
 	/// <summary>
 	/// Capacity of the table. AddEntry trims the list back to this many entries after an insert.
 	/// </summary>
-	private int count;
+	private int capacity;
 	private List<PresenceInfo> entries;
 	private List<PresenceInfo> friends;
 	/// <summary>
@@ -36,7 +36,7 @@ public sealed class SaveSlotCache
 	/// <param name="count">Leaderboard record count</param>
 	public SaveSlotCache(int count)
 	{
-		this.count = count;
+		this.capacity = count;
 		this.entries = new List<PresenceInfo>();
 		this.friends = new List<PresenceInfo>();
 		this.entryLookup = new Dictionary<string,PresenceInfo>();
@@ -219,7 +219,7 @@ public sealed class SaveSlotCache
 				{
 					// Rank is the 1-based position in the full table. The friend copy skips this
 					// because UpdateFriends has already given friends their full-table rank.
-					dst[i].Rank(select + 1);
+					dst[i].SetRank(select + 1);
 				}
 			}
 			else
@@ -251,7 +251,7 @@ public sealed class SaveSlotCache
 				friends.Add(entry);
 				if (update)
 				{
-					entry.Rank(i + 1);
+					entry.SetRank(i + 1);
 				}
 			}
 			else
@@ -269,7 +269,7 @@ public sealed class SaveSlotCache
 							break;
 						}
 
-						entry.Rank(i + 1);
+						entry.SetRank(i + 1);
 						break;
 					}
 				}
@@ -285,7 +285,7 @@ public sealed class SaveSlotCache
 	{
 		lock (sync)
 		{
-			writer.Write(count);
+			writer.Write(capacity);
 			writer.Write(entries.Count);
 			foreach (PresenceInfo e in entries)
 			{
@@ -313,7 +313,7 @@ public sealed class SaveSlotCache
 			if (entryLookup.ContainsKey(gamertag))
 			{
 				PresenceInfo existing = entryLookup[gamertag];
-				// A negative result keeps the existing entry. Zero copies Value onto the existing
+				// A negative result keeps the existing entry. Zero copies the score onto the existing
 				// entry and reports no change. A positive result replaces the existing entry.
 				int result = candidate.Compare(existing);
 				
@@ -325,7 +325,7 @@ public sealed class SaveSlotCache
 				// Equal
 				if (result == 0)
 				{						
-					existing.Value(candidate.GetBestTime());
+					existing.SetScore(candidate.GetScore());
 					return false;
 				}
 
@@ -349,23 +349,23 @@ public sealed class SaveSlotCache
 		for (int i = 0; i < entries.Count; ++i)
 		{
 			// The candidate goes before the first entry it ties or beats, so a new tie ranks above
-			// older entries. With count 10 and a full list, inserting at 3 makes 11 entries, and
+			// older entries. With capacity 10 and a full list, inserting at 3 makes 11 entries, and
 			// the one pushed to index 10 is dropped and unmapped.
 			if (candidate.Compare(entries[i]) >= 0)
 			{
 				entries.Insert(i, candidate);
 				entryLookup[candidate.GetGamertag()] = candidate;
-				if (entries.Count > count)
+				if (entries.Count > capacity)
 				{
-					PresenceInfo r = entries[count];
-					entries.RemoveAt(count);
+					PresenceInfo r = entries[capacity];
+					entries.RemoveAt(capacity);
 					entryLookup.Remove(r.GetGamertag());
 				}
 				return true;
 			}
 		}
 		// A candidate worse than every entry is appended only while there is room.
-		if (entries.Count < count)
+		if (entries.Count < capacity)
 		{
 			entries.Add(candidate);
 			entryLookup[candidate.GetGamertag()] = candidate;
@@ -383,7 +383,7 @@ public sealed class SaveSlotCache
 		{
 			foreach(PresenceInfo entry in entries)
 			{
-				entry.IsFreshContent(true);
+				entry.SetFresh(true);
 			}
 		}
 	}
@@ -392,10 +392,10 @@ public sealed class SaveSlotCache
 	/// Write the next fresh entry from the given position into a packet
 	/// </summary>
 	/// <param name="writer">Packet writer</param>
-	/// <param name="sendType">Board id written before the entry</param>
+	/// <param name="boardId">Board id written before the entry</param>
 	/// <param name="i">Position to start searching from</param>
 	/// <returns>Position after the written entry, or -1 if nothing was left to write</returns>
-	public int WritePacketChunk(PacketWriter writer, int sendType, int i)
+	public int WritePacketChunk(PacketWriter writer, int boardId, int i)
 	{
 		lock (sync)
 		{
@@ -409,7 +409,7 @@ public sealed class SaveSlotCache
 					// SaveData.ReceivePacket case 0 reads back. Board ids above 255 wrap in the
 					// cast.
 					writer.Write((byte)0);
-					writer.Write((byte)sendType);
+					writer.Write((byte)boardId);
 
 					entries[i].Serialize(writer);
 

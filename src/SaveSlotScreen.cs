@@ -183,14 +183,14 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         }
     }
 
-    internal static int FindSlotForGamer(int level, SignedInGamer gamer)
+    internal static int GetGamerScore(int level, SignedInGamer gamer)
     {
         PresenceInfo[] best = new PresenceInfo[1];
         GetCurrentSave().FillPageByName(level, best, gamer.Gamertag);
         // Returns -1 when the gamer has no entry of their own for the level, otherwise that
-        // entry's best time.
+        // entry's score.
         if (best[0] == null || best[0].GetGamertag() != gamer.Gamertag) return -1;
-        return best[0].GetBestTime();
+        return best[0].GetScore();
     }
 
     internal static void HandleGamerSignedIn(SignedInGamer gamer)
@@ -346,11 +346,11 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
         GetMenuEntries().Clear();
         StringBuilder builder = new StringBuilder();
         int index = 0;
-        // Each row reads as the time, a separator, then the gamertag; details parsing depends on
+        // Each row reads as the score, a separator, then the gamertag; details parsing depends on
         // this layout.
         while (index < 10 && entries[index] != null)
         {
-            builder.Append(entries[index].GetBestTime()).Append(StringTable.Get(286210703)).Append(entries[index].GetGamertag());
+            builder.Append(entries[index].GetScore()).Append(StringTable.Get(286210703)).Append(entries[index].GetGamertag());
             GetMenuEntries().Add(new MenuItem(builder.ToString()));
             (GetMenuEntries()[index] as MenuItem).Font = GameHost.fonts[1];
             index++;
@@ -525,7 +525,7 @@ internal sealed partial class SaveSlotScreen : TransitionScreen
 
     public override void Draw2(GameTime gameTime)
     {
-        Matrix transform = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        Matrix transform = Camera.Current.GetView(GameHost.IsFirstEye());
         prompt.Draw(ref transform, ref projection);
         leftKeys.Draw(ref transform, ref projection);
         rightKeys.Draw(ref transform, ref projection);

@@ -46,14 +46,14 @@ internal sealed class ScoreBillboard : TextBillboard
 	/// <summary>
 	/// This is the actual "score" that gets changed over time.
 	/// </summary>
-	private float dispChallengerValue;
+	private float displayValue;
 
 	/// <summary>
 	/// Gets the score currently displayed.
 	/// </summary>
 	public float GetDisplayValue()
 	{
-		return this.dispChallengerValue;
+		return this.displayValue;
 	}
 
 	/// <summary>
@@ -61,13 +61,13 @@ internal sealed class ScoreBillboard : TextBillboard
 	/// </summary>
 	private void SetDisplayValue(float value)
 	{
-		this.dispChallengerValue = value;
+		this.displayValue = value;
 	}
 
 	/// <summary>
 	/// Tells me if I haven't had time to draw stuff to a texture yet.
 	/// </summary>
-	bool neverUpdatedDisplayChallenging = true;
+	bool neverRefreshed = true;
 
 	/// <summary>
 	/// Moves the displayed score towards the real one, and redraws it when it changes.
@@ -76,7 +76,7 @@ internal sealed class ScoreBillboard : TextBillboard
 	public void AnimateScore(GameTime gameTime)
 	{
 		// The first time, the text is drawn right away.
-		if (this.neverUpdatedDisplayChallenging)
+		if (this.neverRefreshed)
 		{
 			this.DoRefresh();
 			return;
@@ -88,24 +88,24 @@ internal sealed class ScoreBillboard : TextBillboard
 			return;
 		}
 
-		int odd = (int)this.GetDisplayValue();
+		int shownBefore = (int)this.GetDisplayValue();
 		// A minimum step rate of 0.5 keeps the last stretch moving; the rate is 2.25 times the gap
 		// per second, so a gap of 100 first moves about 3.75 in a 60 fps frame.
-		float niceMath = Math.Max(0.5f, this.GetScore()
+		float gap = Math.Max(0.5f, this.GetScore()
 			- this.GetDisplayValue());
 		this.SetDisplayValue(this.GetDisplayValue() +
-			niceMath * 2.25f * (float)gameTime.ElapsedGameTime.TotalSeconds);
+			gap * 2.25f * (float)gameTime.ElapsedGameTime.TotalSeconds);
 		// Keeps it from overshooting.
-		if ((niceMath >= 0 && this.GetDisplayValue() >= this.GetScore()) ||
-			(niceMath < 0 && this.GetDisplayValue() < this.GetScore()))
+		if ((gap >= 0 && this.GetDisplayValue() >= this.GetScore()) ||
+			(gap < 0 && this.GetDisplayValue() < this.GetScore()))
 		{
 			this.SetDisplayValue(this.GetScore());
 		}
 		// Text and sound are redrawn only when the shown integer changes, not every frame.
-		if ((int)this.GetDisplayValue() != odd)
+		if ((int)this.GetDisplayValue() != shownBefore)
 		{
 			// The volume fades with the remaining gap: 0.35 at a gap of 10 or more, down to 0.
-			GameHost.PlayRotatingSound(0.5f, 0.35f * MathHelper.Clamp((this.GetScore() - odd) / 10f, 0f, 1f), 0f);
+			GameHost.PlayRotatingSound(0.5f, 0.35f * MathHelper.Clamp((this.GetScore() - shownBefore) / 10f, 0f, 1f), 0f);
 			this.DoRefresh();
 		}
 	}
@@ -117,6 +117,6 @@ internal sealed class ScoreBillboard : TextBillboard
 	{
 		this.SetText(((int)this.GetDisplayValue()).ToString());
 		this.Redraw(false);
-		this.neverUpdatedDisplayChallenging = false;
+		this.neverRefreshed = false;
 	}
 }

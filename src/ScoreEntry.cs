@@ -56,49 +56,41 @@ internal sealed class ScoreEntry
         this.Rank = rank;
     }
 
-    // Instance property getter
     public int GetScore()
     {
         return this.score;
     }
 
-    // Static property getter
     public static ScoreEntry GetFirst()
     {
         return ScoreEntry.first;
     }
 
-    // Instance property setter
     private void SetScore(int value)
     {
         this.score = value;
     }
 
-    // Static property setter
     private static void SetFirst(ScoreEntry value)
     {
         ScoreEntry.first = value;
     }
 
-    // Instance property getter
     public string GetLabel()
     {
         return this.label;
     }
 
-    // Static property getter
     public static ScoreEntry GetSecond()
     {
         return ScoreEntry.second;
     }
 
-    // Instance property setter
     private void SetLabel(string value)
     {
         this.label = value;
     }
 
-    // Static property setter
     private static void SetSecond(ScoreEntry value)
     {
         ScoreEntry.second = value;

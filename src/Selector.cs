@@ -1,8 +1,8 @@
 using Microsoft.Xna.Framework;
 
 /// <summary>
-/// Offsets follow from the grid cell. For example, column 2 and row 1 with both sides set give
-/// (1.5, 0.9).
+/// Offsets follow from the board size. For example, a board 2 wide and 1 high with both sides
+/// set gives (1.5, 0.9).
 /// </summary>
 internal sealed class Selector
 {
@@ -15,14 +15,13 @@ internal sealed class Selector
     public readonly Expression origin;
     public readonly Vector2 anchor;
 
-    // Instance constructor
-    public Selector(bool leftSide, bool rightSide, Expression expression, int column, int row, float initialScale, float initialDepth)
+    public Selector(bool leftSide, bool rightSide, Expression expression, int boardWidth, int boardHeight, float initialScale, float initialDepth)
     {
         this.isRightSide = rightSide;
         this.isLeftSide = leftSide;
         // Origin and anchor keep the starting values, while target and offset can change later.
         this.origin = this.target = expression;
-        this.offset = new Vector2(column / 4.0f, row / 4.0f);
+        this.offset = new Vector2(boardWidth / 4.0f, boardHeight / 4.0f);
         if (rightSide)
         {
             this.offset.X *= 3.0f;

@@ -9,11 +9,11 @@ internal sealed class SpinningModel : DrawableGameComponent
 	/// <summary>
 	/// Taken from the camera's projection; passed to the model as its projection.
 	/// </summary>
-	public Matrix ViewMatrix;
+	public Matrix ProjectionMatrix;
 	/// <summary>
 	/// Taken from the camera's view; passed to the model as its view.
 	/// </summary>
-	public Matrix ProjectionMatrix;
+	public Matrix ViewMatrix;
 	/// <summary>
 	/// The model to draw.
 	/// </summary>
@@ -66,13 +66,10 @@ internal sealed class SpinningModel : DrawableGameComponent
 	/// <param name="gameTime">GameTime</param>
 	public override void Draw(GameTime gameTime)
 	{
-		// The view goes into the field named ProjectionMatrix and Update puts the projection into
-		// ViewMatrix; Draw passes them swapped, so the model gets view and projection in the right
-		// places.
-		Camera.Current.GetView(GameHost.IsDebugEnabled(), out this.ProjectionMatrix);
+		Camera.Current.GetView(GameHost.IsFirstEye(), out this.ViewMatrix);
 		base.Game.GraphicsDevice.BlendState = BlendState.Opaque;
 		base.Game.GraphicsDevice.DepthStencilState = DepthStencilState.None;
-		this.Mesh.Draw(this.WorldTransform, this.ProjectionMatrix, this.ViewMatrix);
+		this.Mesh.Draw(this.WorldTransform, this.ViewMatrix, this.ProjectionMatrix);
 	}
 
 	/// <summary>
@@ -81,7 +78,7 @@ internal sealed class SpinningModel : DrawableGameComponent
 	/// <param name="gameTime">GameTime</param>
 	public override void Update(GameTime gameTime)
 	{
-		this.ViewMatrix = Camera.Current.Projection;
+		this.ProjectionMatrix = Camera.Current.Projection;
 		// With spinning off, the identity matrix still gets replaced once, so the model is never
 		// drawn unscaled.
 		if (this.AutoSpin || this.WorldTransform == Matrix.Identity)

@@ -127,22 +127,22 @@ internal sealed class StageSelectScreen : TransitionScreen
     /// the menu.
     /// </summary>
     private ButtonCode shownKind = (ButtonCode)(-1);
-    private ButtonCode previousKind = (ButtonCode)(-1);
+    private ButtonCode idleKind = (ButtonCode)(-1);
     /// <summary>
     /// Last cursor position per category, so returning to a column restores it; -1 means never
     /// visited and is clamped to 0 on use.
     /// </summary>
     private int[] savedSelection;
-    private bool isBusy;
+    private bool firstColumnComplete;
 
-    public bool IsBusy()
+    public bool IsFirstColumnComplete()
     {
-        return this.isBusy;
+        return this.firstColumnComplete;
     }
 
-    private void SetBusy(bool value)
+    private void SetFirstColumnComplete(bool value)
     {
-        this.isBusy = value;
+        this.firstColumnComplete = value;
     }
 
     private readonly TextBillboard bannerBillboard;
@@ -233,19 +233,19 @@ internal sealed class StageSelectScreen : TransitionScreen
         // swaps once it drops below one duration.
         this.transitionTime = TimeSpan.FromSeconds(transitionDuration.TotalSeconds * 2);
 
-        // previousKind is the third column, neither the shown nor the new one; e.g. going from 1
-        // to 0 gives 2. Draw2 skips the previous column during transitions.
+        // idleKind is the third column, neither the shown nor the new one; e.g. going from 1
+        // to 0 gives 2. Draw2 skips the idle column during transitions.
         if ((int)this.selectedKind == 0)
         {
-            this.previousKind = (ButtonCode)(this.shownKind == (ButtonCode)1 ? 2 : 1);
+            this.idleKind = (ButtonCode)(this.shownKind == (ButtonCode)1 ? 2 : 1);
         }
         else if (this.selectedKind == (ButtonCode)1)
         {
-            this.previousKind = (ButtonCode)((int)this.shownKind == 0 ? 2 : 0);
+            this.idleKind = (ButtonCode)((int)this.shownKind == 0 ? 2 : 0);
         }
         else
         {
-            this.previousKind = (ButtonCode)(this.shownKind == (ButtonCode)1 ? 0 : 1);
+            this.idleKind = (ButtonCode)(this.shownKind == (ButtonCode)1 ? 0 : 1);
         }
         this.shownKind = this.selectedKind;
 
@@ -294,7 +294,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         {
             if (SaveSlotScreen.GetActiveGamer() == Gamer.SignedInGamers[GetControllingPlayer().Value])
             {
-                return SaveSlotScreen.FindSlotForGamer(GetSelectedIndex(), SaveSlotScreen.GetActiveGamer()) > 0;
+                return SaveSlotScreen.GetGamerScore(GetSelectedIndex(), SaveSlotScreen.GetActiveGamer()) > 0;
             }
         }
 
@@ -427,7 +427,7 @@ internal sealed class StageSelectScreen : TransitionScreen
                         LevelItem item = group[index];
                         // Each frame moves the item 3.5% of the way in X and 1/15 of the way in Y
                         // towards its target, which gives the eased slide.
-                        item.SetPosition(new Vector2(item.NormalPosition().X + (x - item.NormalPosition().X) * 0.035f, item.NormalPosition().Y + (y - item.NormalPosition().Y) * (1f / 15f)));
+                        item.SetPosition(new Vector2(item.GetPosition().X + (x - item.GetPosition().X) * 0.035f, item.GetPosition().Y + (y - item.GetPosition().Y) * (1f / 15f)));
                         item.SetDepth(-(1.3f + item.GetSelectionFade() * 0.5f * GetPulse()));
                         y -= itemSize.Y * 1.2f;
                     }
@@ -463,13 +463,13 @@ internal sealed class StageSelectScreen : TransitionScreen
 
         if (!otherScreenHasFocus && !IsExiting())
         {
-            // isBusy ends true only if every column-0 item is cleared and scored; the loop stops
+            // The flag ends true only if every column-0 item is cleared and scored; the loop stops
             // at the first that is not.
-            SetBusy(true);
+            SetFirstColumnComplete(true);
             foreach (LevelItem item in this.firstItems)
             {
-                SetBusy(this.IsBusy() & (item.IsCleared() && item.Level.GetScore() > 0));
-                if (!this.IsBusy())
+                SetFirstColumnComplete(this.IsFirstColumnComplete() & (item.IsCleared() && item.Level.GetScore() > 0));
+                if (!this.IsFirstColumnComplete())
                 {
                     break;
                 }
@@ -533,8 +533,8 @@ internal sealed class StageSelectScreen : TransitionScreen
         }
 
         {
-            var v = new Vector3(3.3f - GetTransitionPosition() * 2.2f, 0.0f, -(1.0f + GetTransitionPosition() * GetTransitionPosition() * 60.0f));
-            this.hintBillboard.SetPosition(v);
+            var hintPosition = new Vector3(3.3f - GetTransitionPosition() * 2.2f, 0.0f, -(1.0f + GetTransitionPosition() * GetTransitionPosition() * 60.0f));
+            this.hintBillboard.SetPosition(hintPosition);
         }
 
         if (this.hintBillboard.GetAlpha() < 1f && CanSave())
@@ -577,7 +577,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         this.selectionMarker.GetTexture().GraphicsDevice.DepthStencilState = DepthStencilState.None;
 
         Matrix view;
-        Camera.Current.GetView(GameHost.IsDebugEnabled(), out view);
+        Camera.Current.GetView(GameHost.IsFirstEye(), out view);
 
         this.DrawItems(gameTime, ref view);
 
@@ -585,9 +585,9 @@ internal sealed class StageSelectScreen : TransitionScreen
         {
             for (int groupIndex = 0; groupIndex < this.itemGroups.Length; ++groupIndex)
             {
-                // During a transition, columns that are neither selected nor previous are drawn
+                // During a transition, columns that are neither selected nor idle are drawn
                 // unselected.
-                if (this.itemGroups[groupIndex].Length > 0 && this.itemGroups[groupIndex][0].Level.Kind != this.selectedKind && this.itemGroups[groupIndex][0].Level.Kind != this.previousKind)
+                if (this.itemGroups[groupIndex].Length > 0 && this.itemGroups[groupIndex][0].Level.Kind != this.selectedKind && this.itemGroups[groupIndex][0].Level.Kind != this.idleKind)
                 {
                     foreach (LevelItem item in this.itemGroups[groupIndex])
                     {
@@ -625,8 +625,8 @@ internal sealed class StageSelectScreen : TransitionScreen
             if (this.itemGroups[groupIndex].Length > 0)
             {
                 // Draws the active column, plus during a transition every column except the
-                // previous one.
-                if (this.itemGroups[groupIndex][0] == GetMenuEntries()[0] || this.transitionTime > TimeSpan.Zero && this.itemGroups[groupIndex][0].Level.Kind != this.previousKind)
+                // idle one.
+                if (this.itemGroups[groupIndex][0] == GetMenuEntries()[0] || this.transitionTime > TimeSpan.Zero && this.itemGroups[groupIndex][0].Level.Kind != this.idleKind)
                 {
                     for (int itemIndex = 0; itemIndex < this.itemGroups[groupIndex].Length; itemIndex++)
                     {
@@ -644,7 +644,7 @@ internal sealed class StageSelectScreen : TransitionScreen
         // The selected item's marker is drawn fully opaque, others at 0.285 alpha.
         this.selectionMarker.SetAlpha(GetMenuEntries()[GetSelectedIndex()] == item ? 1f : 0.285f);
 
-        this.selectionMarker.SetPosition(new Vector3(item.NormalPosition(), item.GetDepth()) - item.GetOffsetDirection() * 0.75f);
+        this.selectionMarker.SetPosition(new Vector3(item.GetPosition(), item.GetDepth()) - item.GetOffsetDirection() * 0.75f);
 
         this.selectionMarker.Draw(ref view, ref this.projection);
         GameHost.ApplyModelStyle(GameHost.GetPlayerModel(), false, this.selectionMarker.GetAlpha(), null, Vector3.Zero);

@@ -49,7 +49,7 @@ public sealed class TextureSet
     /// <summary>
     /// This value is not used anywhere in this class.
     /// </summary>
-    public float LineHeight = 0.7083333f;
+    public float AspectRatio = 0.7083333f;
 
     /// <summary>
     /// Creates a new texture set object.

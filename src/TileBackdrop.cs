@@ -106,7 +106,7 @@ internal sealed class TileBackdrop : Microsoft.Xna.Framework.DrawableGameCompone
 
         // Both branches differ only in the flag passed to GetView. Depth is disabled, so the tunnel
         // always sits behind whatever is drawn after it.
-        if ( GameHost.IsDebugEnabled() ) {
+        if ( GameHost.IsFirstEye() ) {
             Camera.Current.GetView( true, out viewMatrix );
             Game.GraphicsDevice.BlendState = Microsoft.Xna.Framework.Graphics.BlendState.Opaque;
             Game.GraphicsDevice.DepthStencilState = Microsoft.Xna.Framework.Graphics.DepthStencilState.None;

@@ -24,7 +24,7 @@ internal sealed class TitleScreen : TransitionScreen {
     /// fly the camera.
     /// </summary>
     private TimeSpan introRemaining = TimeSpan.FromSeconds( introDuration + 8.1 );
-    private float introProgress = 1.0f;
+    private float fadeRemaining = 1.0f;
     private float logoFade;
     private bool themePending = true;
     private bool needsItemScale = true;
@@ -93,12 +93,12 @@ internal sealed class TitleScreen : TransitionScreen {
     /// </summary>
     private Microsoft.Xna.Framework.Vector2 stickSpeed = new Microsoft.Xna.Framework.Vector2(2f, .8f) * (float)( 1.0 / /*fps*/60);
 
-    public TitleScreen(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Graphics.SpriteFont g1, Microsoft.Xna.Framework.Graphics.SpriteFont g2, Microsoft.Xna.Framework.Graphics.SpriteFont g3, Microsoft.Xna.Framework.Graphics.SpriteFont g4) {
-        titleText = new TextBillboard(game.GraphicsDevice, g2, g2.MeasureString(titleLabel),
+    public TitleScreen(Microsoft.Xna.Framework.Game game, Microsoft.Xna.Framework.Graphics.SpriteFont menuFont, Microsoft.Xna.Framework.Graphics.SpriteFont titleFont, Microsoft.Xna.Framework.Graphics.SpriteFont buttonFont, Microsoft.Xna.Framework.Graphics.SpriteFont textFont) {
+        titleText = new TextBillboard(game.GraphicsDevice, titleFont, titleFont.MeasureString(titleLabel),
             titlePosition, 8.3f, 2f, -Microsoft.Xna.Framework.Vector3.UnitZ, false, true);
         titleText.SetText(titleLabel);
 
-        creditText = new TextBillboard(game.GraphicsDevice, g2, g2.MeasureString(creditLabel),
+        creditText = new TextBillboard(game.GraphicsDevice, titleFont, titleFont.MeasureString(creditLabel),
             creditPosition, 7f, 1.75f,
             new Microsoft.Xna.Framework.Vector3(2f, -2f, -8f), false, true);
         creditText.SetText(creditLabel);
@@ -106,7 +106,7 @@ internal sealed class TitleScreen : TransitionScreen {
         var v = new Microsoft.Xna.Framework.Vector3(0.25f, 0.05f, -1.0f);
         foreach (var mi in introItems) {
             mi.SetTextColor(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
-            mi.Font = g1;
+            mi.Font = menuFont;
             mi.SetDirection(Microsoft.Xna.Framework.Vector3.Normalize(v));
             v.X += .1f;
             v.Y += .075f;
@@ -115,16 +115,16 @@ internal sealed class TitleScreen : TransitionScreen {
         v = new Microsoft.Xna.Framework.Vector3(0.25f, 0.05f, -1.0f);
         foreach (var mi in levelItems) {
             mi.SetTextColor(new Microsoft.Xna.Framework.Color(.11f, .11f, .08f, .8f));
-            mi.Font = g1;
+            mi.Font = menuFont;
             mi.SetDirection(Microsoft.Xna.Framework.Vector3.Normalize(v));
             v.X += .05f;
             v.Y += .025f;
         }
 
         for (int i = 0; i < tutorialLines.Length; i++ ) {
-            // The first line always uses g2. Other lines pick their font from their leading text.
-            var font = i < 1 || tutorialTexts[i].StartsWith(StringTable.Get(286209333)) ? g2
-                : tutorialTexts[i].StartsWith(StringTable.Get(286209287)) || tutorialTexts[i].StartsWith(StringTable.Get(286209301)) ? g3 : g4;
+            // The first line always uses titleFont. Other lines pick their font from their leading text.
+            var font = i < 1 || tutorialTexts[i].StartsWith(StringTable.Get(286209333)) ? titleFont
+                : tutorialTexts[i].StartsWith(StringTable.Get(286209287)) || tutorialTexts[i].StartsWith(StringTable.Get(286209301)) ? buttonFont : textFont;
             var size = font.MeasureString( tutorialTexts[i] );
 
             tutorialLines[i] = new TextBillboard( game.GraphicsDevice,
@@ -137,15 +137,15 @@ internal sealed class TitleScreen : TransitionScreen {
         GameHost.GetStage().ChangeLevel( null );
         // Row 0 of the labels is skipped, so the set has one entry fewer and entry i goes to slot
         // i - 1.
-        var pes = new TextureSet[ TextureSet.Labels.GetLength( 0 ) - 1 ];
+        var sets = new TextureSet[ TextureSet.Labels.GetLength( 0 ) - 1 ];
         for ( var i = 0; i < TextureSet.Labels.GetLength( 0 ); i++ ) {
             if ( i == 0 )
                 continue;
 
-            pes[i - 1] = new TextureSet( game.Content, TextureSet.Labels[i][0], StringTable.Get( 286209761 ) + TextureSet.Labels[i][1], TextureSet.Labels[i][2], TextureSet.Labels[i][3] );
+            sets[i - 1] = new TextureSet( game.Content, TextureSet.Labels[i][0], StringTable.Get( 286209761 ) + TextureSet.Labels[i][1], TextureSet.Labels[i][2], TextureSet.Labels[i][3] );
         }
 
-        carousel = new CarouselMenu( game, null, pes, g1, game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.Get( 286209770 ) ) );
+        carousel = new CarouselMenu( game, null, sets, menuFont, game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>( StringTable.Get( 286209770 ) ) );
         carousel.ScreenSize = new Microsoft.Xna.Framework.Point( 1920, 1080 );
         carousel.ScreenshotLabelY = 950;
         carousel.CounterScale = .5f;
@@ -218,7 +218,7 @@ internal sealed class TitleScreen : TransitionScreen {
         titleText.Redraw( false );
         creditText.Redraw( false );
 
-        // The camera starts aimed at the logo's start point, offset by et() of the logo.
+        // The camera starts aimed at the logo's start point, offset by the logo's normal.
         Camera.Current.LookAt(cameraStart, (logoStart - logoBillboard.GetNormal()));
 
         featuredItem.SelectedColor = Microsoft.Xna.Framework.Color.Lerp(featuredItem.SelectedColor, Microsoft.Xna.Framework.Color.Yellow, .6f);
@@ -377,7 +377,7 @@ internal sealed class TitleScreen : TransitionScreen {
             logoWorld = Microsoft.Xna.Framework.Matrix.CreateRotationY(0f) *
                     Microsoft.Xna.Framework.Matrix.CreateRotationX(0.35f - .6f * d) *
                     Microsoft.Xna.Framework.Matrix.CreateTranslation(logoBillboard.GetPosition() + Microsoft.Xna.Framework.Vector3.UnitX * 1.8f);
-            introProgress = d;
+            fadeRemaining = d;
             // The logo becomes fully opaque once d drops to 0.5 or below. For example, d = 0.25
             // gives 1 - 0.5 = 0.5.
             logoFade = 1f - (d > .5f ? 1f : 2f * d);
@@ -430,7 +430,7 @@ internal sealed class TitleScreen : TransitionScreen {
     }
 
     public override void Draw2(Microsoft.Xna.Framework.GameTime gameTime) {
-        Camera.Current.GetView( GameHost.IsDebugEnabled(), out view );
+        Camera.Current.GetView( GameHost.IsFirstEye(), out view );
 
         if (introRemaining > TimeSpan.Zero) {
             projection = Camera.Current.Projection;
@@ -509,11 +509,11 @@ internal sealed class TitleScreen : TransitionScreen {
 
         var v = new Microsoft.Xna.Framework.Vector3(-4f, -5.9f, -12.5f);
         foreach (var mi in introItems) {
-            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
-            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
+            var itemPos = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
+            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(itemPos.X, itemPos.Y));
             // Intro items recede 30 units as levelsFade rises. Level items use 1 - levelsFade and
             // come forward.
-            mi.SetDepth(tmp.Z + levelsFade * -extr);
+            mi.SetDepth(itemPos.Z + levelsFade * -extr);
 
             offX = -offX;
             v.X += v.X * 1.13f;
@@ -523,9 +523,9 @@ internal sealed class TitleScreen : TransitionScreen {
 
         v = new Microsoft.Xna.Framework.Vector3(-6f, -5.5f, -9f);
         foreach (var mi in levelItems) {
-            var tmp = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
-            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(tmp.X, tmp.Y));
-            mi.SetDepth(tmp.Z + (1f-levelsFade) * -extr);
+            var itemPos = v + Microsoft.Xna.Framework.Vector3.UnitX * offX + mi.GetOffsetDirection() * mi.GetSelectionFade() * padMd + pad * mi.GetOffsetDirection() * mi.GetSelectionFade() * GetPulse();
+            mi.SetPosition(new Microsoft.Xna.Framework.Vector2(itemPos.X, itemPos.Y));
+            mi.SetDepth(itemPos.Z + (1f-levelsFade) * -extr);
 
             offX = -offX;
             v.X += v.X * .25f;

@@ -30,7 +30,7 @@ internal sealed class TrialPurchaseScreen : TransitionScreen
 
     public override void Draw2(GameTime gameTime)
     {
-        Matrix view = Camera.Current.GetView(GameHost.IsDebugEnabled());
+        Matrix view = Camera.Current.GetView(GameHost.IsFirstEye());
         Matrix projection = Camera.Current.Projection;
         this.upsell.SetAlpha(GetTransitionAlpha());
         this.upsell.Draw(ref view, ref projection);

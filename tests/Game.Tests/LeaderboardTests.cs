@@ -102,10 +102,10 @@ public sealed class LeaderboardTests : IDisposable
 			Set(entry.Stage, "score", best + 4321);
 			Guide.IsTrialMode = false;
 			new ResultsScreen(entry, PlayerIndex.One, null, fixture.Screens());
-			Assert.Equal(best + 4321, Slots.FindSlotForGamer(7, gamer));
+			Assert.Equal(best + 4321, Slots.GetGamerScore(7, gamer));
 			Guide.IsTrialMode = true;
 			new ResultsScreen(entry, PlayerIndex.Two, null, fixture.Screens());
-			Assert.Equal(-1, Slots.FindSlotForGamer(7, trial));
+			Assert.Equal(-1, Slots.GetGamerScore(7, trial));
 		}
 		finally
 		{
@@ -203,7 +203,7 @@ public sealed class LeaderboardTests : IDisposable
 	{
 		PresenceInfo[] page = new PresenceInfo[10];
 		copy(page);
-		return string.Join(",", page.TakeWhile(p => p != null).Select(p => p.GetGamertag() + p.GetBestTime()));
+		return string.Join(",", page.TakeWhile(p => p != null).Select(p => p.GetGamertag() + p.GetScore()));
 	}
 
 	static void Send(SaveData from, SaveData to)

@@ -31,17 +31,17 @@ public sealed class StartTests
     {
         GameHost game = fixture.Game;
         Assert.Equal(Difficulty.None, MainMenuScreen.Instance.GetDifficulty()); // one view per frame
-        Rectangle icon = (Rectangle)GameFixture.Get(game, "fullScreen");
+        Rectangle icon = (Rectangle)GameFixture.Get(game, "saveIconBounds");
         Color Center(int iconFrames)
         {
-            GameFixture.Set(null, "highwayPipCount", iconFrames, typeof(GameHost));
+            GameFixture.Set(null, "saveIconFrames", iconFrames, typeof(GameHost));
             GameFixture.Set(game, "framestart", false);
             typeof(GameHost).GetMethod("RenderScene", GameFixture.Hidden).Invoke(game, new object[] { new GameTime() });
             Color[] pixel = new Color[1];
             game.GraphicsDevice.GetBackBufferData(new Rectangle(icon.Center.X, icon.Center.Y, 1, 1), pixel, 0, 1);
             return pixel[0];
         }
-        Texture2D texture = (Texture2D)GameFixture.Get(game, "toggleButton");
+        Texture2D texture = (Texture2D)GameFixture.Get(game, "saveIcon");
         Color[] texels = new Color[texture.Width * texture.Height];
         texture.GetData(texels);
         Color scene = Center(0), faded = Center(1), texel = texels[texels.Length / 2 + texture.Width / 2];
