@@ -83,7 +83,7 @@ internal sealed class BoardRenderer
 	public void SetLevel(PinballTable field)
 	{
 		// This "0.5f" centers everything onto the correct location.
-		Vector3 halfXYOffset = 0.5f * new Vector3((float)(field.BoardWidth - 1), (float)(field.BoardHeight - 1), 0f);
+		Vector3 halfXYOffset = 0.5f * new Vector3(field.BoardWidth - 1, field.BoardHeight - 1, 0f);
 		// The field is stored before the layers are built, and SetAlpha, UpdateTextures and
 		// ApplyWorld all read it, so none of them may run before the first SetLevel.
 		this.field = field;
@@ -136,7 +136,7 @@ internal sealed class BoardRenderer
 						}
 
 						// Each block's position will have to be changed to fit our context.
-						this.fieldDataItems[i].Sprites[j, k] = new ModelSprite(this.GetTexture(blockTerrainType, this.fieldDataItems[i].Map.Owner), new Vector3((float)j, (float)k, (float)this.fieldDataItems[i].Map.Depth) - halfXYOffset, 0.9f);
+						this.fieldDataItems[i].Sprites[j, k] = new ModelSprite(this.GetTexture(blockTerrainType, this.fieldDataItems[i].Map.Owner), new Vector3(j, k, this.fieldDataItems[i].Map.Depth) - halfXYOffset, 0.9f);
 						// The projection is captured once here; a later change to the camera's
 						// projection does not reach sprites already built.
 						this.fieldDataItems[i].Sprites[j, k].projection = Camera.Current.Projection;

@@ -493,7 +493,7 @@ public sealed class CarouselMenu : DrawableGameComponent
 		Rectangle half = new Rectangle(content.X, content.Y, content.Width / 2, content.Height);
 		Rectangle textBounds = half;
 		textBounds.X += (int) (Padding * 2.5f);
-		textBounds.Width -= (int) (Padding * 4);
+		textBounds.Width -= Padding * 4;
 		TextExtensions.DrawWrappedString(spriteBatch, Font, item.Description, textBounds, DetailTint);
 		if(screenshotIndex >= 0)
 		{

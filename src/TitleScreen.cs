@@ -170,8 +170,8 @@ internal sealed class TitleScreen : TransitionScreen {
         var ori = linesOrigin;
 
         // While GetTransitionPosition() is above zero, the lines are pushed off sideways by its square times 500.
-        if (((float)GetTransitionPosition()) > 0f) {
-            ori.X += ((float)GetTransitionPosition()) * ((float)GetTransitionPosition()) * -500f;
+        if (GetTransitionPosition() > 0f) {
+            ori.X += GetTransitionPosition() * GetTransitionPosition() * -500f;
         }
 
         for (int i = 0; i < tutorialLines.Length; i++) {
@@ -191,8 +191,8 @@ internal sealed class TitleScreen : TransitionScreen {
             var amt = linesOrigin.X;
             if (freeCamera) {
                 amt = -500f;
-            } else if (((float)GetTransitionPosition()) > 0f) {
-                amt += ((float)GetTransitionPosition()) * ((float)GetTransitionPosition()) * -500f;
+            } else if (GetTransitionPosition() > 0f) {
+                amt += GetTransitionPosition() * GetTransitionPosition() * -500f;
             }
 
             // amt becomes the offset that moves line 0 to the target X. Every line gets the same
@@ -345,7 +345,7 @@ internal sealed class TitleScreen : TransitionScreen {
                 } else {
                     // The factor 1 - |ms - 500| / 500 is 0 at each whole second and 1 at the half
                     // second. Its sign flips each second, so depth bobs ±0.4.
-                    upsellBillboard.SetPosition(new Microsoft.Xna.Framework.Vector3(-11f - (((float)GetTransitionPosition()) * 13f), .75f, -(9.5f + .4f * (gameTime.TotalGameTime.Seconds % 2 == 0 ? 1 : -1) * (1f - Math.Abs((gameTime.TotalGameTime.Milliseconds - 500) /500f)))));
+                    upsellBillboard.SetPosition(new Microsoft.Xna.Framework.Vector3(-11f - (GetTransitionPosition() * 13f), .75f, -(9.5f + .4f * (gameTime.TotalGameTime.Seconds % 2 == 0 ? 1 : -1) * (1f - Math.Abs((gameTime.TotalGameTime.Milliseconds - 500) /500f)))));
                 }
             } else {
                 // take it away
@@ -382,7 +382,7 @@ internal sealed class TitleScreen : TransitionScreen {
             // gives 1 - 0.5 = 0.5.
             logoFade = 1f - (d > .5f ? 1f : 2f * d);
         } else {
-            if (((float)GetTransitionPosition()) < 1f)
+            if (GetTransitionPosition() < 1f)
                 ScrollLines();
 
             // The camera is only driven when uncovered or when fewer than two screens are stacked.
@@ -442,7 +442,7 @@ internal sealed class TitleScreen : TransitionScreen {
             GameHost.GetTargetModel().Draw(logoWorld, view, projection);
         }
 
-        if (((float)GetTransitionPosition()) < 1f) {
+        if (GetTransitionPosition() < 1f) {
             for (int i = 0; i < tutorialLines.Length; i++) {
                 tutorialLines[i].Draw(ref view, ref projection);
             }
