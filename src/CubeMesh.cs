@@ -10,7 +10,6 @@ internal sealed class CubeMesh
     private readonly float size;
     private readonly Billboard backFace, topFace, bottomFace, leftFace, rightFace;
 
-    // Instance constructor
     public CubeMesh(Texture2D texture, Vector3 position, float edge)
     {
         this.size = edge;
@@ -26,7 +25,6 @@ internal sealed class CubeMesh
         this.SetFaceAlpha(0.975f);
     }
 
-    // Instance property getter
     public Texture2D GetTexture()
     {
         return this.backFace.GetTexture();
@@ -37,7 +35,6 @@ internal sealed class CubeMesh
         return this.backFace.GetAlpha();
     }
 
-    // Instance property setter
     public void SetAlpha(float value)
     {
         this.SetFaceAlpha(value);
@@ -73,7 +70,6 @@ internal sealed class CubeMesh
         this.backFace.SetAlpha(value);
     }
 
-    // Instance methods
     public void DrawFaces(ref Matrix view, ref Matrix projection, bool drawSides, bool drawBack, byte hiddenSides)
     {
         if (this.GetTexture() == null)

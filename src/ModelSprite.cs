@@ -11,7 +11,6 @@ internal sealed class ModelSprite
     public Matrix view, projection;
     public Texture2D texture;
 
-    // Instance constructor
     public ModelSprite(Texture2D modelTexture, Vector3 position, float size)
     {
         this.texture = modelTexture;

@@ -12,7 +12,6 @@ internal sealed class PauseMenuScreen : TransitionScreen
 
     public PauseMenuScreen(SpriteFont font)
     {
-        // Prepare menu
         this.SetPopup(true);
         this.GetMenuEntries().Add(new MenuItem(Resources.MenuItem_Continue));
         this.GetMenuEntries().Add(new MenuItem(Resources.MenuItem_Restart));
@@ -24,19 +23,16 @@ internal sealed class PauseMenuScreen : TransitionScreen
         }
     }
 
-    // Instance property getter
     public bool IsQuitChosen()
     {
         return this.quitChosen;
     }
 
-    // Instance property setter
     private void SetQuitChosen(bool value)
     {
         this.quitChosen = value;
     }
 
-    // Instance methods
     protected override void OnItemConfirm(int index, PlayerIndex player)
     {
         GameHost.GetCoinSound().Play();

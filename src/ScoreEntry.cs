@@ -17,12 +17,10 @@ internal sealed class ScoreEntry
     private int score;
     private string label;
 
-    // Instance fields
     public readonly PinballTable Stage;
     public readonly ButtonCode Kind;
     public readonly int Rank;
 
-    // Static fields
     public static readonly ScoreEntry[] FirstSlots = new ScoreEntry[26];
     public static readonly ScoreEntry[] SecondSlots = new ScoreEntry[10];
     public static readonly ScoreEntry[] ThirdSlots = new ScoreEntry[0];
@@ -46,7 +44,6 @@ internal sealed class ScoreEntry
     private static ScoreEntry first;
     private static ScoreEntry second;
 
-    // Constructor
     private ScoreEntry(PinballTable stage, ButtonCode kind, int initialScore, string initialLabel, int rank)
     {
         this.Stage = stage;
@@ -96,7 +93,6 @@ internal sealed class ScoreEntry
         ScoreEntry.second = value;
     }
 
-    // Instance methods
     public int GetRemaining()
     {
         // Entries of kind X have no remaining bonus; for the others a negative difference is
@@ -145,7 +141,6 @@ internal sealed class ScoreEntry
         this.SetLabel(newLabel);
     }
 
-    // Static methods
     public static int CountCompleted(ButtonCode kind)
     {
         if (completedCounts[(int)kind] == -1)
