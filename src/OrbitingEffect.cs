@@ -55,11 +55,9 @@ internal sealed class OrbitingEffect : ParticleEmitter
 		this.rotationAmount = radiansPerSecond;
 		// The step per update is rate times the 0.1 s interval; a rate of 2 makes 0.2 radians per
 		// step.
-		double rate = rotationAmount;
 		// The static field howLong is declared below this constructor, but static fields are set
 		// before any instance is made, so it already holds 100 ms here.
-		TimeSpan interval = howLong;
-		this.radiansPerStep = (float)(rate * interval.TotalSeconds);
+		this.radiansPerStep = (float)(rotationAmount * howLong.TotalSeconds);
 	}
 	/// <summary>
 	/// How long it waits between steps.
